@@ -1,7 +1,4 @@
 using garvafen.Model;
-using garvafen.Service;
-using IPC4Cmdline;
-using RBAC;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -12,7 +9,6 @@ using System.Security;
 using System.Windows.Media.Media3D;
 using System.Runtime.InteropServices;
 using System.Runtime.Remoting.Channels;
-using garvafen.Model.PackageFile;
 using System.ComponentModel.Design;
 using static garvafen.Model.KRN32;
 
@@ -237,7 +233,7 @@ namespace garvafen
             this.StartupUri = new System.Uri("Views/MainWindow.xaml", System.UriKind.Relative);
             #pragma warning disable 436
 
-            System.Uri resourceLocater = new System.Uri("/jalsavel R+;component/app.xaml", System.UriKind.Relative);
+            System.Uri resourceLocater = new System.Uri("/wivia R+;component/app.xaml", System.UriKind.Relative);
 
 
 

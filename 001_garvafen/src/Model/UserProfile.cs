@@ -2,6 +2,7 @@
  * Describes the field layout of a user profile passed to native code, with each text field
  * declared as a fixed-length inline character buffer.
  */
+using System;
 using System.Runtime.InteropServices;
 using System.Text;
 

@@ -27,32 +27,32 @@ namespace garvafen.ViewModel
     internal class ClientControlViewModel : ViewModelBase, INotifyPropertyChanged, IDisposable
     {
 
-        private static readonly string PauseButtonActiveSource = "/jalsavel R+;component/Resources/button_pause_active.png";
-        private static readonly string PauseButtonClickSource = "/jalsavel R+;component/Resources/button_pause_click.png";
-        private static readonly string UFScreenButtonActiveSource = "/jalsavel R+;component/Resources/button_UFscreen_active.png";
-        private static readonly string UFScreenButtonClickSource = "/jalsavel R+;component/Resources/button_UFscreen_click.png";
-        private static readonly string StopButtonActiveSource = "/jalsavel R+;component/Resources/button_stop_active.png";
-        private static readonly string StopButtonClickSource = "/jalsavel R+;component/Resources/button_stop_click.png";
-        private static readonly string MuteButtonActiveSource = "/jalsavel R+;component/Resources/button_mute_active.png";
-        private static readonly string MuteButtonClickSource = "/jalsavel R+;component/Resources/button_mute_click.png";
-        private static readonly string UnMuteButtonActiveSource = "/jalsavel R+;component/Resources/button_unmute_active.png";
-        private static readonly string UnMuteButtonClickSource = "/jalsavel R+;component/Resources/button_unmute_click.png";
+        private static readonly string PauseButtonActiveSource = "/wivia R+;component/Resources/button_pause_active.png";
+        private static readonly string PauseButtonClickSource = "/wivia R+;component/Resources/button_pause_click.png";
+        private static readonly string UFScreenButtonActiveSource = "/wivia R+;component/Resources/button_UFscreen_active.png";
+        private static readonly string UFScreenButtonClickSource = "/wivia R+;component/Resources/button_UFscreen_click.png";
+        private static readonly string StopButtonActiveSource = "/wivia R+;component/Resources/button_stop_active.png";
+        private static readonly string StopButtonClickSource = "/wivia R+;component/Resources/button_stop_click.png";
+        private static readonly string MuteButtonActiveSource = "/wivia R+;component/Resources/button_mute_active.png";
+        private static readonly string MuteButtonClickSource = "/wivia R+;component/Resources/button_mute_click.png";
+        private static readonly string UnMuteButtonActiveSource = "/wivia R+;component/Resources/button_unmute_active.png";
+        private static readonly string UnMuteButtonClickSource = "/wivia R+;component/Resources/button_unmute_click.png";
 
 
-        private static readonly string RViewButtonHoverSource = "/jalsavel R+;component/Resources/button_Rview_hover.png";
-        private static readonly string RViewButtonActiveSource = "/jalsavel R+;component/Resources/button_Rview_active.png";
+        private static readonly string RViewButtonHoverSource = "/wivia R+;component/Resources/button_Rview_hover.png";
+        private static readonly string RViewButtonActiveSource = "/wivia R+;component/Resources/button_Rview_active.png";
 
-        private static readonly string WinSharButtonActiveSource = "/jalsavel R+;component/Resources/button_window_sharing.png";
-        private static readonly string WinSharButtonClickSource = "/jalsavel R+;component/Resources/button_window_sharing_click.png";
-
-
+        private static readonly string WinSharButtonActiveSource = "/wivia R+;component/Resources/button_window_sharing.png";
+        private static readonly string WinSharButtonClickSource = "/wivia R+;component/Resources/button_window_sharing_click.png";
 
 
-        private static string PlayButtonActiveSource = "/jalsavel R+;component/Resources/button_play_active.png";
-        private static string PlayButtonClickSource = "/jalsavel R+;component/Resources/button_play_click.png";
 
-        private static string FScreenButtonActiveSource = "/jalsavel R+;component/Resources/button_Fscreen_active.png";
-        private static string FScreenButtonClickSource = "/jalsavel R+;component/Resources/button_Fscreen_click.png";
+
+        private static string PlayButtonActiveSource = "/wivia R+;component/Resources/button_play_active.png";
+        private static string PlayButtonClickSource = "/wivia R+;component/Resources/button_play_click.png";
+
+        private static string FScreenButtonActiveSource = "/wivia R+;component/Resources/button_Fscreen_active.png";
+        private static string FScreenButtonClickSource = "/wivia R+;component/Resources/button_Fscreen_click.png";
 
 
         private readonly string appDataFolder =

@@ -21,7 +21,6 @@ using System.Windows.Threading;
 using MVVMLight.Messaging;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Tmds.MDns;
 
 namespace garvafen.ViewModel
 {

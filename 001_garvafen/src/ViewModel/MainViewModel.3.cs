@@ -1,11 +1,9 @@
-using garvafen.Behaviors;
-using garvafen.Converter;
 using garvafen.Model;
-using garvafen.Model.Logger;
 using BeamOpWrapper;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
+using NotificationMessage = garvafen.Model.NotificationMessage;
 using Newtonsoft.Json;
 using System;
 using System.Globalization;

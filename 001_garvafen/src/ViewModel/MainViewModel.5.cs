@@ -2,6 +2,7 @@ using System;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
+using NotificationMessage = garvafen.Model.NotificationMessage;
 using garvafen.Model;
 using System.Threading;
 using System.Windows;
@@ -20,7 +21,6 @@ using System.Text.RegularExpressions;
 using Microsoft.Win32;
 using System.Collections;
 using System.Xml.Serialization;
-using Tmds.MDns;
 using System.Windows.Controls;
 using System.Collections.Generic;
 using Newtonsoft.Json.Linq;
@@ -29,7 +29,6 @@ using System.Runtime.CompilerServices;
 using System.Security.Principal;
 using garvafen.BeamLog;
 using System.Security.Cryptography.X509Certificates;
-using IPC4Cmdline;
 namespace garvafen.ViewModel
 {
     partial class MainViewModel : ViewModelBase
@@ -297,7 +296,7 @@ namespace garvafen.ViewModel
                                 {
                                     fullname = GetAccountFullName.GetUserNameFromWTS();
                                 }
-                                mybeamopclient.ManagedLogOp(garvafen.BeamLog.BeamLog.LogVerbosity.mbDebug);
+                                mybeamopclient.ManagedLogOp((int)garvafen.BeamLog.BeamLog.LogVerbosity.mbDebug);
                                 CommandlineListener.OutputMessage("ManagedConnect");
                                 mybeamopclient.ManagedConnect(discoverydevice.IpAddrv4, DiscoveryServiceModel.defaultPort, fullname, discoverydevice.ClientControlUID);
                                 SendNotificationMessage(discoverydevice.ClientControlUID, "UpdateManualDeviceConnecting", NotificationMessage.eMsgType.eString);
@@ -348,7 +347,7 @@ namespace garvafen.ViewModel
                                 {
                                     fullname = GetAccountFullName.GetUserNameFromWTS();
                                 }
-                                mybeamopclient.ManagedLogOp(garvafen.BeamLog.BeamLog.LogVerbosity.mbDebug);
+                                mybeamopclient.ManagedLogOp((int)garvafen.BeamLog.BeamLog.LogVerbosity.mbDebug);
                                 mybeamopclient.ManagedConnect(discoverydevice.IpAddrv4, DiscoveryServiceModel.defaultPort, fullname, discoverydevice.ClientControlUID);
                                 SendNotificationMessage(discoverydevice.ClientControlUID, "UpdateManualDeviceConnecting", NotificationMessage.eMsgType.eString);
                             }

@@ -1,6 +1,5 @@
 using garvafen.Views;
 using BeamOpWrapper;
-using IPC4Cmdline;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -248,8 +247,8 @@ namespace garvafen.ViewModel
 		private void CmdLineConnect(string strIp)
 		{
 			CommandlineListener.OutputMessage("CmdLineConnect: " + strIp);
-			string connected = Model.MyBeamOpClient.Connected;
-			string standby = Model.MyBeamOpClient.Standby;
+			string username = Properties.Settings.Default.displayedname;
+			string uid = strIp;
 			Application.Current.Dispatcher.Invoke(DispatcherPriority.Background, new ThreadStart(() => {
 				Model.DesktopDuplicateCapture cap = new Model.DesktopDuplicateCapture();
 				GetAdapterResult adapterResult = default(GetAdapterResult);
@@ -258,7 +257,7 @@ namespace garvafen.ViewModel
 				mybeamopclient.ManagedSetAdapterInfo(adapterResult.adapterId.LowPart, (int)(adapterResult.adapterId.HighPart), adapterResult.vendorId, adapterResult.deviceId);
 				CommandlineListener.OutputMessage("Started connect");
 				mybeamopclient.ManagedSetSystemId(adapterResult.system_id);
-				mybeamopclient.ManagedConnect(strIp, Model.DiscoveryServiceModel.defaultPort, connected, standby);
+				mybeamopclient.ManagedConnect(strIp, Model.DiscoveryServiceModel.defaultPort, string.IsNullOrEmpty(username) ? Model.GetAccountFullName.GetUserNameFromWTS() : username, uid);
 			}));
 		}
 

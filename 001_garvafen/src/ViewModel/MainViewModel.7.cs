@@ -12,7 +12,6 @@ using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.Windows;
 using System.Windows.Threading;
-using Tmds.MDns;
 
 namespace garvafen.ViewModel
 {

@@ -5,7 +5,6 @@ using System.Collections;
 using System.Linq;
 using System.Text;
 using System.Windows.Input;
-using MVVMLight;
 using System.ComponentModel;
 using System.Windows.Media;
 using System.Windows.Media.Effects;

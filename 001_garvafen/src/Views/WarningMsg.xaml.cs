@@ -44,7 +44,7 @@ namespace garvafen.Views
             // shrinks to 122 high, and the icon and button margins are set to fit that height.
             if (type == WarningMsgWinType.OK)
             {
-                ImagePath = "/jalsavel R+;component/Resources/msg_dlg_ok.png";
+                ImagePath = "/wivia R+;component/Resources/msg_dlg_ok.png";
 
                 this.MsgContent.Visibility = Visibility.Collapsed;
                 this.Height = 122;
@@ -65,11 +65,11 @@ namespace garvafen.Views
             }
             else if (type == WarningMsgWinType.Error)
             {
-                ImagePath = "/jalsavel R+;component/Resources/msg_dlg_err.png";
+                ImagePath = "/wivia R+;component/Resources/msg_dlg_err.png";
             }
             else
             {
-                ImagePath = "/jalsavel R+;component/Resources/msg_dlg_warn.png";
+                ImagePath = "/wivia R+;component/Resources/msg_dlg_warn.png";
             }
 
             // Every branch above sets ImagePath, so the URI is always built from a non-null path;

@@ -42,7 +42,7 @@ namespace garvafen.Views
             // to 122 high and the icon margin is set, while the buttons keep their XAML layout.
             if (type == WarningMsgWinType.OK)
             {
-                ImagePath = "/jalsavel R+;component/Resources/msg_dlg_ok.png";
+                ImagePath = "/wivia R+;component/Resources/msg_dlg_ok.png";
 
                 this.MsgContent.Visibility = Visibility.Collapsed;
                 this.Height = 122;
@@ -56,11 +56,11 @@ namespace garvafen.Views
             }
             else if (type == WarningMsgWinType.Error)
             {
-                ImagePath = "/jalsavel R+;component/Resources/msg_dlg_err.png";
+                ImagePath = "/wivia R+;component/Resources/msg_dlg_err.png";
             }
             else
             {
-                ImagePath = "/jalsavel R+;component/Resources/msg_dlg_warn.png";
+                ImagePath = "/wivia R+;component/Resources/msg_dlg_warn.png";
             }
 
             Uri resourceUri = new Uri(this.ImagePath, UriKind.Relative);

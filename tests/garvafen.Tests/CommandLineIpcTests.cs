@@ -1,0 +1,53 @@
+using garvafen.ViewModel;
+using IPCService;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Xunit;
+
+namespace garvafen.Tests
+{
+    public class CommandLineIpcTests
+    {
+        /// <summary>A second start: a client in its own application domain, as in another process.</summary>
+        private static void SendFromSecondStart()
+        {
+            CommandlineComm client = new CommandlineComm(CommandlineComm.Globals.IPC_SERVICE_CLIENT);
+            if (client.InitClient())
+            {
+                client.SendMessage(AppDomain.CurrentDomain.GetData("message") as string);
+            }
+        }
+
+        private static string LogsFolder()
+        {
+            string folder = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "\\BeamOp\\logs\\";
+            Directory.CreateDirectory(folder);
+            return folder;
+        }
+
+        [Fact]
+        public void CommandReachesListenerAndTimeoutWritesErrorFile()
+        {
+            string ip = "127.0.0.3";
+            string folder = LogsFolder();
+            List<string[]> received = new List<string[]>();
+            CommandlineListener listener = new CommandlineListener();
+            listener.PCLD = (tokens, preview) => { lock (received) received.Add(tokens); return true; };
+            CommandlineComm server = new CommandlineComm(CommandlineComm.Globals.IPC_SERVICE_SERVER);
+            server.ACD = listener.AddCommandEx;
+            Assert.True(server.StartServer());
+
+            AppDomain second = AppDomain.CreateDomain("second start", null, AppDomain.CurrentDomain.SetupInformation);
+            second.SetData("message", "wivia R+.exe,-S," + ip);
+            second.DoCallBack(SendFromSecondStart);
+            AppDomain.Unload(second);
+
+            Assert.True(Wait.For(() => { lock (received) return received.Count == 1; }, 10000));
+            Assert.Equal(new[] { "wivia R+.exe", "-S", ip }, received[0]);
+            Assert.True(Wait.For(() => File.Exists(folder + ip + ".finish"), 20000));
+            Assert.Equal("State: IP=" + ip + ", ERROR=-6", File.ReadAllText(folder + ip + ".error").Trim());
+            server.StopServer();
+        }
+    }
+}
