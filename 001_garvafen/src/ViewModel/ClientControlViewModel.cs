@@ -3401,7 +3401,7 @@ namespace garvafen.ViewModel
                             IsLeftMenuShow = false;
                         }
 
-                        List<String> parameters = new List<string>() { ClientControlUID, IpAddrv4, IsAbnormalDisconnect.ToString()};
+                        List<String> parameters = new List<string>() { MacAddr, IpAddrv4, IsAbnormalDisconnect ? "1" : "0" };
 
                         SendNotificationMessage(parameters, "ConnectListRemoveOne", NotificationMessage.eMsgType.eString);
 
@@ -5011,7 +5011,7 @@ namespace garvafen.ViewModel
                     break;
                 case "TriggerConnect":
 
-                    if (ClientControlUID != (String)handle.Target) break;
+                    if (IpAddrv4 != (String)handle.Target) break;
 
                     Connect_Execute();
 

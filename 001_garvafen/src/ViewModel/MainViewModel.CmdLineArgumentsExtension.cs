@@ -9,6 +9,7 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows;
 using garvafen.Model;
+using BeamOp;
 
 
 namespace garvafen.ViewModel

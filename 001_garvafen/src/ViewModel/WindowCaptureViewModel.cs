@@ -233,7 +233,7 @@ namespace garvafen.ViewModel
                 OnPropertyChangedExt("SelectedIndex", oldValue, value);
             }
         }
-        private nint _defaultHandle = IntPtr.Zero;
+        private IntPtr _defaultHandle = IntPtr.Zero;
 
         private bool _is_busy;
         public bool IsBusy
