@@ -223,7 +223,7 @@ namespace garvafen.ViewModel
                         int iCounter = 0;
                         foreach (var control in DiscoveryUserControl)
                         {
-                            byte curState = (byte)control.GetValue(ClientControl.MuteProperty);
+                            byte curState = control.ViewModel.State;
                             if (desiredState == curState)
                             {
                                 iCounter += 1;
@@ -231,7 +231,7 @@ namespace garvafen.ViewModel
                         }
                         foreach (var control in ConnectedDeviceUserControl)
                         {
-                            byte curState = (byte)control.GetValue(ClientControl.MuteProperty);
+                            byte curState = control.ViewModel.State;
                             if (desiredState == curState)
                             {
                                 iCounter += 1;
@@ -267,7 +267,7 @@ namespace garvafen.ViewModel
                         {
                             string curip = (string)control.GetValue(ClientControl.IpAddrv4Property);
                             string curdevicename = (string)control.GetValue(ClientControl.DeviceNameProperty);
-                            byte curState = (byte)control.GetValue(ClientControl.MuteProperty);
+                            byte curState = control.ViewModel.State;
                             if (curip == ip && curdevicename == devicename && curState == desiredState)
                             {
                                 found = true;
@@ -278,7 +278,7 @@ namespace garvafen.ViewModel
                         {
                             string curip = (string)control.GetValue(ClientControl.IpAddrv4Property);
                             string curdevicename = (string)control.GetValue(ClientControl.DeviceNameProperty);
-                            byte curState = (byte)control.GetValue(ClientControl.MuteProperty);
+                            byte curState = control.ViewModel.State;
                             if (curip == ip && curdevicename == devicename && curState == desiredState)
                             {
                                 found = true;

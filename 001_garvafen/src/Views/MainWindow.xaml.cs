@@ -1,0 +1,70 @@
+/*
+ * The main window. It makes a MainViewModel as its DataContext and passes the window events that the
+ * view model handles as commands on to them: Loaded to WindowLoaded (whose CanExecute restores the
+ * saved placement), Closing to ClosingCommand (which either hides to the tray or closes the app), a
+ * press on the window outside the controls to MainUIMouseDown and text changes of the search box to
+ * FilterTextChangedCommand. The search box's keyboard focus is kept in IsSearchFocused, which hides
+ * the watermark while the box has focus.
+ */
+using garvafen.ViewModel;
+using System.ComponentModel;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+
+namespace garvafen.Views
+{
+    /// <summary>
+    /// Interaction logic for MainWindow.xaml
+    /// </summary>
+    public partial class MainWindow : Window
+    {
+        private readonly MainViewModel _viewModel;
+
+        public MainWindow()
+        {
+            _viewModel = new MainViewModel();
+            DataContext = _viewModel;
+            InitializeComponent();
+        }
+
+        private static void Run(ICommand command, object parameter = null)
+        {
+            if (command.CanExecute(parameter))
+            {
+                command.Execute(parameter);
+            }
+        }
+
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            Run(_viewModel.WindowLoaded);
+        }
+
+        private void Window_Closing(object sender, CancelEventArgs e)
+        {
+            Run(_viewModel.ClosingCommand, e);
+        }
+
+        private void MainUI_MouseDown(object sender, MouseButtonEventArgs e)
+        {
+            Run(_viewModel.MainUIMouseDown);
+            Keyboard.ClearFocus();
+        }
+
+        private void SearchBox_TextChanged(object sender, TextChangedEventArgs e)
+        {
+            Run(_viewModel.FilterTextChangedCommand);
+        }
+
+        private void SearchBox_GotKeyboardFocus(object sender, KeyboardFocusChangedEventArgs e)
+        {
+            _viewModel.IsSearchFocused = true;
+        }
+
+        private void SearchBox_LostKeyboardFocus(object sender, KeyboardFocusChangedEventArgs e)
+        {
+            _viewModel.IsSearchFocused = false;
+        }
+    }
+}
