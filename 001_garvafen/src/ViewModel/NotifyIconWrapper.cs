@@ -48,7 +48,7 @@ namespace garvafen.ViewModel
             _notifyIcon = new NotifyIcon
             {
                 Icon = new System.Drawing.Icon(streamTrayIcon),
-                Visible = false,
+                Visible = true,
                 ContextMenuStrip = CreateContextMenu()
             };
             _notifyIcon.DoubleClick += OpenItemOnClick;
@@ -701,6 +701,7 @@ namespace garvafen.ViewModel
 
         private void OpenItemOnClick(object sender, EventArgs eventArgs)
         {
+            RaiseEvent(new RoutedEventArgs(OpenSelectedEvent));
             var window = Application.Current.Windows.Cast<Window>().FirstOrDefault(w => w is MainWindow) as MainWindow;
             if (!window.IsVisible)
             {
@@ -722,7 +723,7 @@ namespace garvafen.ViewModel
         private void ExitItemOnClick(object sender, EventArgs eventArgs)
         {
 
-            System.Environment.Exit(0);
+            RaiseEvent(new RoutedEventArgs(ExitSelectedEvent));
         }
 
         private void HandleMessage(NotificationMessage msgobj)

@@ -3,7 +3,8 @@
  * view model handles as commands on to them: Loaded to WindowLoaded (whose CanExecute restores the
  * saved placement), Closing to ClosingCommand (which either hides to the tray or closes the app), a
  * press on the window outside the controls to MainUIMouseDown and text changes of the search box to
- * FilterTextChangedCommand. The search box's keyboard focus is kept in IsSearchFocused, which hides
+ * FilterTextChangedCommand, and the tray icon's OpenSelected / ExitSelected to NotifyIconOpenCommand /
+ * NotifyIconExitCommand. The search box's keyboard focus is kept in IsSearchFocused, which hides
  * the watermark while the box has focus.
  */
 using garvafen.ViewModel;
@@ -55,6 +56,16 @@ namespace garvafen.Views
         private void SearchBox_TextChanged(object sender, TextChangedEventArgs e)
         {
             Run(_viewModel.FilterTextChangedCommand);
+        }
+
+        private void NotifyIcon_OpenSelected(object sender, RoutedEventArgs e)
+        {
+            Run(_viewModel.NotifyIconOpenCommand);
+        }
+
+        private void NotifyIcon_ExitSelected(object sender, RoutedEventArgs e)
+        {
+            Run(_viewModel.NotifyIconExitCommand);
         }
 
         private void SearchBox_GotKeyboardFocus(object sender, KeyboardFocusChangedEventArgs e)
