@@ -50,4 +50,27 @@ namespace garvafen.Tests
             server.StopServer();
         }
     }
+
+    /// <summary>Its own class, so that it runs beside the test above (each waits for a listener timeout).</summary>
+    public class CommandLineGlobalTimeoutTests
+    {
+        [Fact]
+        public void GlobalCommandWithoutAnswerWritesAllErrorAndAllOver()
+        {
+            string folder = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "\\BeamOp\\logs\\";
+            Directory.CreateDirectory(folder);
+            File.Delete(folder + "all.error");
+            File.Delete(folder + "all.over");
+            List<string[]> received = new List<string[]>();
+            CommandlineListener listener = new CommandlineListener();
+            listener.PCLD = (tokens, preview) => { lock (received) received.Add(tokens); return true; };
+
+            listener.AddCommandEx("wivia R+.exe,-X");
+
+            Assert.True(Wait.For(() => File.Exists(folder + "all.over"), 25000));
+            Assert.True(File.Exists(folder + "all.error"));
+            Assert.False(File.Exists(folder + "all.finish"));
+            lock (received) Assert.Equal(new[] { "wivia R+.exe", "-X" }, Assert.Single(received));
+        }
+    }
 }

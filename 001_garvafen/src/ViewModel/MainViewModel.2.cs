@@ -265,8 +265,8 @@ namespace garvafen.ViewModel
                     {
                         foreach (var control in DiscoveryUserControl)
                         {
-                            string curip = (string)control.GetValue(ClientControl.IpAddrv4Property);
-                            string curdevicename = (string)control.GetValue(ClientControl.DeviceNameProperty);
+                            string curip = control.ViewModel.IpAddrv4;
+                            string curdevicename = control.ViewModel.DeviceName;
                             byte curState = control.ViewModel.State;
                             if (curip == ip && curdevicename == devicename && curState == desiredState)
                             {
@@ -276,8 +276,8 @@ namespace garvafen.ViewModel
                         }
                         foreach (var control in ConnectedDeviceUserControl)
                         {
-                            string curip = (string)control.GetValue(ClientControl.IpAddrv4Property);
-                            string curdevicename = (string)control.GetValue(ClientControl.DeviceNameProperty);
+                            string curip = control.ViewModel.IpAddrv4;
+                            string curdevicename = control.ViewModel.DeviceName;
                             byte curState = control.ViewModel.State;
                             if (curip == ip && curdevicename == devicename && curState == desiredState)
                             {
@@ -295,6 +295,7 @@ namespace garvafen.ViewModel
                     return found;
                 });
                 await Task.Delay(1000);
+                WriteCmdLineErrLog(ip, devicename, -1, Convert.ToInt32(ParameterErrorCode.NOERROR), true);
                 WriteAllFinishOrErroLog(bHasChanged);
             });
         }
