@@ -268,6 +268,8 @@ namespace BeamOp
             }
             uint cid = receiver.Cid;
             Post(() => OnLoggedIn(cid));
+            receiver.REMOTE_VIEW_ENABLED = true;
+            Post(() => OnRemoteViewEnabled(cid, true));
             ChangeState(receiver, ManagedDeviceState.eCONNECTED);
             return 0;
         }
@@ -324,6 +326,78 @@ namespace BeamOp
         private bool IsSending(Receiver receiver, ManagedContentID id) =>
             receiver.Streams[id.sid] == ManagedStreamDirection.BEAMOP_STREAM_DIRECTION_SEND;
 
+        /// <summary>The receiver's screen as RemoteViewWindow draws it: 1920 x 1080, Rgb24.</summary>
+        private const int RemoteViewWidth = 1920, RemoteViewHeight = 1080, RemoteViewBytesPerPixel = 3;
+        /// <summary>Started receiving streams by stream id, each with the signal that stops its frames.</summary>
+        private readonly Dictionary<uint, CancellationTokenSource> remoteViews = new Dictionary<uint, CancellationTokenSource>();
+
+        /// <summary>
+        /// Sends the receiving stream a generated frame about five times a second from its own
+        /// thread, through the callback queue, until StopRemoteView; a frame is skipped while the
+        /// previous one is still queued.
+        /// </summary>
+        private void StartRemoteView(ManagedContentID id)
+        {
+            CancellationTokenSource stop = new CancellationTokenSource();
+            lock (remoteViews)
+            {
+                if (remoteViews.ContainsKey(id.sid))
+                {
+                    return;
+                }
+                remoteViews[id.sid] = stop;
+            }
+            int queued = 0;
+            Thread sender = new Thread(() =>
+            {
+                for (int frame = 0; !stop.Token.WaitHandle.WaitOne(frame == 0 ? 0 : 200) && !callbacks.IsAddingCompleted; frame++)
+                {
+                    byte[] pixels = RemoteViewFrame(frame);
+                    lock (remoteViews)
+                    {
+                        if (!stop.IsCancellationRequested && Interlocked.Exchange(ref queued, 1) == 0)
+                        {
+                            Post(() => { queued = 0; OnReceivedRemoteViewBuffer(id.cid, id.sid, pixels); });
+                        }
+                    }
+                }
+            });
+            sender.IsBackground = true;
+            sender.Start();
+        }
+
+        /// <summary>Ends the stream's frames; none is queued after this returns.</summary>
+        private void StopRemoteView(uint sid)
+        {
+            lock (remoteViews)
+            {
+                if (remoteViews.TryGetValue(sid, out CancellationTokenSource stop))
+                {
+                    stop.Cancel();
+                    remoteViews.Remove(sid);
+                }
+            }
+        }
+
+        /// <summary>A plain picture: a grey-blue gradient with a light bar that moves on each frame.</summary>
+        private static byte[] RemoteViewFrame(int frame)
+        {
+            byte[] pixels = new byte[RemoteViewWidth * RemoteViewHeight * RemoteViewBytesPerPixel];
+            int bar = frame * 32 % RemoteViewWidth;
+            for (int y = 0; y < RemoteViewHeight; y++)
+            {
+                byte shade = (byte)(40 + y * 80 / RemoteViewHeight);
+                for (int x = 0; x < RemoteViewWidth; x++)
+                {
+                    int i = (y * RemoteViewWidth + x) * RemoteViewBytesPerPixel;
+                    bool lit = x >= bar && x < bar + 96;
+                    pixels[i] = pixels[i + 1] = lit ? (byte)220 : shade;
+                    pixels[i + 2] = lit ? (byte)230 : (byte)(shade + 60);
+                }
+            }
+            return pixels;
+        }
+
         public int ManagedStartStream(byte layout, ManagedContentID id)
         {
             Receiver receiver = Stream(id);
@@ -339,6 +413,10 @@ namespace BeamOp
                 ChangeState(receiver, ManagedDeviceState.eSENDER);
                 SetLayout(receiver, id, layout == (byte)ManagedStreamLayout.BEAMOP_LAYOUT_TALL
                     ? ManagedStreamLayoutPosition.BEAMOP_POSITION_TALL : ManagedStreamLayoutPosition.BEAMOP_POSITION_WIDE);
+            }
+            else
+            {
+                StartRemoteView(id);
             }
             return 0;
         }
@@ -362,6 +440,7 @@ namespace BeamOp
             {
                 return -1;
             }
+            StopRemoteView(id.sid);
             Post(() => OnStreamStopped(id.cid, id.sid));
             if (IsSending(receiver, id) && receiver.STATE >= (byte)ManagedDeviceState.eSENDER)
             {
@@ -451,6 +530,7 @@ namespace BeamOp
                 ManagedStopStream(id);
                 receiver.STREAM_ID = 0;
             }
+            StopRemoteView(id.sid);
             receiver.Streams.Remove(id.sid);
             Post(() => OnStreamClosed(id.cid, id.sid));
             return 0;
