@@ -3,7 +3,8 @@
  * client library and the receivers behind it can't be had here. Only the names the program uses.
  * ManagedDeviceState and ManagedStreamLayoutPosition carry each of the names the program's files
  * give them, with values that keep the files' comparisons true:
- * standby 0 < connected 3 (eCONNECTED, Stopped, LOGIN) < projecting 4 (eSENDER, Playing) < paused 5.
+ * standby 0 < connected 3 (eCONNECTED, Stopped, LOGIN) < projecting 4 (eSENDER, Playing) < paused 5;
+ * layout: wide/left 0, tall/right 1, full screen 2 (the tray menu reads 2 as full screen).
  */
 using System;
 
@@ -47,18 +48,18 @@ namespace BeamOp
 
     public enum ManagedStreamLayoutPosition : byte
     {
-        FULL = 0,
-        LEFT = 1,
-        RIGHT = 2,
+        LEFT = 0,
+        RIGHT = 1,
+        FULL = 2,
         TOP_LEFT = 3,
         TOP_RIGHT = 4,
         BOTTOM_LEFT = 5,
         BOTTOM_RIGHT = 6,
         CENTER = 8,
 
-        BEAMOP_POSITION_FULL = 0,
-        BEAMOP_POSITION_WIDE = 1,
-        BEAMOP_POSITION_TALL = 2,
+        BEAMOP_POSITION_WIDE = 0,
+        BEAMOP_POSITION_TALL = 1,
+        BEAMOP_POSITION_FULL = 2,
         BEAMOP_POSITION_WIDE_LEFT = 3,
         BEAMOP_POSITION_WIDE_RIGHT = 4,
         BEAMOP_POSITION_TALL_LEFT = 5,
@@ -68,9 +69,9 @@ namespace BeamOp
 
     public enum ManagedPresentationPositon : byte
     {
-        BEAMOP_POSITION_FULL = 0,
-        BEAMOP_POSITION_WIDE = 1,
-        BEAMOP_POSITION_TALL = 2,
+        BEAMOP_POSITION_WIDE = 0,
+        BEAMOP_POSITION_TALL = 1,
+        BEAMOP_POSITION_FULL = 2,
         BEAMOP_POSITION_MINIMIZED = 7
     }
 
