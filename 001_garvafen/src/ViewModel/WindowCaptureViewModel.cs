@@ -83,8 +83,8 @@ namespace garvafen.ViewModel
 
         garvafen.Model.MyBeamOpClient mybeamopclient;
         UInt32 ClientID = 0;
-        private BeamOp.ManagedContentID _cid;
-        public BeamOp.ManagedContentID CID
+        private UInt32 _cid;
+        public UInt32 CID
         {
             get { return _cid; }
             set

@@ -1,10 +1,12 @@
 /*
  * Hosts the picker for the screen or application window to capture, exposing a page index, a
  * client ID and a connection status as dependency properties. The constructor sets the owner,
- * builds the XAML tree and binds each property TwoWay to a same-named path on the window's
- * DataContext. It then assigns the client ID and status passed in. Alt+F4 closes the main
+ * builds the XAML tree, takes a new WindowCaptureViewModel as DataContext and binds each property
+ * TwoWay to a same-named path on it. It then assigns the client ID and status passed in. Closing
+ * runs the view model's WindowClosing and reports the dialog result. Alt+F4 closes the main
  * application window.
  */
+using garvafen.ViewModel;
 using System;
 using System.Linq;
 using System.Windows;
@@ -36,6 +38,7 @@ namespace garvafen.Views
             try
             {
                 InitializeComponent();
+                DataContext = new WindowCaptureViewModel();
 
                 string myPropertyName = "Page";
                 // The binding has no Source, so the path resolves against the DataContext, and
@@ -95,6 +98,7 @@ namespace garvafen.Views
 
         private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
+            (DataContext as WindowCaptureViewModel)?.WindowClosing.Execute(null);
             DialogResult = true;
         }
 
