@@ -335,7 +335,9 @@ namespace BeamOp
             if (IsSending(receiver, id))
             {
                 receiver.STREAM_ID = id.sid;
-                receiver.NUM_OF_PROJECTINGS = 1;
+                // The receiver shows this PC's stream beside one other presenter's, so that the
+                // card offers full screen and split screen (it does only for more than one).
+                receiver.NUM_OF_PROJECTINGS = 2;
                 ChangeState(receiver, ManagedDeviceState.eSENDER);
                 SetLayout(receiver, id, layout == (byte)ManagedStreamLayout.BEAMOP_LAYOUT_TALL
                     ? ManagedStreamLayoutPosition.BEAMOP_POSITION_TALL : ManagedStreamLayoutPosition.BEAMOP_POSITION_WIDE);

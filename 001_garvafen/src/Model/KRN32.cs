@@ -11,6 +11,7 @@ namespace garvafen.Model
     public static class KRN32
     {
         public const int WM_COPYDATA = 0x004A;
+        public const int WM_SIZE = 0x0005;
         public const int WM_GETICON = 0x007F;
         public const int WM_POWERBROADCAST = 0x0218;
         public const int PBT_POWERSETTINGCHANGE = 0x8013;

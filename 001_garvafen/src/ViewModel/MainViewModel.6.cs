@@ -468,6 +468,10 @@ namespace garvafen.ViewModel
 						BkgBlurEffectValue = bEnable;
 					});
 					break;
+				case "OnPauseButtonPressed":
+					// A shared screen is paused once the main window is minimised (OnWM_SIZE_CHANGE).
+					MinimizaMainWindow();
+					break;
 				case "SortDeviceList":
 					if (_timer != null)
 						_timer.Start();

@@ -126,7 +126,7 @@ namespace garvafen.ViewModel
                 {
                     // Asked for from the search box: connect the card that is already there.
                     _manualConnectIP = string.Empty;
-                    SendNotificationMessage(prop.ClientUID, "TriggerConnect", NotificationMessage.eMsgType.eString);
+                    SendNotificationMessage(prop.IpAddress, "TriggerConnect", NotificationMessage.eMsgType.eString);
                 }
                 return;
             }

@@ -255,6 +255,11 @@ namespace garvafen.ViewModel
                 this.BringMainWindowBacktoFront();
             }
 
+            if ( message.Msg == KRN32.WM_SIZE )
+            {
+                this.SendNotificationMessage( message.WParam.ToInt32(), "OnWM_SIZE_CHANGE", NotificationMessage.eMsgType.eInt );
+            }
+
             if ( message.Msg == KRN32.WM_POWERBROADCAST )
             {
                 if ( message.WParam.ToInt32() == KRN32.PBT_POWERSETTINGCHANGE )

@@ -5,8 +5,11 @@
  * message from the previous try) shows under the box. After timeout seconds the dialog closes
  * without calling back, as the receiver stops waiting then and reports the timeout itself; a
  * timeout of 0 keeps it open. The window has no close box, so Close() from the card's view model
- * (on a failed login) also ends it without calling back.
+ * (on a failed login) also ends it without calling back. OK and Cancel also tell the cards the
+ * code and the result ("LoginCode", "LoginCodeDlgResult").
  */
+using garvafen.Model;
+using MVVMLight.Messaging;
 using System;
 using System.Windows;
 using System.Windows.Controls;
@@ -53,14 +56,26 @@ namespace garvafen.Views
             btnOk.IsEnabled = CodeInput.Text.Length > 0;
         }
 
+        private static void SendNotificationMessage(object target, string msgName, NotificationMessage.eMsgType msgType)
+        {
+            using (GCHandleProvider provider = new GCHandleProvider(target))
+            {
+                Messenger.Default.Send(new NotificationMessage { MsgName = msgName, MsgType = msgType, MsgContent = provider.Pointer });
+            }
+        }
+
         private void btnOk_Click(object sender, RoutedEventArgs e)
         {
+            SendNotificationMessage(CodeInput.Text, "LoginCode", NotificationMessage.eMsgType.eString);
+            SendNotificationMessage(true, "LoginCodeDlgResult", NotificationMessage.eMsgType.eBoolean);
             _callback(CodeInput.Text);
             DialogResult = true;
         }
 
         private void btnCancel_Click(object sender, RoutedEventArgs e)
         {
+            SendNotificationMessage("@", "LoginCode", NotificationMessage.eMsgType.eString);
+            SendNotificationMessage(false, "LoginCodeDlgResult", NotificationMessage.eMsgType.eBoolean);
             _callback("@");
             DialogResult = false;
         }
