@@ -252,7 +252,7 @@ namespace BeamOp
             receiver.PORT = port;
             uint cid = receiver.Cid;
             Post(() => OnWillConnectTo(cid, receiver.IP, port));
-            ChangeState(receiver, ManagedDeviceState.eAUTHENTICATING_WITH_CLIENT);
+            ChangeState(receiver, ManagedDeviceState.eCONNECTED_FROM_MASTER);
             Post(() => OnConnected(cid, receiver.UID));
             ManagedPinCodeConfig config = new ManagedPinCodeConfig { pinCodeType = ManagedPinCodeType.BEAMOP_PINCODE_TYPE_STREAMING };
             Post(() => OnSetPinCodeConfig(cid, config, receiver.UID, 60));
