@@ -1,39 +1,16 @@
 using BeamOp;
 using garvafen.Model;
-using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.Linq;
 using Xunit;
 
 namespace garvafen.Tests
 {
-    public class BeamOpBridgeTests : IDisposable
+    public class BeamOpBridgeTests : NotificationTest
     {
-        private readonly List<string> names = new List<string>();
-        private readonly MyBeamOpClient client = MyBeamOpClient.Instance;
-
-        public BeamOpBridgeTests()
-        {
-            client.PropertyChanged += Record;
-        }
-
-        public void Dispose()
-        {
-            client.PropertyChanged -= Record;
-        }
-
-        private void Record(object sender, PropertyChangedEventArgs e)
-        {
-            if (e.PropertyName == nameof(MyBeamOpClient.NotifyBeamOpPropertyChange))
-            {
-                lock (names) names.Add(client.NotifyBeamOpPropertyChange.PropertyName);
-            }
-        }
-
         private bool Seen(params string[] expected)
         {
-            lock (names) return expected.All(names.Contains);
+            lock (seen) return expected.All(name => seen.Any(p => p.PropertyName == name));
         }
 
         private static DeviceInfo Listed(List<DeviceInfo> list, string ip) => list?.FirstOrDefault(d => d.IP == ip);

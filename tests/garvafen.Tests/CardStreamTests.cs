@@ -7,35 +7,13 @@ using BeamOp;
 using garvafen.Model;
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.Linq;
 using Xunit;
 
 namespace garvafen.Tests
 {
-    public class CardStreamTests : IDisposable
+    public class CardStreamTests : NotificationTest
     {
-        private readonly List<BeamOpProperty> seen = new List<BeamOpProperty>();
-        private readonly MyBeamOpClient client = MyBeamOpClient.Instance;
-
-        public CardStreamTests()
-        {
-            client.PropertyChanged += Record;
-        }
-
-        public void Dispose()
-        {
-            client.PropertyChanged -= Record;
-        }
-
-        private void Record(object sender, PropertyChangedEventArgs e)
-        {
-            if (e.PropertyName == nameof(MyBeamOpClient.NotifyBeamOpPropertyChange))
-            {
-                lock (seen) seen.Add(client.NotifyBeamOpPropertyChange);
-            }
-        }
-
         private int next;
 
         /// <summary>Waits for the first matching notification after the one found last.</summary>
@@ -55,7 +33,7 @@ namespace garvafen.Tests
         [Fact]
         public void StreamRequestsOfAConnectedCardReachTheCallbacksItWaitsFor()
         {
-            string ip = "127.0.0.8";
+            string ip = "127.0.0.9";
             client.ManagedAddManualDevice(ip);
             Await("OnDeviceAdded", p => p.IpAddress == ip);
             client.ManagedConnect(ip, DiscoveryServiceModel.defaultPort, "user", ip);
