@@ -5,9 +5,11 @@
  *   {"version": "1.2.0.0", "url": "<download address>", "sign": "<base64 signature>",
  *    "file": "<name of the .zip that holds the .msi>"}
  * IsOTAAvailable records the outcome in OTAResult: eNetworkError when the server can't be
- * reached, eServerReject on HTTP 4xx, eServerError on other HTTP errors or a bad answer,
+ * reached, eServerReject on HTTP 4xx, eServerError on other HTTP errors or an unreadable answer,
  * eUptodate when the server's version is not newer than this assembly's, eOK when it is; only
- * then OTAVer, OTADownloadURL, OTASign and OTADownloadFileName hold the answer.
+ * then OTAVer, OTADownloadURL, OTASign and OTADownloadFileName hold the answer. Until the first
+ * check ends OTAResult is eNotChecked, so SettingViewModel neither offers a download nor shows a
+ * result before the first answer.
  */
 using garvafen.Properties;
 using Newtonsoft.Json;
@@ -32,24 +34,12 @@ namespace garvafen.Model
 
         private class OtaAnswer
         {
-            [JsonProperty("version")]
             public string Version { get; set; }
-
-            [JsonProperty("url")]
             public string Url { get; set; }
-
-            [JsonProperty("sign")]
             public string Sign { get; set; }
-
-            [JsonProperty("file")]
             public string File { get; set; }
         }
 
-        private static readonly object s_gate = new object();
-
-        /// <summary>
-        /// The outcome of the latest check; eNotChecked until the first one ends.
-        /// </summary>
         public static OtaResult OTAResult { get; private set; } = OtaResult.eNotChecked;
 
         public static bool IsOTAUpdate => OTAResult == OtaResult.eOK;
@@ -61,16 +51,8 @@ namespace garvafen.Model
 
         public static bool IsOTAAvailable()
         {
-            lock (s_gate)
-            {
-                OTAVer = string.Empty;
-                OTADownloadURL = string.Empty;
-                OTASign = string.Empty;
-                OTADownloadFileName = string.Empty;
-
-                OTAResult = Check();
-                return OTAResult == OtaResult.eOK;
-            }
+            OTAResult = Check();
+            return IsOTAUpdate;
         }
 
         private static string GetServerUrl()
@@ -88,59 +70,33 @@ namespace garvafen.Model
 
         private static OtaResult Check()
         {
-            string text;
+            OtaAnswer answer;
             try
             {
                 using (WebClient client = new WebClient())
                 {
                     client.Encoding = Encoding.UTF8;
-                    text = client.DownloadString(GetServerUrl());
+                    answer = JsonConvert.DeserializeObject<OtaAnswer>(client.DownloadString(GetServerUrl()));
                 }
             }
             catch (WebException e) when (e.Response is HttpWebResponse response)
             {
-                int status = (int)response.StatusCode;
-                return (status >= 400 && status < 500) ? OtaResult.eServerReject : OtaResult.eServerError;
+                return ((int)response.StatusCode < 500) ? OtaResult.eServerReject : OtaResult.eServerError;
             }
             catch (WebException)
             {
                 return OtaResult.eNetworkError;
-            }
-            catch (UriFormatException)
-            {
-                return OtaResult.eNetworkError;
-            }
-
-            OtaAnswer answer;
-            try
-            {
-                answer = JsonConvert.DeserializeObject<OtaAnswer>(text);
             }
             catch (JsonException)
             {
                 return OtaResult.eServerError;
             }
 
-            if (answer == null
-                || !Version.TryParse(answer.Version, out Version serverVersion)
-                || !Uri.TryCreate(answer.Url, UriKind.Absolute, out Uri _)
-                || string.IsNullOrEmpty(answer.Sign)
-                || string.IsNullOrEmpty(answer.File))
+            if (answer == null || !Version.TryParse(answer.Version, out Version serverVersion))
             {
                 return OtaResult.eServerError;
             }
-
-            try
-            {
-                Convert.FromBase64String(answer.Sign);
-            }
-            catch (FormatException)
-            {
-                return OtaResult.eServerError;
-            }
-
-            Version currentVersion = Assembly.GetExecutingAssembly().GetName().Version;
-            if (serverVersion <= currentVersion)
+            if (serverVersion <= Assembly.GetExecutingAssembly().GetName().Version)
             {
                 return OtaResult.eUptodate;
             }
