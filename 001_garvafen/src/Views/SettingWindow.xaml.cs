@@ -2,8 +2,11 @@
  * Settings dialog owned by the window passed in. It exposes UpgradeState and VCOption as
  * dependency properties bound two-way to same-named properties of its data context.
  * TriggerUpgradeState and TriggerVCOption set them, and the bindings push those values back to the
- * source. Alt+F4 closes the main window, while Escape closes only this dialog.
+ * source. Alt+F4 closes the main window, while Escape closes only this dialog. Its DataContext is a
+ * new SettingViewModel; the handlers below pass Closing to its ClosingCommand and the focus changes
+ * of the display-name box and the Favorites and About tabs to its Notify... commands.
  */
+using garvafen.ViewModel;
 using System.ComponentModel;
 using System.Linq;
 using System.Windows;
@@ -18,13 +21,15 @@ namespace garvafen.Views
     /// </summary>
     public partial class SettingWindow : Window, INotifyPropertyChanged
     {
-        
+        private readonly SettingViewModel _viewModel;
 
         public SettingWindow(Window owner)
         {
             // CenterOwner in the markup uses this owner to place the dialog.
             this.Owner = owner;
 
+            _viewModel = new SettingViewModel();
+            DataContext = _viewModel;
             InitializeComponent();
             
             this.SetBinding(UpgradeStateProperty, new Binding("UpgradeState") { Mode = BindingMode.TwoWay });
@@ -70,6 +75,39 @@ namespace garvafen.Views
 
 
 
+
+        private static void Run(ICommand command, object parameter = null)
+        {
+            if (command.CanExecute(parameter))
+            {
+                command.Execute(parameter);
+            }
+        }
+
+        private void Window_Closing(object sender, CancelEventArgs e)
+        {
+            Run(_viewModel.ClosingCommand, e);
+        }
+
+        private void DispNameInput_GotKeyboardFocus(object sender, KeyboardFocusChangedEventArgs e)
+        {
+            Run(_viewModel.NotifyFocusedReceived);
+        }
+
+        private void DispNameInput_LostKeyboardFocus(object sender, KeyboardFocusChangedEventArgs e)
+        {
+            Run(_viewModel.NotifyFocusedLost);
+        }
+
+        private void TabFavorite_GotFocus(object sender, RoutedEventArgs e)
+        {
+            Run(_viewModel.NotifyTabFavFocusedReceived);
+        }
+
+        private void TabAbout_GotFocus(object sender, RoutedEventArgs e)
+        {
+            Run(_viewModel.NotifyTabAboutFocusedReceived);
+        }
 
         public void TriggerUpgradeState()
         {
