@@ -452,21 +452,7 @@ namespace garvafen.ViewModel
             });
         }
 
-        private Size MeasureString(string candidate, double fontSize)
-        {
-            var fontFamily = (FontFamily)Application.Current.FindResource("NotoSans");
-            var formattedText = new FormattedText(
-                candidate,
-                CultureInfo.CurrentCulture,
-                FlowDirection.LeftToRight,
-                new Typeface(fontFamily, FontStyles.Normal, FontWeights.Normal, FontStretches.Normal),
-                fontSize,
-                Brushes.White,
-                new NumberSubstitution(),
-                TextFormattingMode.Display);
-
-            return new Size(formattedText.Width, formattedText.Height);
-        }
+        private Size MeasureString(string candidate, double fontSize) => SettingViewModel.MeasureString(candidate, fontSize);
 
         /// <summary>
         /// Lets the view models of the removed cards go and collects them.

@@ -473,7 +473,7 @@ namespace garvafen.ViewModel
 
         MyWebClient myWebClient;
 
-        Size MeasureString(string candidate, double FontSize)
+        internal static Size MeasureString(string candidate, double FontSize)
         {
             var fontFamily = (FontFamily)System.Windows.Application.Current.FindResource("NotoSans");
             var formattedText = new FormattedText(
