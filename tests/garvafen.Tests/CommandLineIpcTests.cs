@@ -38,7 +38,8 @@ namespace garvafen.Tests
             server.ACD = listener.AddCommandEx;
             Assert.True(server.StartServer());
 
-            AppDomain second = AppDomain.CreateDomain("second start", null, AppDomain.CurrentDomain.SetupInformation);
+            AppDomainSetup setup = new AppDomainSetup { ApplicationBase = Path.GetDirectoryName(typeof(CommandLineIpcTests).Assembly.Location) };
+            AppDomain second = AppDomain.CreateDomain("second start", null, setup);
             second.SetData("message", "wivia R+.exe,-S," + ip);
             second.DoCallBack(SendFromSecondStart);
             AppDomain.Unload(second);

@@ -45,7 +45,7 @@ namespace garvafen.Tests
         [Fact]
         public void NewerVersionOnServerIsOffered()
         {
-            using (OtaServer server = new OtaServer(port, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ota")))
+            using (OtaServer server = new OtaServer(port, Path.Combine(Path.GetDirectoryName(typeof(OtaServer).Assembly.Location), "ota")))
             {
                 Assert.True(OTAManager.IsOTAAvailable());
                 Assert.Equal(OTAManager.OtaResult.eOK, OTAManager.OTAResult);
