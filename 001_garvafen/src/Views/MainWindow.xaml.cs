@@ -29,43 +29,35 @@ namespace garvafen.Views
             InitializeComponent();
         }
 
-        private static void Run(ICommand command, object parameter = null)
-        {
-            if (command.CanExecute(parameter))
-            {
-                command.Execute(parameter);
-            }
-        }
-
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
-            Run(_viewModel.WindowLoaded);
+            _viewModel.WindowLoaded.Run();
         }
 
         private void Window_Closing(object sender, CancelEventArgs e)
         {
-            Run(_viewModel.ClosingCommand, e);
+            _viewModel.ClosingCommand.Run(e);
         }
 
         private void MainUI_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            Run(_viewModel.MainUIMouseDown);
+            _viewModel.MainUIMouseDown.Run();
             Keyboard.ClearFocus();
         }
 
         private void SearchBox_TextChanged(object sender, TextChangedEventArgs e)
         {
-            Run(_viewModel.FilterTextChangedCommand);
+            _viewModel.FilterTextChangedCommand.Run();
         }
 
         private void NotifyIcon_OpenSelected(object sender, RoutedEventArgs e)
         {
-            Run(_viewModel.NotifyIconOpenCommand);
+            _viewModel.NotifyIconOpenCommand.Run();
         }
 
         private void NotifyIcon_ExitSelected(object sender, RoutedEventArgs e)
         {
-            Run(_viewModel.NotifyIconExitCommand);
+            _viewModel.NotifyIconExitCommand.Run();
         }
 
         private void SearchBox_GotKeyboardFocus(object sender, KeyboardFocusChangedEventArgs e)

@@ -76,37 +76,29 @@ namespace garvafen.Views
 
 
 
-        private static void Run(ICommand command, object parameter = null)
-        {
-            if (command.CanExecute(parameter))
-            {
-                command.Execute(parameter);
-            }
-        }
-
         private void Window_Closing(object sender, CancelEventArgs e)
         {
-            Run(_viewModel.ClosingCommand, e);
+            _viewModel.ClosingCommand.Run(e);
         }
 
         private void DispNameInput_GotKeyboardFocus(object sender, KeyboardFocusChangedEventArgs e)
         {
-            Run(_viewModel.NotifyFocusedReceived);
+            _viewModel.NotifyFocusedReceived.Run();
         }
 
         private void DispNameInput_LostKeyboardFocus(object sender, KeyboardFocusChangedEventArgs e)
         {
-            Run(_viewModel.NotifyFocusedLost);
+            _viewModel.NotifyFocusedLost.Run();
         }
 
         private void TabFavorite_GotFocus(object sender, RoutedEventArgs e)
         {
-            Run(_viewModel.NotifyTabFavFocusedReceived);
+            _viewModel.NotifyTabFavFocusedReceived.Run();
         }
 
         private void TabAbout_GotFocus(object sender, RoutedEventArgs e)
         {
-            Run(_viewModel.NotifyTabAboutFocusedReceived);
+            _viewModel.NotifyTabAboutFocusedReceived.Run();
         }
 
         public void TriggerUpgradeState()
