@@ -335,6 +335,7 @@ namespace garvafen.ViewModel
             {
                 KRN32.AllocConsole();
             }
+            Console.SetOut(new System.IO.StreamWriter(Console.OpenStandardOutput()) { AutoFlush = true });
 
             Console.WriteLine("");
             Console.WriteLine("HELP:          \"" + appName + "\" -?");

@@ -5,7 +5,8 @@
  * press on the window outside the controls to MainUIMouseDown and text changes of the search box to
  * FilterTextChangedCommand, and the tray icon's OpenSelected / ExitSelected to NotifyIconOpenCommand /
  * NotifyIconExitCommand. The search box's keyboard focus is kept in IsSearchFocused, which hides
- * the watermark while the box has focus.
+ * the watermark while the box has focus. The list's ScrollChanged shows the move-to-top button
+ * (IsShowMoveToTop) while the list is scrolled down.
  */
 using garvafen.ViewModel;
 using System.ComponentModel;
@@ -68,6 +69,11 @@ namespace garvafen.Views
         private void SearchBox_LostKeyboardFocus(object sender, KeyboardFocusChangedEventArgs e)
         {
             _viewModel.IsSearchFocused = false;
+        }
+
+        private void ScrollMainUI_ScrollChanged(object sender, ScrollChangedEventArgs e)
+        {
+            _viewModel.IsShowMoveToTop = e.VerticalOffset > 0 ? Visibility.Visible : Visibility.Collapsed;
         }
     }
 }
