@@ -1,8 +1,9 @@
 /*
  * STAND-IN for the vendor SDK's client (BeamOp.BeamOpClientWrapper): the native library and the
- * receivers behind it can't be had here. It keeps a list of receivers in memory: a receiver exists
- * only when the program adds one by address (ManagedAddManualDevice); nothing is discovered by
- * itself. Each request that the program waits on is answered from one worker thread, in order,
+ * receivers behind it can't be had here. Its network is the file receivers.txt beside the program,
+ * one receiver a line: <IPv4 address> <name> [<login code>]; ManagedInitDeviceManager finds those
+ * receivers, and the program may add others by address (ManagedAddManualDevice). It keeps the
+ * receivers found or added in memory. Each request that the program waits on is answered from one worker thread, in order,
  * with the callbacks the native library would send, and every change of a receiver is followed by
  * OnUpdateDeviceList with the connected and standby lists as JSON.
  */
@@ -43,10 +44,14 @@ namespace BeamOp
             public int NUM_OF_PROJECTINGS { get; set; }
             public string MODEL { get; set; } = "Receiver stand-in";
             [JsonIgnore] public uint Cid;
+            /// <summary>The code the receiver asks for at log-in; null where it asks for none.</summary>
+            [JsonIgnore] public string LoginCode;
             [JsonIgnore] public readonly Dictionary<uint, ManagedStreamDirection> Streams = new Dictionary<uint, ManagedStreamDirection>();
         }
 
         private readonly List<Receiver> receivers = new List<Receiver>();
+        /// <summary>The receivers that receivers.txt lists by address: name and login code (or null).</summary>
+        private readonly Dictionary<string, string[]> network = new Dictionary<string, string[]>();
         private readonly object gate = new object();
         private readonly BlockingCollection<Action> callbacks = new BlockingCollection<Action>();
         private uint lastCid;
@@ -182,23 +187,46 @@ namespace BeamOp
         public void ManagedInitDeviceManager(string version, bool controlPanelVisible, bool multicastOnly, bool broadcastOnly, bool dump)
         {
             ManagedLog(7, $"InitDeviceManager {version}");
+            string file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "receivers.txt");
+            if (!File.Exists(file))
+            {
+                return;
+            }
+            foreach (string line in File.ReadAllLines(file).Select(l => l.Trim()).Where(l => l.Length > 0 && !l.StartsWith("#")))
+            {
+                string[] fields = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+                network[fields[0]] = new[] { fields.Length > 1 ? fields[1] : fields[0], fields.Length > 2 ? fields[2] : null };
+                Add(fields[0], false);
+            }
         }
 
         public int ManagedAddManualDevice(string ip)
         {
+            Add(ip, true);
+            return 0;
+        }
+
+        /// <summary>
+        /// Adds the receiver at the address, with its name and login code where the network lists
+        /// it, and reports it; one already there is returned as it is.
+        /// </summary>
+        private Receiver Add(string ip, bool manual)
+        {
             Receiver receiver;
             lock (gate)
             {
-                if (receivers.Any(r => r.IP == ip))
+                receiver = receivers.FirstOrDefault(r => r.IP == ip);
+                if (receiver != null)
                 {
-                    return 0;
+                    return receiver;
                 }
-                receiver = new Receiver { Name = ip, IP = ip, UID = ip, MAC = MacFromAddress(ip) };
+                network.TryGetValue(ip, out string[] listed);
+                receiver = new Receiver { Name = listed?[0] ?? ip, IP = ip, UID = ip, MAC = MacFromAddress(ip), MANUAL = manual, LoginCode = listed?[1] };
                 receivers.Add(receiver);
             }
             Post(() => OnDeviceAdded(receiver.IP, receiver.MAC, receiver.UID, receiver.Name));
             PostDeviceList();
-            return 0;
+            return receiver;
         }
 
         public int ManagedRemoveDevice(string name, string ip, string mac, string uid)
@@ -238,7 +266,7 @@ namespace BeamOp
         #region Connection
         public int ManagedConnect(string ip, ushort port, string user, string uid, string option = null)
         {
-            Receiver receiver = Find(uid, ip);
+            Receiver receiver = Find(uid, ip) ?? (network.ContainsKey(ip) ? Add(ip, false) : null);
             if (receiver == null)
             {
                 Post(() => OnConnectionFailed(uid, -1));
@@ -254,9 +282,19 @@ namespace BeamOp
             Post(() => OnWillConnectTo(cid, receiver.IP, port));
             ChangeState(receiver, ManagedDeviceState.eCONNECTED_FROM_MASTER);
             Post(() => OnConnected(cid, receiver.UID));
-            ManagedPinCodeConfig config = new ManagedPinCodeConfig { pinCodeType = ManagedPinCodeType.BEAMOP_PINCODE_TYPE_STREAMING };
-            Post(() => OnSetPinCodeConfig(cid, config, receiver.UID, 60));
+            AskForLogin(receiver);
             return 0;
+        }
+
+        /// <summary>Asks for the login code where the receiver has one, else for a plain log-in.</summary>
+        private void AskForLogin(Receiver receiver)
+        {
+            uint cid = receiver.Cid;
+            ManagedPinCodeConfig config = new ManagedPinCodeConfig
+            {
+                pinCodeType = receiver.LoginCode == null ? ManagedPinCodeType.BEAMOP_PINCODE_TYPE_STREAMING : ManagedPinCodeType.BEAMOP_PINCODE_TYPE_LOGIN
+            };
+            Post(() => OnSetPinCodeConfig(cid, config, receiver.UID, 60));
         }
 
         public int ManagedLogIn(string uid, string host, string code, ushort len)
@@ -267,6 +305,13 @@ namespace BeamOp
                 return -1;
             }
             uint cid = receiver.Cid;
+            if (receiver.LoginCode != null && code != receiver.LoginCode)
+            {
+                // -998: the program's code for a wrong login code; the receiver then asks again.
+                Post(() => OnLoginFailed(cid, -998));
+                AskForLogin(receiver);
+                return 0;
+            }
             Post(() => OnLoggedIn(cid));
             receiver.REMOTE_VIEW_ENABLED = true;
             Post(() => OnRemoteViewEnabled(cid, true));
