@@ -3,9 +3,9 @@
  * receivers behind it can't be had here. Its network is the file receivers.txt beside the program,
  * one receiver a line: <IPv4 address> <name> [<login code>]; ManagedInitDeviceManager finds those
  * receivers, and the program may add others by address (ManagedAddManualDevice). It keeps the
- * receivers found or added in memory. Each request that the program waits on is answered from one worker thread, in order,
- * with the callbacks the native library would send, and every change of a receiver is followed by
- * OnUpdateDeviceList with the connected and standby lists as JSON.
+ * receivers found or added in memory. Each request that the program waits on is answered from one
+ * worker thread, in order, with the callbacks the native library would send, and every change of a
+ * receiver is followed by OnUpdateDeviceList with the connected and standby lists as JSON.
  */
 using Newtonsoft.Json;
 using System;
