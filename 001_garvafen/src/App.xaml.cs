@@ -106,6 +106,7 @@ namespace garvafen
                                 cds.dwData = (IntPtr)iCliSource;
 
                                 User32.SendMessage(hwnd, (uint)User32.WindowsMessages.WM_COPYDATA, 0, ref cds);
+                                cds.Dispose();
                             }
 
                         }

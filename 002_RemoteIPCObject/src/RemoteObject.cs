@@ -10,10 +10,10 @@ namespace RemoteIPCObject
     public class RemoteObject : MarshalByRefObject
     {
         /// <summary>
-        /// Static, so every instance shares one queue; it stays null until the first message
-        /// arrives.
+        /// Static, so every instance shares one queue; it exists before the first message
+        /// arrives, so messages sent at the same time all land in it.
         /// </summary>
-        public static System.Collections.Concurrent.ConcurrentQueue<string> MsgQueue { get; set; }
+        public static System.Collections.Concurrent.ConcurrentQueue<string> MsgQueue { get; set; } = new System.Collections.Concurrent.ConcurrentQueue<string>();
         
         public string SendMessage(string message)
         {

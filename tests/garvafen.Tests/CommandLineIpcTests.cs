@@ -50,6 +50,42 @@ namespace garvafen.Tests
             Assert.Equal("State: IP=" + ip + ", ERROR=-6", File.ReadAllText(folder + ip + ".error").Trim());
             server.StopServer();
         }
+
+        [Fact]
+        public void LoginIsAwaitedForTheAddressAfterItsFlagNotForANameHoldingIt()
+        {
+            string ip = "127.0.0.4";
+            string folder = LogsFolder();
+            File.Delete(folder + ip + ".error");
+            File.Delete(folder + ip + ".finish");
+            CommandlineListener listener = new CommandlineListener();
+            listener.PCLD = (tokens, preview) => true;
+
+            listener.AddCommandEx("wivia R+.exe,-N,Anne-Lise,-L," + ip);
+
+            Assert.True(Wait.For(() => File.Exists(folder + ip + ".finish"), 15000));
+            Assert.Equal("State: IP=" + ip + ", ERROR=-6", File.ReadAllText(folder + ip + ".error").Trim());
+        }
+
+        [Fact]
+        public void DebugLogHoldsEachLineWhileTheProgramRuns()
+        {
+            string folder = LogsFolder();
+            CommandlineListener.OutputMessage("listener's own debugger made before the marker");
+            File.WriteAllText(folder + "Commandline.debug", "");
+            try
+            {
+                new CommandlineDebugger().Output("first line");
+                using (FileStream log = new FileStream(folder + "Commandline.txt", FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+                {
+                    Assert.Equal("first line", new StreamReader(log).ReadToEnd().Trim());
+                }
+            }
+            finally
+            {
+                File.Delete(folder + "Commandline.debug");
+            }
+        }
     }
 
     /// <summary>Its own class, so that it runs beside the test above (each waits for a listener timeout).</summary>

@@ -7,7 +7,7 @@ namespace garvafen.Model {
     internal class AppSettings : global::System.Configuration.ApplicationSettingsBase
     {
         private static AppSettings _instance;
-        private static List<string> _connectedlist;
+        private static List<string> _connectedlist = new List<string>();
         private static ManagedContentID _remoteviewcontentid;
         public static AppSettings Instance
         {

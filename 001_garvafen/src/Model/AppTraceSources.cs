@@ -346,7 +346,7 @@ namespace garvafen.Model
             if (sf != null && sf.GetFileName() != null)
             {
                 //取檔名
-                string fName = sf.GetFileName().Split('\\')[1];
+                string fName = Path.GetFileName(sf.GetFileName());
 
                 string date = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff");
                 string output = $"[{date}] [{Path.GetFileName(sf.GetFileName())}:{sf.GetFileLineNumber()}]{format}";
@@ -367,15 +367,17 @@ namespace garvafen.Model
         }
 
         /// <summary>
-        /// Formats like string.Format but tolerates too few arguments: it counts brace groups and
-        /// pads args with empty strings up to that count. Example: "{0} of {1}" with args [3] gives
-        /// two matches and extraCount 1, so args becomes [3, ""] and the result is "3 of ".
+        /// Formats like string.Format but tolerates too few arguments: it finds the highest brace
+        /// group index and pads args with empty strings up to it. Example: "{0} of {1}" with args
+        /// [3] needs two arguments, extraCount 1, so args becomes [3, ""] and the result is "3 of ".
         /// </summary>
         static string OptionalFormat(string formatString, params object[] args)
         {
-            // Counts matches rather than the highest index, so a repeated {0} counts twice;
-            // surplus padding does no harm because string.Format ignores unused arguments.
-            var numArguments = curlyBracketRegex.Matches(formatString).Count;
+            // Counts up to the highest placeholder index, so "{2}" with one argument is padded to
+            // three; surplus padding does no harm because string.Format ignores unused arguments.
+            var numArguments = curlyBracketRegex.Matches(formatString).Cast<Match>()
+                .Select(m => int.TryParse(m.Groups[1].Value.Split(',', ':')[0], out int index) ? index + 1 : 0)
+                .DefaultIfEmpty(0).Max();
             var extraCount = numArguments - args.Length;
             if (extraCount > 0)
             {

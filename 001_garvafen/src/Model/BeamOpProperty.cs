@@ -95,7 +95,7 @@ namespace garvafen.Model
         /// <returns>A hash code for this instance, suitable for use in hashing algorithms and data structures like a hash table.</returns>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return (PropertyName?.GetHashCode() ?? 0) ^ PropertyValue.GetHashCode();
         }
     }
 }

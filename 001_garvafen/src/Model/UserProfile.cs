@@ -8,6 +8,7 @@ using System.Text;
 
 namespace garvafen.Model
 {
+    [StructLayout(LayoutKind.Sequential)]
     public class UserProfile
     {
 	    /// <summary>
@@ -15,17 +16,17 @@ namespace garvafen.Model
 	    /// 128 below.
 	    /// </summary>
 	    [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 64)]
-	    public StringBuilder name;
+	    public string name;
 	    [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 256)]
-        public StringBuilder organization;
+        public string organization;
 	    [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 4)]
-        public StringBuilder country_code;
+        public string country_code;
 	    [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 16)]
-        public StringBuilder locale;
+        public string locale;
 	    public OperatingSystem os; 
 	    [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 128)]
-        public StringBuilder os_details;
+        public string os_details;
 	    [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 128)]
-        public StringBuilder extra_field;
+        public string extra_field;
     }
 }

@@ -757,7 +757,7 @@ namespace garvafen.ViewModel
 
         private bool _is_from_command_line = false;
         private bool _command_line_presentation = false;
-        private readonly bool _isCancelDisconnect = false;
+        private bool _isCancelDisconnect = false;
         private bool _isCancelConnect = false;
 
 
@@ -1284,6 +1284,8 @@ namespace garvafen.ViewModel
             {
                 mybeamopclient.PropertyChanged -= OnBeamOpModelPropertyChanged;
                 mybeamopclient = null;
+                // Its ticks call the client: they end with it.
+                _WindowHwndTimer.Stop();
 
                 if (StreamMap != null)
                 {
@@ -1957,6 +1959,7 @@ namespace garvafen.ViewModel
             _timer.Tick += (sender, args) =>
             {
                 _is_remote_view_botton_pressed = false;
+                _timer.Stop();
             };
             _timer.Start();
             _is_remote_view_botton_pressed = true;
@@ -2039,7 +2042,8 @@ namespace garvafen.ViewModel
                 {
                     if (mybeamopclient != null)
                     {
-                        mybeamopclient.Dispose();
+                        // The client is the program's one shared SDK client: only this card lets go of it.
+                        mybeamopclient.PropertyChanged -= OnBeamOpModelPropertyChanged;
                         mybeamopclient = null;
                     }
                 }
@@ -2847,6 +2851,8 @@ namespace garvafen.ViewModel
             await Task.Delay(5);
 
             int rtn = await Task.FromResult(mybeamopclient.ManagedDisconnect((ulong)ClientID));
+            // A refused request brings no disconnect to wait for.
+            _isCancelDisconnect = rtn != 0;
 
             bool succeeded = false;
             while (!succeeded)
@@ -2965,7 +2971,7 @@ namespace garvafen.ViewModel
                     do
                     {
                         counter--;
-                        Task.Delay(10);
+                        Task.Delay(10).Wait();
 
                         if (User32.IsIconic(WinHandle))
                         {
@@ -3137,7 +3143,7 @@ namespace garvafen.ViewModel
                     mybeamopclient.ManagedResumeStream(CID);
                     if (bUIChange)
                     {
-                        IsPaused = true;
+                        IsPaused = false;
                     }
                 }
                 else
@@ -3145,7 +3151,7 @@ namespace garvafen.ViewModel
                     mybeamopclient.ManagedPauseStream(CID);
                     if (bUIChange)
                     {
-                        IsPaused = false;
+                        IsPaused = true;
                     }
                 }
             }

@@ -77,8 +77,8 @@ namespace garvafen.ViewModel
                 if (HasCheckFile)
                 {
                     // Opened in append mode, but the constructor has just deleted the file, so
-                    // each run begins empty.
-                    OutputFile = new StreamWriter(Path.Combine(appDataFolder, "Commandline.txt"), true);
+                    // each run begins empty. Each line is flushed, so none is lost at exit.
+                    OutputFile = new StreamWriter(Path.Combine(appDataFolder, "Commandline.txt"), true) { AutoFlush = true };
                     return true;
                 }
             }

@@ -811,31 +811,31 @@ namespace garvafen.ViewModel
             int index = -1;
             if (strCmd == "-L") //list
             {
-                index = Array.FindIndex(strPatams, t => t.IndexOf("-L", StringComparison.InvariantCultureIgnoreCase) >= 0);
+                index = Array.FindIndex(strPatams, t => string.Equals(t, "-L", StringComparison.InvariantCultureIgnoreCase));
             }
             else if (strCmd == "-P") //Preview
             {
-                index = Array.FindIndex(strPatams, t => t.IndexOf("-P", StringComparison.InvariantCultureIgnoreCase) >= 0);
+                index = Array.FindIndex(strPatams, t => string.Equals(t, "-P", StringComparison.InvariantCultureIgnoreCase));
             }
             else if (strCmd == "-F") //Full Text
             {
-                index = Array.FindIndex(strPatams, t => t.IndexOf("-F", StringComparison.InvariantCultureIgnoreCase) >= 0);
+                index = Array.FindIndex(strPatams, t => string.Equals(t, "-F", StringComparison.InvariantCultureIgnoreCase));
             }
             else if (strCmd == "-X") //Stop Capture/Present
             {
-                index = Array.FindIndex(strPatams, t => t.IndexOf("-X", StringComparison.InvariantCultureIgnoreCase) >= 0);
+                index = Array.FindIndex(strPatams, t => string.Equals(t, "-X", StringComparison.InvariantCultureIgnoreCase));
             }
             else if (strCmd == "-D") //Breakdown
             {
-                index = Array.FindIndex(strPatams, t => t.IndexOf("-D", StringComparison.InvariantCultureIgnoreCase) >= 0);
+                index = Array.FindIndex(strPatams, t => string.Equals(t, "-D", StringComparison.InvariantCultureIgnoreCase));
             }
             else if (strCmd == "-S") //Start Preview (wivia r+)
             {
-                index = Array.FindIndex(strPatams, t => t.IndexOf("-S", StringComparison.InvariantCultureIgnoreCase) >= 0);
+                index = Array.FindIndex(strPatams, t => string.Equals(t, "-S", StringComparison.InvariantCultureIgnoreCase));
             }
             else if (strCmd == "-A")
             {
-                index = Array.FindIndex(strPatams, t => t.IndexOf("-A", StringComparison.InvariantCultureIgnoreCase) >= 0);
+                index = Array.FindIndex(strPatams, t => string.Equals(t, "-A", StringComparison.InvariantCultureIgnoreCase));
             }
             else
             {

@@ -36,9 +36,9 @@ namespace garvafen.ViewModel
                     //devices are standby.
                     strData = string.Empty;
                 }
-                else
+                // The standby list below is read whether or not any device is connected.
                 {
-                    var cii = _connectedList.ConnectedList.Where(i => i.IP == strIP).FirstOrDefault();
+                    var cii = _connectedList?.ConnectedList.Where(i => i.IP == strIP).FirstOrDefault();
                     if (cii != null)
                     {
                         var cState = ConvertState(cii.STATE);
@@ -159,7 +159,7 @@ namespace garvafen.ViewModel
                 {
                     if (para.Count() <= 3)
                     {
-                        var nIndex = Array.FindIndex(para, t => t.IndexOf("-F", StringComparison.InvariantCultureIgnoreCase) >= 0);
+                        var nIndex = Array.FindIndex(para, t => string.Equals(t, "-F", StringComparison.InvariantCultureIgnoreCase));
                         if (nIndex == para.Count() - 1)
                         {
                             bResult = true;
@@ -262,7 +262,7 @@ namespace garvafen.ViewModel
             {
                 if (para.Count() <= 3)
                 {
-                    var nIndex = Array.FindIndex(para, t => t.IndexOf("-D", StringComparison.InvariantCultureIgnoreCase) >= 0);
+                    var nIndex = Array.FindIndex(para, t => string.Equals(t, "-D", StringComparison.InvariantCultureIgnoreCase));
                     if (nIndex == para.Count() - 1)
                     {
                         bResult = true;
@@ -452,7 +452,7 @@ namespace garvafen.ViewModel
             Properties.Settings.Default.cmdlinelayout = -1;
             Properties.Settings.Default.cmdlineip = string.Empty;
             Properties.Settings.Default.cmdlineusername = string.Empty;
-            var nIndex = Array.FindIndex(para, t => t.IndexOf("-L", StringComparison.InvariantCultureIgnoreCase) >= 0);
+            var nIndex = Array.FindIndex(para, t => string.Equals(t, "-L", StringComparison.InvariantCultureIgnoreCase));
             if (nIndex == para.Count() - 1) return false;
             string strHost = para[nIndex + 1];
             var ip = getLoginIP(strHost);
@@ -495,7 +495,7 @@ namespace garvafen.ViewModel
                 var statr = para.Where(i => i.ToUpper(CultureInfo.InvariantCulture) == "-N").FirstOrDefault();
                 if (statr != null)
                 {
-                    nIndex = Array.FindIndex(para, t => t.IndexOf("-N", StringComparison.InvariantCultureIgnoreCase) >= 0);
+                    nIndex = Array.FindIndex(para, t => string.Equals(t, "-N", StringComparison.InvariantCultureIgnoreCase));
                     if (nIndex == para.Count() - 1)
                     {
                         return false;
@@ -517,7 +517,7 @@ namespace garvafen.ViewModel
                 var cs = para.Where(i => i.ToUpper(CultureInfo.InvariantCulture) == "-C").FirstOrDefault();
                 if (cs != null)
                 {
-                    var nIndex1 = Array.FindIndex(para, t => t.IndexOf("-C", StringComparison.InvariantCultureIgnoreCase) >= 0);
+                    var nIndex1 = Array.FindIndex(para, t => string.Equals(t, "-C", StringComparison.InvariantCultureIgnoreCase));
                     if (nIndex1 == para.Count() - 1)
                         return false;
                     customerName = para[nIndex1 + 1];

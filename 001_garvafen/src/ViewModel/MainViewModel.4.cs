@@ -44,7 +44,7 @@ namespace garvafen.ViewModel
                     string LayoutKey = para.Where(i => i.ToUpper(System.Globalization.CultureInfo.InvariantCulture) == "-Q").FirstOrDefault();
                     if (LayoutKey != null)
                     {
-                        int layoutindex = Array.FindIndex(para, t => t.IndexOf("-Q", StringComparison.InvariantCultureIgnoreCase) >= 0);
+                        int layoutindex = Array.FindIndex(para, t => string.Equals(t, "-Q", StringComparison.InvariantCultureIgnoreCase));
                         if (layoutindex != (para.Count()) - 1)
                         {
                             bool bsucc = int.TryParse(para[layoutindex + 1], out nLayout);
@@ -92,7 +92,7 @@ namespace garvafen.ViewModel
 
             string ip = string.Empty;
             bool bempty = false;
-            int presentationindex = Array.FindIndex(para, t => t.IndexOf("-P", StringComparison.InvariantCultureIgnoreCase) >= 0);
+            int presentationindex = Array.FindIndex(para, t => string.Equals(t, "-P", StringComparison.InvariantCultureIgnoreCase));
             if (presentationindex == (para.Count()) - 1)
             {
                 bempty = true;
@@ -100,7 +100,7 @@ namespace garvafen.ViewModel
             else//next one option not ip
             {
                 string nextitem = para[presentationindex + 1];
-                if (nextitem.IndexOf("-Q", StringComparison.OrdinalIgnoreCase) >= 0)
+                if (string.Equals(nextitem, "-Q", StringComparison.OrdinalIgnoreCase))
                 {
                     bempty = true;
                 }
@@ -174,10 +174,10 @@ namespace garvafen.ViewModel
                                 bool bMuteEx = false;
                                 if (MuteKey != null)
                                 {
-                                    int muteindex = Array.FindIndex(para, t => t.IndexOf("-Q", StringComparison.InvariantCultureIgnoreCase) >= 0);
+                                    int muteindex = Array.FindIndex(para, t => string.Equals(t, "-Q", StringComparison.InvariantCultureIgnoreCase));
                                     if (muteindex != (para.Count()) - 1)
                                     {
-                                        mutestatus = System.Convert.ToInt32(para[muteindex + 1]);
+                                        int.TryParse(para[muteindex + 1], out mutestatus);
                                     }
                                 }
                                 else
@@ -202,10 +202,10 @@ namespace garvafen.ViewModel
                                 int mutestatus = 0;
                                 if (MuteKey != null)
                                 {
-                                    int muteindex = Array.FindIndex(para, t => t.IndexOf("-Q", StringComparison.InvariantCultureIgnoreCase) >= 0);
+                                    int muteindex = Array.FindIndex(para, t => string.Equals(t, "-Q", StringComparison.InvariantCultureIgnoreCase));
                                     if (muteindex != (para.Count()) - 1)
                                     {
-                                        mutestatus = System.Convert.ToInt32(para[muteindex + 1]);
+                                        int.TryParse(para[muteindex + 1], out mutestatus);
                                     }
 
                                     if (mutestatus > 1)
@@ -220,10 +220,10 @@ namespace garvafen.ViewModel
                                 int mutestatus = 0;
                                 if (MuteKey != null)
                                 {
-                                    int muteindex = Array.FindIndex(para, t => t.IndexOf("-Q", StringComparison.InvariantCultureIgnoreCase) >= 0);
+                                    int muteindex = Array.FindIndex(para, t => string.Equals(t, "-Q", StringComparison.InvariantCultureIgnoreCase));
                                     if (muteindex != (para.Count()) - 1)
                                     {
-                                        mutestatus = System.Convert.ToInt32(para[muteindex + 1]);
+                                        int.TryParse(para[muteindex + 1], out mutestatus);
                                     }
 
                                     if (mutestatus > 1)
@@ -271,7 +271,7 @@ namespace garvafen.ViewModel
                 string loginname = para.Where(i => i.ToUpper(System.Globalization.CultureInfo.InvariantCulture) == "-N").FirstOrDefault();
                 if (loginname != null)
                 {
-                    int Ipindex = Array.FindIndex(para, t => t.IndexOf("-N", StringComparison.InvariantCultureIgnoreCase) >= 0);
+                    int Ipindex = Array.FindIndex(para, t => string.Equals(t, "-N", StringComparison.InvariantCultureIgnoreCase));
                     if (Ipindex == (para.Count()) - 1)
                     {
                         return false;
@@ -292,7 +292,7 @@ namespace garvafen.ViewModel
                 string logincodetext = para.Where(i => i.ToUpper(System.Globalization.CultureInfo.InvariantCulture) == "-C").FirstOrDefault();
                 if (logincodetext != null)
                 {
-                    int Ipindex = Array.FindIndex(para, t => t.IndexOf("-C", StringComparison.InvariantCultureIgnoreCase) >= 0);
+                    int Ipindex = Array.FindIndex(para, t => string.Equals(t, "-C", StringComparison.InvariantCultureIgnoreCase));
                     if (Ipindex == (para.Count()) - 1)
                     {
                         return false;
@@ -309,10 +309,10 @@ namespace garvafen.ViewModel
                 string layouttext = para.Where(i => i.ToUpper(System.Globalization.CultureInfo.InvariantCulture) == "-Q").FirstOrDefault();
                 if (layouttext != null)
                 {
-                    int Ipindex = Array.FindIndex(para, t => t.IndexOf("-Q", StringComparison.InvariantCultureIgnoreCase) >= 0);
+                    int Ipindex = Array.FindIndex(para, t => string.Equals(t, "-Q", StringComparison.InvariantCultureIgnoreCase));
                     if (Ipindex != (para.Count()) - 1)
                     {
-                        layout = System.Convert.ToInt32(para[Ipindex + 1]);
+                        int.TryParse(para[Ipindex + 1], out layout);
                         garvafen.Properties.Settings.Default.cmdlinelayout = layout;
                         garvafen.Properties.Settings.Default.Save();
                     }
@@ -399,6 +399,7 @@ namespace garvafen.ViewModel
                 if (bPreview)
                 {
                     CommandlineListener.OutputMessage("[ParseCommandLine] IGNORE cmd kill");
+                    return true;
                 }
 
                 if (IsIPCServerOn)
@@ -756,6 +757,7 @@ namespace garvafen.ViewModel
                 catch (Exception ex)
                 {
                     exception = ex;
+                    logInfo("[ForceDisableBusyAnimation] Exception Err:" + ex.Message);
                 }
                 finally
                 {

@@ -91,7 +91,7 @@ namespace garvafen.ViewModel
                     if (string.IsNullOrEmpty(TextFilter))
                     {
                         string oldtext = exargs.OldValue as string;
-                        if (oldtext.Length > 0)
+                        if (!string.IsNullOrEmpty(oldtext))
                         {
                             RemoveManualDevice(oldtext);
                         }
@@ -186,8 +186,8 @@ namespace garvafen.ViewModel
             {
                 var GetAddrTask = Task<string>.Factory.StartNew(() =>
                 {
-                    IPAddress tempip = Dns.GetHostAddresses(host)[0];
-                    if (tempip.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork)
+                    IPAddress tempip = Dns.GetHostAddresses(host).FirstOrDefault(a => a.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork);
+                    if (tempip != null)
                     {
                         return tempip.ToString();
                     }
@@ -365,7 +365,7 @@ namespace garvafen.ViewModel
                     }
                     else
                     {
-                        bool? result = ShowWarningWindow(WarningMsgWinType.Warning, TryParseResource("ONE2MANY_MAXIMUM_ERROR", "FindHostNameAndConnect"));
+                        NoFoundDevice = true;
                     }
                 }
             }));

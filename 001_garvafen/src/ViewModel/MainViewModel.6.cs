@@ -97,7 +97,7 @@ namespace garvafen.ViewModel
 								if (BkgBlurEffectValue == false)
 									BkgBlurEffectValue = true;
 
-								var AbstractClients = DiscoveryList_array.FirstOrDefault(x => string.Equals(x.DeviceName, found_name[0].DeviceName, StringComparison.OrdinalIgnoreCase));
+								var AbstractClients = DiscoveryList_array.FirstOrDefault(x => string.Equals(x.DeviceName, cc.DeviceName, StringComparison.OrdinalIgnoreCase));
 								if (AbstractClients != null)
 								{
 									if (connectedList_array.Count() == 8)
@@ -170,7 +170,7 @@ namespace garvafen.ViewModel
 						}
 					}
 
-					var found_ip = DiscoveryList_array.Where((System.Func<ClientControl, bool>)((i) => { return i.IpAddrv4.Contains(validatedIP); }));
+					var found_ip = DiscoveryList_array.Where((System.Func<ClientControl, bool>)((i) => { return i.IpAddrv4 == validatedIP; }));
 					var found_List = found_ip.ToList();
 					if (found_List.Count() == 1)
 					{
@@ -454,7 +454,7 @@ namespace garvafen.ViewModel
 
 						// since the device is connected, add to AppSettings.Instance
 						if (deviceinfo.Count > 8)
-							Model.AppSettings.Instance.ConnectList.Add(deviceinfo[8]);
+							Application.Current.Dispatcher.Invoke(() => Model.AppSettings.Instance.ConnectList.Add(deviceinfo[8]));
 					}));
 					thd.IsBackground = true;
 					thd.Start();

@@ -339,7 +339,7 @@ namespace garvafen.ViewModel
 
                     if ( Enumerable.Count( para ) == 3 )
                     {
-                        int AIndex = Array.FindIndex( para, ( t => t.IndexOf( "-A", StringComparison.InvariantCultureIgnoreCase ) >= 0 ) );
+                        int AIndex = Array.FindIndex( para, ( t => string.Equals( t, "-A", StringComparison.InvariantCultureIgnoreCase ) ) );
                         if ( AIndex == Enumerable.Count( para ) - 1 )
                         {
                             return false;
@@ -362,12 +362,12 @@ namespace garvafen.ViewModel
                     if ( Enumerable.Count( para ) == 5 || Enumerable.Count( para ) == 4 )
                     {
 
-                        int AIndex = Array.FindIndex( para, ( t => t.IndexOf( "-A", StringComparison.InvariantCultureIgnoreCase ) >= 0 ) );
+                        int AIndex = Array.FindIndex( para, ( t => string.Equals( t, "-A", StringComparison.InvariantCultureIgnoreCase ) ) );
                         int setMute = -1;
                         string TParam = para.Where( i => i.ToUpper( CultureInfo.InvariantCulture ) == "-T" ).FirstOrDefault();
                         if ( TParam != null )
                         {
-                            int TIndex = Array.FindIndex( para, ( t => t.IndexOf( "-T", StringComparison.InvariantCultureIgnoreCase ) >= 0 ) );
+                            int TIndex = Array.FindIndex( para, ( t => string.Equals( t, "-T", StringComparison.InvariantCultureIgnoreCase ) ) );
                             if ( TIndex == Enumerable.Count( para ) - 1 )
                             {
                                 setMute = 0;
@@ -391,7 +391,7 @@ namespace garvafen.ViewModel
                                 setMute = 0;
                         }
 
-                        if ( AIndex == Enumerable.Count( para ) )
+                        if ( AIndex == Enumerable.Count( para ) - 1 )
                         {
                             return false;
                         }
@@ -433,6 +433,7 @@ namespace garvafen.ViewModel
             catch ( Exception ex )
             {
                 retEx = ex;
+                bValid = false;
             }
             finally
             {
@@ -451,7 +452,7 @@ namespace garvafen.ViewModel
                 {
                     if ( Enumerable.Count( para ) > 3 ) return false;
 
-                    int AIndex = Array.FindIndex( para, ( t => t.IndexOf( "-X", StringComparison.InvariantCultureIgnoreCase ) >= 0 ) );
+                    int AIndex = Array.FindIndex( para, ( t => string.Equals( t, "-X", StringComparison.InvariantCultureIgnoreCase ) ) );
                     if ( AIndex == Enumerable.Count( para ) - 1 )
                     {
                         bValid = true;
@@ -530,6 +531,7 @@ namespace garvafen.ViewModel
             catch ( Exception ex )
             {
                 retEx = ex;
+                bValid = false;
             }
             finally
             {
@@ -706,7 +708,7 @@ namespace garvafen.ViewModel
                 {
                     if ( Enumerable.Count( para ) == 2 )
                     {
-                        int AIndex = Array.FindIndex( para, ( t => t.IndexOf( "-A", StringComparison.InvariantCultureIgnoreCase ) >= 0 ) );
+                        int AIndex = Array.FindIndex( para, ( t => string.Equals( t, "-A", StringComparison.InvariantCultureIgnoreCase ) ) );
                         if ( AIndex == Enumerable.Count( para ) - 1 )
                         {
                             List<string> list = Enumerable.ToList( para );
@@ -718,7 +720,7 @@ namespace garvafen.ViewModel
 
                     if ( Enumerable.Count( para ) == 4 )
                     {
-                        int AIndex = Array.FindIndex( para, ( t => t.IndexOf( "-A", StringComparison.InvariantCultureIgnoreCase ) >= 0 ) );
+                        int AIndex = Array.FindIndex( para, ( t => string.Equals( t, "-A", StringComparison.InvariantCultureIgnoreCase ) ) );
                         string TParam = para.Where( i => i.ToUpper( CultureInfo.InvariantCulture ) == "-T" ).FirstOrDefault();
 
                         List<string> IPList= new List<string>();
@@ -792,7 +794,7 @@ namespace garvafen.ViewModel
                 #region para count  is 3 , can find Ip 
                 if ( Enumerable.Count( para ) == 3 )
                 {
-                    int AIndex = Array.FindIndex( para, ( t => t.IndexOf( "-S", StringComparison.InvariantCultureIgnoreCase ) >= 0 ) );
+                    int AIndex = Array.FindIndex( para, ( t => string.Equals( t, "-S", StringComparison.InvariantCultureIgnoreCase ) ) );
                     if ( AIndex == Enumerable.Count( para ) - 1 )
                     {
                         return false;

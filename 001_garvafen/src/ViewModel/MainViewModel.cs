@@ -428,10 +428,11 @@ namespace garvafen.ViewModel
                     do
                     {
                         alreadyRunningProcs = Process.GetProcessesByName(currentproc.ProcessName);
+                        RetryCount--;
 
                         System.Threading.Thread.Sleep(100);
                     }
-                    while (alreadyRunningProcs.Count() != 1);
+                    while (alreadyRunningProcs.Count() != 1 && RetryCount > 0);
                 }
 
                 logInfo("Another Process is kill. The Remaining is One");
@@ -573,7 +574,10 @@ namespace garvafen.ViewModel
                         {
                         }
                     }
+                    mo.Dispose();
                 }
+                mCollection.Dispose();
+                management.Dispose();
             }
                 // Create a SpongeWindow instance. This object will receive windows messages.
             _sponge = new SpongeWindow();
@@ -611,6 +615,14 @@ namespace garvafen.ViewModel
                     DirectoryInfo di = System.IO.Directory.CreateDirectory(appSettingDir);
                 }
 
+                FileInfo fi_ocf = new FileInfo(appSettingDir + @"\" + strOldSysCfgName);
+                FileInfo fi_ncf = new FileInfo(appSettingDir + @"\" + strNewSysCfgName);
+
+                if (fi_ocf.Exists == true && fi_ncf.Exists == false)
+                {
+                    File.Copy(fi_ocf.FullName, fi_ncf.FullName);
+                }
+
                 PortableSettingsProviderBase.SettingsDirectory = appSettingDir;
                 PortableSettingsProvider.SettingsFileName = strNewSysCfgName;
                 PortableSettingsProvider.ApplyProvider(Properties.Settings.Default);
@@ -624,14 +636,6 @@ namespace garvafen.ViewModel
                 if (IsEnableVirtualSpeaker && IsVirtualSpeakerAvailable) IsEnabledVirtualSpeaker = mybeamopclient.ManagedUseVirtualSpeaker();
 
                 IsShowFavotireOnly = Properties.Settings.Default.showFavoriteOnly;
-
-                FileInfo fi_ocf = new FileInfo(appSettingDir + @"\" + strOldSysCfgName);
-                FileInfo fi_ncf = new FileInfo(appSettingDir + @"\" + strNewSysCfgName);
-
-                if (fi_ocf.Exists == true && fi_ncf.Exists == false)
-                {
-                    File.Copy(fi_ocf.FullName, fi_ncf.FullName);
-                }
 
                 FileInfo fi_bookmarkfile = new FileInfo(appSettingDir + @"\" + strBookmarkListFullName);
 

@@ -131,7 +131,8 @@ namespace garvafen.ViewModel
         public static string Trim(string text, System.Drawing.Font font, int maxSizeInPixels)
         {
             string newText = text;
-            System.Drawing.Graphics graphics = new Label().CreateGraphics();
+            Label label = new Label();
+            System.Drawing.Graphics graphics = label.CreateGraphics();
             int Width = System.Convert.ToInt32(graphics.MeasureString(newText, font).Width);
             double ratio = System.Convert.ToDouble(maxSizeInPixels) / Width;
             while (ratio < 1.0)
@@ -140,6 +141,8 @@ namespace garvafen.ViewModel
                 Width = System.Convert.ToInt32(graphics.MeasureString(newText, font).Width);
                 ratio = System.Convert.ToDouble(maxSizeInPixels) / Width;
             }
+            graphics.Dispose();
+            label.Dispose();
             return newText;
         }
 
@@ -464,7 +467,7 @@ namespace garvafen.ViewModel
                 }
             }
 
-            if (_connected != null && _connected.ConnectedList.Count > 0)
+            if (_connected != null && _connected.ConnectedList != null && _connected.ConnectedList.Count > 0)
             {
                 var seperator = new ToolStripSeparator();
                 _notifyIcon.ContextMenuStrip.Items.Add(seperator);
@@ -539,6 +542,7 @@ namespace garvafen.ViewModel
                                 gCHandle.Dispose();
                             }
                         }
+                        gCHandle.Dispose();
                     }
                     else
                     {
@@ -599,6 +603,7 @@ namespace garvafen.ViewModel
                                 gCHandle.Dispose();
                             }
                         }
+                        gCHandle.Dispose();
                     }
                 }
             }

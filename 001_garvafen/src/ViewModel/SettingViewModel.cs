@@ -901,7 +901,7 @@ namespace garvafen.ViewModel
                 IsUpdateStatusVisible = false;
 
                 bool otaAvailable = OTAManager.IsOTAAvailable();
-                System.Threading.Tasks.Task.Delay(500);
+                System.Threading.Tasks.Task.Delay(500).Wait();
                 if (otaAvailable)
                 {
                     IsUpdateStatusVisible = true;
@@ -937,7 +937,7 @@ namespace garvafen.ViewModel
                         };
 
                         CheckUpdate = (string)Application.Current.FindResource("SETTINGS_TAB_ABOUT_CHECK_UPDATE");
-                        IsOTAAvilible = true;
+                        IsOTAAvilible = false;
                     }
                     else if (result == OTAManager.OtaResult.eNetworkError ||
                         result == OTAManager.OtaResult.eServerReject ||
@@ -1211,7 +1211,6 @@ namespace garvafen.ViewModel
 #endif
             Marshal.FreeHGlobal(unmanagedPointer);
             Marshal.FreeHGlobal(unmanagedPointer1);
-            myBeamOpClient.Dispose();
 
             if (isBeamOpVerifySignOK
                 && !CheckWarningWithCancelWindowOpen()
@@ -1248,8 +1247,30 @@ namespace garvafen.ViewModel
                 }
                 catch (Exception)
                 {
+                    OTAUpgradeFailed();
                 }
             }
+            else if (!isBeamOpVerifySignOK)
+            {
+                OTAUpgradeFailed();
+            }
+        }
+
+        /// <summary>
+        /// A downloaded update that fails its signature check, or cannot be written or unpacked,
+        /// ends the upgrade: the progress is cleared and the button offers the update again.
+        /// </summary>
+        private void OTAUpgradeFailed()
+        {
+            _downloadOTAComplete = false;
+            ChkUpdateEnabled = true;
+            IsOTAProgressBarVisible = false;
+            DownloadProgressValue = 0;
+            IsUpdateStatusVisible = true;
+            UpdateMsgTypeImgSource = msg_dlg_warn;
+            UpdateMsgType = WarningMsgWinType.Warning;
+            UpdateStatusString = (string)Application.Current.FindResource("UPGRADE_FAILED");
+            CheckUpdate = (string)Application.Current.FindResource("SETTINGS_TAB_ABOUT_UPGRADE_NOW");
         }
 
         void OTADownloadDataCompleted(Object sender, DownloadDataCompletedEventArgs e)
@@ -1310,6 +1331,7 @@ namespace garvafen.ViewModel
                         process.StartInfo.Verb = "runas";
                         process.Start();
                         process.WaitForExit();
+                        process.Dispose();
 
                         File.Delete(downloadMSIFile);
                     }

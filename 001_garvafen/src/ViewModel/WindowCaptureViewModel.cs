@@ -325,6 +325,7 @@ namespace garvafen.ViewModel
             Image image = CaptureScreen();
             int numOfMonitors = GetActiveMonitors();
             System.Windows.Media.ImageSource thumb = (System.Windows.Media.ImageSource)ImageConverter.Convert(image);
+            image.Dispose();
             string name = "Screen 1";
             ScreenList scrlst = new ScreenList
             {
@@ -510,7 +511,7 @@ namespace garvafen.ViewModel
                                 IsSelected = false;
                             }
 
-                            if ((int)cea.NewValue == 1 && (int)cea.NewValue == 0)
+                            if ((int)cea.OldValue == 1 && (int)cea.NewValue == 0)
                             {
                                 IsSelected = false;
                             }
@@ -795,6 +796,7 @@ namespace garvafen.ViewModel
                             {
                                 Image image = CaptureWindow(hWnd);
                                 System.Windows.Media.ImageSource thumb = (System.Windows.Media.ImageSource)ImageConverter.Convert(image);
+                                image.Dispose();
                                 string name = GetWindowTitle(hWnd);
                                 WindowCaptureProperty captureProperty = new WindowCaptureProperty()
                                 {
@@ -841,7 +843,9 @@ namespace garvafen.ViewModel
 
                             if (find is false)
                             {
-                                SelectedWindowList = null;
+                                // The setter keeps a selection against null: the gone window is let go here.
+                                _selectedWindowList = null;
+                                OnPropertyChanged("SelectedWindowList");
                                 IsSelected = false;
                             }
 
@@ -886,6 +890,7 @@ namespace garvafen.ViewModel
                     {
                         Image image = CaptureWindow(hWnd);
                         System.Windows.Media.ImageSource thumb = (System.Windows.Media.ImageSource)ImageConverter.Convert(image);
+                        image.Dispose();
                         string name = GetWindowTitle(hWnd);
                         WindowCaptureProperty captureProperty = new WindowCaptureProperty()
                         {
@@ -1204,6 +1209,7 @@ namespace garvafen.ViewModel
         {
             Image img = CaptureWindow(handle);
             img.Save(filename, format);
+            img.Dispose();
         }
 
         /// <summary>
@@ -1213,6 +1219,7 @@ namespace garvafen.ViewModel
         {
             Image img = CaptureScreen();
             img.Save(filename, format);
+            img.Dispose();
         }
 
         #endregion

@@ -35,7 +35,7 @@ namespace garvafen.Views
         /// Win32 block copy that SafeClear uses to overwrite the bitmap's back buffer with the
         /// blank frame in one call.
         /// </summary>
-        [System.Runtime.InteropServices.DllImport("kernel32.dll", EntryPoint = "CopyMemory")]
+        [System.Runtime.InteropServices.DllImport("kernel32.dll", EntryPoint = "RtlMoveMemory")]
         private static extern void CopyMemory(IntPtr destination, IntPtr source, uint length);
 
         #region ...test copy & save  
@@ -213,6 +213,8 @@ namespace garvafen.Views
                 PngBitmapEncoder encoder = new PngBitmapEncoder();
                 encoder.Frames.Add(BitmapFrame.Create(wbm));
                 encoder.Save(stream);
+                // The image is decoded from the stream's position: back to the PNG's start.
+                stream.Position = 0;
                 bmImage.BeginInit();
                 // OnLoad reads every pixel during EndInit, which is required because the stream is
                 // disposed when the using block ends.
@@ -249,6 +251,7 @@ namespace garvafen.Views
 
             string filePath = KnownFolders.GetPath(KnownFolder.Downloads) + "/" + this.DeviceName+"_"+dateTime + ".jpg";
             bitmap.Save(filePath, myImageCodecInfo, encoderParameters);
+            bitmap.Dispose();
 
             DownloadStatus.Text = (string)System.Windows.Application.Current.FindResource("IMAGE_SAVED");
             DownloadStatus.Visibility = Visibility.Visible;
@@ -368,8 +371,13 @@ namespace garvafen.Views
             this.mybeamopclient.PropertyChanged -= OnBeamOpModelPropertyChanged;
 
             e.Cancel = true;
-            this.Hide();
-            ClosingTasks();
+            // Hide and Close may not be called while the window is closing: they run once this
+            // cancelled close has ended.
+            Dispatcher.BeginInvoke(new Action(() =>
+            {
+                this.Hide();
+                ClosingTasks();
+            }));
 
             return;
         }
@@ -424,9 +432,9 @@ namespace garvafen.Views
             // from it.
             fixed (byte* pBlankImage = _blankImage)
             {
-                CopyMemory(_bitmap.BackBuffer, (IntPtr)pBlankImage, (uint)_blankImage.Length);
-
                 _bitmap.Lock();
+
+                CopyMemory(_bitmap.BackBuffer, (IntPtr)pBlankImage, (uint)_blankImage.Length);
 
                 _bitmap.AddDirtyRect(new Int32Rect(0, 0, _bitmap.PixelWidth, _bitmap.PixelHeight));
 
@@ -476,17 +484,21 @@ namespace garvafen.Views
                 // Bytes per row, for example 1920 × 24 / 8 = 5760 for Rgb24. WritePixels reads
                 // ImageWidth × ImageHeight pixels from _buffer, starting at offset 0.
                 var stride = ImageWidth * _bitmap.Format.BitsPerPixel / 8;
-                _bitmap.Lock();
-                _bitmap.WritePixels(
-                    new Int32Rect(0, 0,
-                                    ImageWidth,
-                                    ImageHeight),
-                    _buffer,
-                    stride,
-                    0
-                );
+                // A size beyond the bitmap's, or a frame shorter than that size, is not drawn.
+                if (ImageWidth <= _bitmap.PixelWidth && ImageHeight <= _bitmap.PixelHeight && _buffer.Length >= stride * ImageHeight)
+                {
+                    _bitmap.Lock();
+                    _bitmap.WritePixels(
+                        new Int32Rect(0, 0,
+                                        ImageWidth,
+                                        ImageHeight),
+                        _buffer,
+                        stride,
+                        0
+                    );
 
-                _bitmap.Unlock();
+                    _bitmap.Unlock();
+                }
                 mUpdateMtx.ReleaseMutex();
 
                 Image.Source = _bitmap;
@@ -534,7 +546,10 @@ namespace garvafen.Views
 
                 // A Bitmap built from a stream needs that stream kept open, so copying it gives a
                 // bitmap that stays valid after the using block disposes the stream.
-                return new System.Drawing.Bitmap(bitmap);
+                using (bitmap)
+                {
+                    return new System.Drawing.Bitmap(bitmap);
+                }
             }
         }
 
