@@ -11,7 +11,8 @@ namespace garvafen.Tests
         [Fact]
         public void FormattedLineFromAPathWithoutBackslashIsWritten()
         {
-            Assert.DoesNotContain('\\', new System.Diagnostics.StackTrace(true).GetFrame(0).GetFileName());
+            string path = new System.Diagnostics.StackTrace(true).GetFrame(0).GetFileName();
+            Assert.True(path != null && !path.Contains("\\"), "frames carry their source paths (mono --debug), without backslashes");
             AppTraceSources.Instance.AppSource.WriteLine("switchback, org handle {0}, full handle {1}", 1, 2);
         }
     }
