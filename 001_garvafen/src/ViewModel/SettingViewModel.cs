@@ -1266,11 +1266,8 @@ namespace garvafen.ViewModel
             ChkUpdateEnabled = true;
             IsOTAProgressBarVisible = false;
             DownloadProgressValue = 0;
-            IsUpdateStatusVisible = true;
-            UpdateMsgTypeImgSource = msg_dlg_warn;
-            UpdateMsgType = WarningMsgWinType.Warning;
+            TriggerUpgradeState();
             UpdateStatusString = (string)Application.Current.FindResource("UPGRADE_FAILED");
-            CheckUpdate = (string)Application.Current.FindResource("SETTINGS_TAB_ABOUT_UPGRADE_NOW");
         }
 
         void OTADownloadDataCompleted(Object sender, DownloadDataCompletedEventArgs e)
