@@ -17,7 +17,7 @@ using System.Windows.Threading;
 using garvafen.Model;
 using garvafen.Views;
 using BeamOp;
-using MVVMLight.Messaging;
+using GalaSoft.MvvmLight.Messaging;
 using NotificationMessage = garvafen.Model.NotificationMessage;
 
 

@@ -567,7 +567,7 @@ namespace garvafen.ViewModel
 						MsgContent = provider.Pointer,
 					};
 
-					MVVMLight.Messaging.Messenger.Default.Send(msg);
+					GalaSoft.MvvmLight.Messaging.Messenger.Default.Send(msg);
 				}
 			}
 			catch (InvalidOperationException e)

@@ -18,7 +18,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Threading;
-using MVVMLight.Messaging;
+using Messenger = GalaSoft.MvvmLight.Messaging.Messenger;
 
 namespace garvafen.ViewModel
 {

@@ -37,7 +37,7 @@ using System.Runtime.InteropServices.ComTypes;
 using System.Management;
 using Bluegrams.Application;
 using System.IO;
-using MVVMLight.Messaging;
+using Messenger = GalaSoft.MvvmLight.Messaging.Messenger;
 using System.Reflection;
 using System.Text.RegularExpressions;
 

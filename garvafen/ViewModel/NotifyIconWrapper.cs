@@ -8,7 +8,7 @@ using System.Windows.Forms;
 using garvafen.Model;
 using garvafen.Views;
 using BeamOp;
-using MVVMLight.Messaging;
+using GalaSoft.MvvmLight.Messaging;
 using Application = System.Windows.Application;
 using NotificationMessage = garvafen.Model.NotificationMessage;
 

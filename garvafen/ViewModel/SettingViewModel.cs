@@ -20,7 +20,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
 
-using MVVMLight.Messaging;
+using Messenger = GalaSoft.MvvmLight.Messaging.Messenger;
 using Microsoft.Win32;
 using garvafen.Model;
 using garvafen.Properties;

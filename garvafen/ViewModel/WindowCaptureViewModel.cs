@@ -24,7 +24,7 @@ using System.IO.Compression;
 using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.Win32;
-using Messenger = MVVMLight.Messaging.Messenger;
+using Messenger = GalaSoft.MvvmLight.Messaging.Messenger;
 
 namespace garvafen.ViewModel
 {

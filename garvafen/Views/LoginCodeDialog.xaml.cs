@@ -9,7 +9,7 @@
  * code and the result ("LoginCode", "LoginCodeDlgResult").
  */
 using garvafen.Model;
-using MVVMLight.Messaging;
+using Messenger = GalaSoft.MvvmLight.Messaging.Messenger;
 using System;
 using System.Windows;
 using System.Windows.Controls;

@@ -173,7 +173,7 @@ namespace garvafen.Views
 
             // Every NotificationMessage goes to HandleMessage until ClosingTasks unregisters this
             // window.
-            MVVMLight.Messaging.Messenger.Default.Register<NotificationMessage>(this, HandleMessage);
+            GalaSoft.MvvmLight.Messaging.Messenger.Default.Register<NotificationMessage>(this, HandleMessage);
         }
 
         #region ...(utility) Save captured image to local file.
@@ -403,7 +403,7 @@ namespace garvafen.Views
                 MsgContent = handlep.Pointer
             };
 
-            MVVMLight.Messaging.Messenger.Default.Send(msgobj);
+            GalaSoft.MvvmLight.Messaging.Messenger.Default.Send(msgobj);
             handlep.Dispose();
 
             timerDownload.Tick -= CheckDownloadStatusVisibility;
@@ -413,7 +413,7 @@ namespace garvafen.Views
             Closing -= RVClosing;
             SourceInitialized -= Window_SourceInitialized;
 
-            MVVMLight.Messaging.Messenger.Default.Unregister(this);
+            GalaSoft.MvvmLight.Messaging.Messenger.Default.Unregister(this);
 
             this.Close();
         }
