@@ -10,7 +10,7 @@ using System.Windows.Media.Media3D;
 using System.Runtime.InteropServices;
 using System.Runtime.Remoting.Channels;
 using System.ComponentModel.Design;
-using static garvafen.Model.KRN32;
+using static garvafen.Model.Kernel32;
 
 
 namespace garvafen
@@ -65,7 +65,6 @@ namespace garvafen
 
         void SendWMData(string paradata, bool IsCmdLine)
         {
-            string strTemp = string.Format("SendWMData {0}" , paradata);
             Process process = Process.GetCurrentProcess();
             Process[] instances = Process.GetProcessesByName(process.ProcessName);
             if (instances.Length == 0)
@@ -86,17 +85,14 @@ namespace garvafen
                             {
                                 continue;
                             }
-                            IntPtr hwnd;
                             int pid = proc.Id;
                             var hwnds = GetWindowHwndFromPid(pid);
                             foreach (var one in hwnds)
                             {
-                                if (User32.GetWindow(one, (uint)User32.GetWindow_Cmd.GW_OWNER) != (IntPtr)0)
+                                if (User32.GetWindow(one, (uint)User32.GetWindow_Cmd.GW_OWNER) != IntPtr.Zero)
                                 {
                                     continue;
                                 }
-                                hwnd = one;
-
                                 cds.cbData = (paradata.Length + 1) * 2;
                                 cds.lpData = LocalAlloc(0x40, cds.cbData);       //本地申请内存--0x40(内存初始化为0)
 
@@ -105,7 +101,7 @@ namespace garvafen
                                 int iCliSource = 1;
                                 cds.dwData = (IntPtr)iCliSource;
 
-                                User32.SendMessage(hwnd, (uint)User32.WindowsMessages.WM_COPYDATA, 0, ref cds);
+                                User32.SendMessage(one, (uint)User32.WindowsMessages.WM_COPYDATA, 0, ref cds);
                                 cds.Dispose();
                             }
 
@@ -128,19 +124,18 @@ namespace garvafen
         /// <param name="e"></param>
         void AppStartupMainAQJ(object sender, StartupEventArgs e)
         {
-            string[] s = Environment.GetCommandLineArgs();
-            var xxx = string.Join(",", s);
-            if (s.GetLength(0) < 2)
+            string[] args = Environment.GetCommandLineArgs();
+            if (args.GetLength(0) < 2)
             {
                 Process proc = Process.GetCurrentProcess();
-                Process procs = Process.GetProcesses()
+                Process otherInstance = Process.GetProcesses()
                             .Where(process => process.Id != proc.Id
                             && process.ProcessName.Equals(proc.ProcessName, StringComparison.Ordinal))
                             .FirstOrDefault();
-                if (procs != null)
+                if (otherInstance != null)
                 {
-                    var xxxx = GetWindowHwndFromPid(procs.Id);
-                    foreach (var one in xxxx)
+                    var hwnds = GetWindowHwndFromPid(otherInstance.Id);
+                    foreach (var one in hwnds)
                     {
                         CopyDataStruct cds = new CopyDataStruct();
                         String paradata = "127.0.0.1";
@@ -164,9 +159,9 @@ namespace garvafen
                 switch (i)
                 {
                     case 0:
-                        if (s[1].ToUpper().EndsWith(".WQJ"))
+                        if (args[1].ToUpper().EndsWith(".WQJ"))
                         {
-                            string strPath_AQJ = s[1];
+                            string strPath_AQJ = args[1];
 
                             if (this.isFileAQJValid(strPath_AQJ))
                             {
@@ -196,8 +191,6 @@ namespace garvafen
 
         List<IntPtr> GetWindowHwndFromPid(int pid)
         {
-            IntPtr lastHandle = (IntPtr)0;
-
             var handles = User32.GetChildWindows(IntPtr.Zero);
             var retList = new List<IntPtr>();
             foreach (var handle in handles)

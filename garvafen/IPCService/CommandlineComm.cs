@@ -97,13 +97,13 @@ namespace IPCService
                 ClientChannel = new TcpChannel(clientProps, null, null); //不注册信道会因为没有信道提供者而出错
                 ChannelServices.RegisterChannel(ClientChannel, false);
 
-                string strUri2 = string.Format("tcp://localhost:{0}/{1}", Globals.IPC_SERVER_PORT, Globals.IPC_REMOTE_METHOD); //注意tcp://localhost:5566/RemoteObject.rem
-                WellKnownClientTypeEntry RemotingAssitConsole = new WellKnownClientTypeEntry(typeof(RemoteObject), strUri2);
-                RemotingConfiguration.RegisterWellKnownClientType(RemotingAssitConsole); //注意不要加RemotingConfiguration.ApplicationName，这样导致正常的调用无法连接公共的服务端。
+                string strUri = string.Format("tcp://localhost:{0}/{1}", Globals.IPC_SERVER_PORT, Globals.IPC_REMOTE_METHOD); //注意tcp://localhost:5566/RemoteObject.rem
+                WellKnownClientTypeEntry clientTypeEntry = new WellKnownClientTypeEntry(typeof(RemoteObject), strUri);
+                RemotingConfiguration.RegisterWellKnownClientType(clientTypeEntry); //注意不要加RemotingConfiguration.ApplicationName，这样导致正常的调用无法连接公共的服务端。
 
                 //指定服务端的主机URL及端口
                 string strUrl = null;
-                IMessageSink msgSink = ClientChannel.CreateMessageSink(strUri2, null, out strUrl); //指定服务端的公共URI(象服务名称)
+                IMessageSink msgSink = ClientChannel.CreateMessageSink(strUri, null, out strUrl); //指定服务端的公共URI(象服务名称)
 
                 //判断客户端是否被创建成功.
                 if (msgSink != null)
@@ -213,9 +213,9 @@ namespace IPCService
         {
             log.InfoLog("Start IPC Server");
             // Start the IPC Serive and create the receive thread
-            if (IsInitial == false)
+            if (!IsInitial)
             {
-                if (InitServer() == true)
+                if (InitServer())
                 {
                     ServerServiceAlive = true;
 
@@ -247,7 +247,7 @@ namespace IPCService
                 return;
             }
             // Stop the IPC Serive
-            if (IsInitial == false)
+            if (!IsInitial)
             {
                 log.WarningLog("IPC Server didn't Start Up...\n");
                 return;

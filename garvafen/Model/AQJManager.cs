@@ -56,7 +56,7 @@ namespace garvafen.Model
                 {
                     try
                     {
-                        var obj = JToken.Parse(strInput);
+                        JToken.Parse(strInput);
                         return true;
                     }
                     catch (JsonReaderException)

@@ -37,7 +37,7 @@ namespace garvafen.Model
             {
                 // CreateDirectory also creates any missing parent folders, so the BeamOp folder
                 // need not exist beforehand.
-                DirectoryInfo di = Directory.CreateDirectory(umLogsPath);
+                Directory.CreateDirectory(umLogsPath);
             }
 
             //log file name
@@ -93,9 +93,9 @@ namespace garvafen.Model
         {
             // MainModule.FileName is the full path of the host executable, so the search does not
             // depend on the current working directory.
-            string processModule = Process.GetCurrentProcess().MainModule.FileName;
-            System.Diagnostics.Debug.WriteLine("IsMultiInstanceFileExist " + processModule.ToString());
-            string processPath = Path.GetDirectoryName(processModule);
+            string exePath = Process.GetCurrentProcess().MainModule.FileName;
+            System.Diagnostics.Debug.WriteLine("IsMultiInstanceFileExist " + exePath);
+            string processPath = Path.GetDirectoryName(exePath);
             DirectoryInfo dir = new DirectoryInfo(processPath);
             FileInfo[] fileInfo = dir.GetFiles("astros.multi");
             if (fileInfo.Length == 0)
@@ -113,9 +113,9 @@ namespace garvafen.Model
         /// </summary>
         public static bool IsOtaTestFileExist()
         {
-            string processModule = Process.GetCurrentProcess().MainModule.FileName;
-            System.Diagnostics.Debug.WriteLine("IsOtaTestFileExist " + processModule.ToString());
-            string processPath = Path.GetDirectoryName(processModule);
+            string exePath = Process.GetCurrentProcess().MainModule.FileName;
+            System.Diagnostics.Debug.WriteLine("IsOtaTestFileExist " + exePath);
+            string processPath = Path.GetDirectoryName(exePath);
             DirectoryInfo dir = new DirectoryInfo(processPath);
             FileInfo[] fileInfo = dir.GetFiles("wiviaRplus.otatest");
             if (fileInfo.Length == 0)
@@ -130,9 +130,9 @@ namespace garvafen.Model
         /// </summary>
         public static bool IsOtaTestLocalFileExist()
         {
-            string processModule = Process.GetCurrentProcess().MainModule.FileName;
-            System.Diagnostics.Debug.WriteLine("IsOtaTestLocalFileExist " + processModule.ToString());
-            string processPath = Path.GetDirectoryName(processModule);
+            string exePath = Process.GetCurrentProcess().MainModule.FileName;
+            System.Diagnostics.Debug.WriteLine("IsOtaTestLocalFileExist " + exePath);
+            string processPath = Path.GetDirectoryName(exePath);
             DirectoryInfo dir = new DirectoryInfo(processPath);
             FileInfo[] fileInfo = dir.GetFiles("wiviaRplus.otatestlocal");
             if (fileInfo.Length == 0)
@@ -345,9 +345,6 @@ namespace garvafen.Model
             // without symbols falls back to the timestamp-only form.
             if (sf != null && sf.GetFileName() != null)
             {
-                //取檔名
-                string fName = Path.GetFileName(sf.GetFileName());
-
                 string date = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff");
                 string output = $"[{date}] [{Path.GetFileName(sf.GetFileName())}:{sf.GetFileLineNumber()}]{format}";
                 // Placeholders are filled only here, after the prefix has been added; placeholders

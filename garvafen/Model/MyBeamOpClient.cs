@@ -313,7 +313,6 @@ namespace garvafen.Model
                 }
                 if (notifyRViewWidthHeight.Item1 != value.Item1 || notifyRViewWidthHeight.Item2 != value.Item2)
                 {
-                    notifyRViewWidthHeight = value;
                     SetProperty(ref notifyRViewWidthHeight, value, nameof(NotifyRViewWidthHeight), bForce: true);
                 }
             }

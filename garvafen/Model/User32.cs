@@ -97,7 +97,7 @@ namespace garvafen.Model
         public static extern uint GetWindowThreadProcessId(IntPtr hWnd, out uint lpdwProcessId);
 
         [DllImport("user32.dll", CharSet = CharSet.Unicode)]
-        public static extern IntPtr SendMessage(IntPtr hWnd, uint Msg, nint wParam, ref KRN32.CopyDataStruct lParam);
+        public static extern IntPtr SendMessage(IntPtr hWnd, uint Msg, nint wParam, ref Kernel32.CopyDataStruct lParam);
 
         [DllImport("user32.dll")]
         public static extern bool IsIconic(IntPtr hWnd);

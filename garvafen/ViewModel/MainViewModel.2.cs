@@ -625,7 +625,7 @@ namespace garvafen.ViewModel
                 // The main window's WM_SIZE goes to ProcessMessage as the sponge window's messages do.
                 HwndSource.FromHwnd(new WindowInteropHelper(window).Handle).AddHook((IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled) =>
                 {
-                    if (msg == KRN32.WM_SIZE)
+                    if (msg == Kernel32.WM_SIZE)
                     {
                         ProcessMessage(System.Windows.Forms.Message.Create(hwnd, msg, wParam, lParam));
                     }

@@ -331,9 +331,9 @@ namespace garvafen.ViewModel
 
         private void ShowCommandLineHelp(string appName)
         {
-            if (!KRN32.AttachConsole(-1))
+            if (!Kernel32.AttachConsole(-1))
             {
-                KRN32.AllocConsole();
+                Kernel32.AllocConsole();
             }
             Console.SetOut(new System.IO.StreamWriter(Console.OpenStandardOutput()) { AutoFlush = true });
 
@@ -672,7 +672,7 @@ namespace garvafen.ViewModel
         {
             if (_sponge != null)
             {
-                _hMonitorOn = User32.RegisterPowerSettingNotification(_sponge.Handle, ref KRN32.GUID_CONSOLE_DISPLAY_STATE, (int)0);
+                _hMonitorOn = User32.RegisterPowerSettingNotification(_sponge.Handle, ref Kernel32.GUID_CONSOLE_DISPLAY_STATE, (int)0);
             }
         }
         private void CheckOTA()

@@ -231,9 +231,9 @@ namespace garvafen.ViewModel
         }
         private void ProcessMessage( System.Windows.Forms.Message message )
         {
-            if ( message.Msg == KRN32.WM_COPYDATA )
+            if ( message.Msg == Kernel32.WM_COPYDATA )
             {
-                KRN32.CopyDataStruct cpyData = (KRN32.CopyDataStruct)Marshal.PtrToStructure( message.LParam, typeof( KRN32.CopyDataStruct ) );
+                Kernel32.CopyDataStruct cpyData = (Kernel32.CopyDataStruct)Marshal.PtrToStructure( message.LParam, typeof( Kernel32.CopyDataStruct ) );
 
                 string str = Marshal.PtrToStringUni( cpyData.lpData );
 
@@ -255,17 +255,17 @@ namespace garvafen.ViewModel
                 this.BringMainWindowBacktoFront();
             }
 
-            if ( message.Msg == KRN32.WM_SIZE )
+            if ( message.Msg == Kernel32.WM_SIZE )
             {
                 this.SendNotificationMessage( message.WParam.ToInt32(), "OnWM_SIZE_CHANGE", NotificationMessage.eMsgType.eInt );
             }
 
-            if ( message.Msg == KRN32.WM_POWERBROADCAST )
+            if ( message.Msg == Kernel32.WM_POWERBROADCAST )
             {
-                if ( message.WParam.ToInt32() == KRN32.PBT_POWERSETTINGCHANGE )
+                if ( message.WParam.ToInt32() == Kernel32.PBT_POWERSETTINGCHANGE )
                 {
-                    KRN32.POWERBROADCAST_SETTING ps = (KRN32.POWERBROADCAST_SETTING)Marshal.PtrToStructure( message.LParam, typeof( KRN32.POWERBROADCAST_SETTING ) );
-                    if ( ps.PowerSetting == KRN32.GUID_CONSOLE_DISPLAY_STATE )
+                    Kernel32.POWERBROADCAST_SETTING ps = (Kernel32.POWERBROADCAST_SETTING)Marshal.PtrToStructure( message.LParam, typeof( Kernel32.POWERBROADCAST_SETTING ) );
+                    if ( ps.PowerSetting == Kernel32.GUID_CONSOLE_DISPLAY_STATE )
                     {
                         if ( ps.Data == 0 )
                         {

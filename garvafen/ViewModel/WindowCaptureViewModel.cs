@@ -1045,8 +1045,8 @@ namespace garvafen.ViewModel
         public BitmapSource PngFromIcon(IntPtr hwnd)
         {
             // Use standard message based solution under NT/W2K
-            KRN32.CopyDataStruct cds = new KRN32.CopyDataStruct();
-            IntPtr hIco = User32.SendMessage(hwnd, KRN32.WM_GETICON, 1, ref cds);
+            Kernel32.CopyDataStruct cds = new Kernel32.CopyDataStruct();
+            IntPtr hIco = User32.SendMessage(hwnd, Kernel32.WM_GETICON, 1, ref cds);
             if (hIco == IntPtr.Zero)
             {
                 hIco = User32.GetClassLongPtr(hwnd, -14 /* GCL_HICON */);

@@ -10,9 +10,7 @@
 using garvafen.Model;
 using System;
 using System.ComponentModel;
-using System.Diagnostics;
 using System.Linq;
-using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Data;
@@ -132,7 +130,7 @@ namespace garvafen.Views
 
             Closing += RVClosing;
             this.Loaded += RVLoaded;
-            StateChanged += MainWindow_StateChanged;
+            StateChanged += RemoteViewWindow_StateChanged;
             SourceInitialized += Window_SourceInitialized;
 
             TitleName = TitleDefaultName;
@@ -308,7 +306,7 @@ namespace garvafen.Views
         {
         }
 
-        private void MainWindow_StateChanged(object sender, EventArgs e)
+        private void RemoteViewWindow_StateChanged(object sender, EventArgs e)
         {
         }
         #endregion
@@ -333,7 +331,7 @@ namespace garvafen.Views
         /// </summary>
         private void CheckDownloadStatusVisibility(object sender, EventArgs e)
         {
-            if (this.mShutdown == true)
+            if (this.mShutdown)
             {
                 return;
             }
@@ -350,7 +348,7 @@ namespace garvafen.Views
         /// </summary>
         private void CheckCopyStatusVisibility(object sender, EventArgs e)
         {
-            if (this.mShutdown == true)
+            if (this.mShutdown)
             {
                 return;
             }
@@ -393,7 +391,7 @@ namespace garvafen.Views
 
             /* send a message to MainWindow
              */
-            GCHandleProvider handlep = new GCHandleProvider((object)true);
+            GCHandleProvider handlep = new GCHandleProvider(true);
             // The boolean travels as the provider's pointer. The provider is disposed as soon as
             // Send returns, so receivers must read the content during delivery.
             NotificationMessage msgobj = new NotificationMessage
@@ -409,7 +407,7 @@ namespace garvafen.Views
             timerDownload.Tick -= CheckDownloadStatusVisibility;
             timerCopy.Tick -= CheckCopyStatusVisibility;
             CompositionTarget.Rendering -= CompositionTarget_Rendering;
-            StateChanged -= MainWindow_StateChanged;
+            StateChanged -= RemoteViewWindow_StateChanged;
             Closing -= RVClosing;
             SourceInitialized -= Window_SourceInitialized;
 
@@ -455,7 +453,7 @@ namespace garvafen.Views
                 return;
             }
 
-            if (bStopOSD == true)
+            if (bStopOSD)
             {
                 this.OSD.Visibility = System.Windows.Visibility.Visible;
                 this.Image.Visibility = System.Windows.Visibility.Hidden;
@@ -517,7 +515,7 @@ namespace garvafen.Views
             BitmapImage bitmap = ConvertWriteableBitmapToBitmapImage(_bitmap);
             // The clipboard needs a single-threaded-apartment thread. Join makes the UI wait until
             // the copy has finished before it shows the status.
-            Thread staThread = new Thread((ThreadStart)(() => System.Windows.Clipboard.SetImage(bitmap)));
+            Thread staThread = new Thread(() => System.Windows.Clipboard.SetImage(bitmap));
             staThread.SetApartmentState(ApartmentState.STA);
             staThread.Start();
             staThread.Join();
@@ -560,14 +558,12 @@ namespace garvafen.Views
         /// </summary>
         private void OnBeamOpModelPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            object tmp = sender.GetType().GetProperty(e.PropertyName).GetValue(sender);
-
-            MethodBase mb = new StackTrace().GetFrame(0).GetMethod();
+            object propertyValue = sender.GetType().GetProperty(e.PropertyName).GetValue(sender);
 
             if (e.PropertyName == "NotifyBeamOpPropertyChange")
             {
-                BeamOpProperty rClass = tmp as BeamOpProperty;
-                switch (rClass.PropertyName)
+                BeamOpProperty beamOpProperty = propertyValue as BeamOpProperty;
+                switch (beamOpProperty.PropertyName)
                 {
                     case "UpdateRVDeviceName":
                         // Invoked on the UI thread because this step clears the bitmap and sets
@@ -575,7 +571,7 @@ namespace garvafen.Views
                         Application.Current.Dispatcher.Invoke(new Action(() =>
                         {
                             SafeClear();
-                            string deviceName = rClass.DeviceName;
+                            string deviceName = beamOpProperty.DeviceName;
                             this.DeviceName = deviceName;
                             TitleName = "Remote View : " + deviceName;
                             bUseLogo = true;
@@ -584,11 +580,11 @@ namespace garvafen.Views
                         break;
                     // Frames that arrive after shutdown are dropped.
                     case "OnReceivedRemoteViewBuffer":
-                        if (this.mShutdown == true)
+                        if (this.mShutdown)
                         {
                             break;
                         }
-                        byte[] imgbuf = rClass.rvBuffer;
+                        byte[] imgbuf = beamOpProperty.rvBuffer;
 
                         if ((imgbuf != null) && (imgbuf.Length != 0))
                         {
@@ -629,7 +625,7 @@ namespace garvafen.Views
                 // Ignored after shutdown. A non-empty buffer is copied under the mutex; otherwise
                 // the logo is shown.
                 case "UpdateRViewBuffer":
-                    if (this.mShutdown == true)
+                    if (this.mShutdown)
                     {
                         break;
                     }

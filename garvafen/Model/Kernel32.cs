@@ -8,7 +8,7 @@ using System.Runtime.InteropServices;
 
 namespace garvafen.Model
 {
-    public static class KRN32
+    public static class Kernel32
     {
         public const int WM_COPYDATA = 0x004A;
         public const int WM_SIZE = 0x0005;
