@@ -165,7 +165,7 @@ namespace garvafen.ViewModel
             //format {0}, {1}
             string strState = "State: IP={0}, ERROR={1}";
 
-            string strMsg = strMsg = String.Format(strState, strIP, err);
+            string strMsg = String.Format(strState, strIP, err);
             string strFilePath = appDataFolder + strIP + m_strActionErrorFile;
 
             OutputMessage("[CompensationErrFile] Start: " + strFilePath);
@@ -536,7 +536,7 @@ namespace garvafen.ViewModel
                     {
                         System.Threading.Thread.Sleep(200);
 
-                        if (GetTaskState() == true)
+                        if (GetTaskState())
                         {
                             break;
                         }
@@ -548,7 +548,7 @@ namespace garvafen.ViewModel
                     {
                         if (localperiodic == 0)
                         {
-                            if (bIsGlobal == true)
+                            if (bIsGlobal)
                             {
                                 OutputMessage(DataPackage.Item1 + " to All is Timeout");
                                 CompensationAllErrLog();
@@ -563,7 +563,7 @@ namespace garvafen.ViewModel
                         }
                         else
                         {
-                            if (bIsGlobal == true)
+                            if (bIsGlobal)
                             {
                                 OutputMessage(DataPackage.Item1 + " to All is completed");
                             }
@@ -585,7 +585,7 @@ namespace garvafen.ViewModel
             while (m_bListening)
             {
                 int iCounter = GetFileListenerCounter();
-                if (iCounter > 0 && GetTaskState() == false)
+                if (iCounter > 0 && !GetTaskState())
                 {
                     foreach (var strPath in m_strFileCheckList.ToArray())
                     {
@@ -630,7 +630,7 @@ namespace garvafen.ViewModel
             string strIP = "";
             if (ParserCommand(strParams, ref strCmd, ref strIP))
             {
-                if (m_bFirstTimeInit == false)
+                if (!m_bFirstTimeInit)
                 {
                     InitThreadObject();
                     m_bFirstTimeInit = true;
@@ -658,8 +658,8 @@ namespace garvafen.ViewModel
 
         private bool ParserCommand(string[] strParams, ref string strCmd, ref string strIP)
         {
-            string first = strParams.Where(i => i.ToUpper() == "-H").FirstOrDefault();
-            if (first != null)
+            string hFlag = strParams.Where(i => i.ToUpper() == "-H").FirstOrDefault();
+            if (hFlag != null)
             {
                 if (strParams.Count() != 2) //just only one parameters
                 {
@@ -670,8 +670,8 @@ namespace garvafen.ViewModel
                 return true;
             }
 
-            string second = strParams.Where(i => i.ToUpper() == "-G").FirstOrDefault();
-            if (second != null)
+            string gFlag = strParams.Where(i => i.ToUpper() == "-G").FirstOrDefault();
+            if (gFlag != null)
             {
                 if (strParams.Count() != 2)
                 {
@@ -683,8 +683,8 @@ namespace garvafen.ViewModel
 
             }
 
-            string six = strParams.Where(i => i.ToUpper() == "-K").FirstOrDefault();
-            if (six != null)
+            string kFlag = strParams.Where(i => i.ToUpper() == "-K").FirstOrDefault();
+            if (kFlag != null)
             {
                 if (strParams.Count() != 2)
                 {
@@ -695,8 +695,8 @@ namespace garvafen.ViewModel
                 return true;
             }
 
-            string eighth = strParams.Where(i => i.ToUpper() == "-M").FirstOrDefault();
-            if (eighth != null)
+            string mFlag = strParams.Where(i => i.ToUpper() == "-M").FirstOrDefault();
+            if (mFlag != null)
             {
                 if (strParams.Count() != 2)
                 {
@@ -707,8 +707,8 @@ namespace garvafen.ViewModel
                 return true;
             }
 
-            string ninth = strParams.Where(i => i.ToUpper() == "-?").FirstOrDefault();
-            if (ninth != null)
+            string helpFlag = strParams.Where(i => i.ToUpper() == "-?").FirstOrDefault();
+            if (helpFlag != null)
             {
                 if (strParams.Count() != 2)
                 {
@@ -719,84 +719,84 @@ namespace garvafen.ViewModel
                 return true;
             }
 
-            int third = strParams.Count(i => i.ToUpper() == "-P");
-            if (third > 1)
+            int pCount = strParams.Count(i => i.ToUpper() == "-P");
+            if (pCount > 1)
             {
                 return false;
             }
-            else if (third == 1)
+            else if (pCount == 1)
             {
                 strCmd = "-P";
                 ParseIPAddress(strParams, strCmd, ref strIP);
                 return true;
             }
 
-            int fourth = strParams.Count(i => i.ToUpper() == "-L");
-            if (fourth > 1)
+            int lCount = strParams.Count(i => i.ToUpper() == "-L");
+            if (lCount > 1)
             {
                 return false;
             }
-            else if (fourth == 1)
+            else if (lCount == 1)
             {
                 strCmd = "-L";
                 ParseIPAddress(strParams, strCmd, ref strIP);
                 return true;
             }
 
-            int fifth = strParams.Count(i => i.ToUpper() == "-D");
-            if (fifth > 1)
+            int dCount = strParams.Count(i => i.ToUpper() == "-D");
+            if (dCount > 1)
             {
                 return false;
             }
-            else if (fifth == 1)
+            else if (dCount == 1)
             {
                 strCmd = "-D";
                 ParseIPAddress(strParams, strCmd, ref strIP);
                 return true;
             }
 
-            int seventh = strParams.Count(i => i.ToUpper() == "-A");
-            if (seventh > 1)
+            int aCount = strParams.Count(i => i.ToUpper() == "-A");
+            if (aCount > 1)
             {
                 return false;
             }
-            else if (seventh == 1)
+            else if (aCount == 1)
             {
                 strCmd = "-A";
                 ParseIPAddress(strParams, strCmd, ref strIP);
                 return true;
             }
 
-            int id = strParams.Count(i => i.ToUpper() == "-F");
-            if (id > 1)
+            int fCount = strParams.Count(i => i.ToUpper() == "-F");
+            if (fCount > 1)
             {
                 return false;
             }
-            else if (id == 1)
+            else if (fCount == 1)
             {
                 strCmd = "-F";
                 ParseIPAddress(strParams, strCmd, ref strIP);
                 return true;
             }
 
-            int id2 = strParams.Count(i => i.ToUpper() == "-X");
-            if (id2 > 1)
+            int xCount = strParams.Count(i => i.ToUpper() == "-X");
+            if (xCount > 1)
             {
                 return false;
             }
-            else if (id2 == 1)
+            else if (xCount == 1)
             {
                 strCmd = "-X";
                 ParseIPAddress(strParams, strCmd, ref strIP);
                 return true;
             }
 
-            int id3 = strParams.Count(i => i.ToUpper() == "-S");
-            if (id3 > 1)
+            int sCount = strParams.Count(i => i.ToUpper() == "-S");
+            if (sCount > 1)
             {
                 return false;
             }
-            else if (id3 == 1)
+            else if (sCount == 1)
             {
                 strCmd = "-S";
                 ParseIPAddress(strParams, strCmd, ref strIP);
@@ -845,7 +845,7 @@ namespace garvafen.ViewModel
             if (strPatams.Count() == (index + 1)) return;
 
             strIPAddress = strPatams[index + 1];
-            if (IsValidIP(strIPAddress) == false)
+            if (!IsValidIP(strIPAddress))
             {
                 strIPAddress = getLoginIP(strIPAddress);
             }
@@ -856,8 +856,7 @@ namespace garvafen.ViewModel
             try
             {
                 mutex.WaitOne();
-                Tuple<string, string, string[]> de = m_CommandList.Dequeue();
-                DataPackage = de;
+                DataPackage = m_CommandList.Dequeue();
             }
             catch (System.ApplicationException ex)
             {
@@ -976,7 +975,7 @@ namespace garvafen.ViewModel
         {
             bool bIsIP = IsValidIP(host);
             bool bIsHostname = IsValidHostname(host);
-            string sx = string.Empty;
+            string tmpIP = string.Empty;
             string hostname = string.Empty;
             if (bIsIP || bIsHostname)
             {
@@ -985,11 +984,11 @@ namespace garvafen.ViewModel
                     IPAddress ip;
                     if (IPAddress.TryParse(host, out ip))
                     {
-                        sx = ip.ToString();
+                        tmpIP = ip.ToString();
                     }
                     else
                     {
-                        sx = string.Empty;
+                        tmpIP = string.Empty;
                     }
                 }
                 else if (bIsHostname)
@@ -1010,24 +1009,24 @@ namespace garvafen.ViewModel
                         {
                             if (item.AddressFamily == AddressFamily.InterNetwork)
                             {
-                                sx = item.ToString();
+                                tmpIP = item.ToString();
                                 break;
                             }
                         }
                     }
                     catch (Exception)
                     {
-                        sx = string.Empty;
+                        tmpIP = string.Empty;
                     }
                 }
             }
 
-            if (string.IsNullOrEmpty(sx))
+            if (string.IsNullOrEmpty(tmpIP))
             {
-                sx = string.Empty;
+                tmpIP = string.Empty;
             }
 
-            return sx;
+            return tmpIP;
         }
 
         private bool IsValidIP(string strHost)

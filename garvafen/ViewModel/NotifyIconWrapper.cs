@@ -227,7 +227,7 @@ namespace garvafen.ViewModel
             {
                 Text = "Quit App"
             };
-            var streamTrayQuitIcon = Application.GetResourceStream(new Uri("pack://application:,,,/wivia R+;component/Resources/tray_menu_quit.png")).Stream;
+            var streamTrayQuitIcon = Application.GetResourceStream(new Uri(quitIconSource)).Stream;
             trayQuit.Image = System.Drawing.Image.FromStream(streamTrayQuitIcon);
             trayQuit.Click += ExitItemOnClick;
 
@@ -246,19 +246,19 @@ namespace garvafen.ViewModel
 
         private void OnContextMenuOpening(object sender, CancelEventArgs e)
         {
-            System.Drawing.FontFamily segoeuiFontFamily = null;
+            System.Drawing.FontFamily menuFontFamily = null;
             try
             {
-                segoeuiFontFamily = new System.Drawing.FontFamily("Noto Sans");
+                menuFontFamily = new System.Drawing.FontFamily("Noto Sans");
             }
             catch (ArgumentException)
             {
-                segoeuiFontFamily = new System.Drawing.FontFamily("Arial");
+                menuFontFamily = new System.Drawing.FontFamily("Arial");
             }
 
-            var segoeuiRegularFontLarge = new System.Drawing.Font(segoeuiFontFamily, 20, System.Drawing.FontStyle.Regular,
+            var menuFontLarge = new System.Drawing.Font(menuFontFamily, 20, System.Drawing.FontStyle.Regular,
                 System.Drawing.GraphicsUnit.Pixel);
-            var segoeuiRegularFontSmall = new System.Drawing.Font(segoeuiFontFamily, 18, System.Drawing.FontStyle.Regular,
+            var menuFontSmall = new System.Drawing.Font(menuFontFamily, 18, System.Drawing.FontStyle.Regular,
                 System.Drawing.GraphicsUnit.Pixel);
 
             var lastmenuheight = 30 + 14;
@@ -274,7 +274,7 @@ namespace garvafen.ViewModel
                 {
                     foreach (var deviceinfo in _connected.ConnectedList)
                     {
-                        var displaytext = Trim(deviceinfo.NAME, segoeuiRegularFontLarge, 200);
+                        var displaytext = Trim(deviceinfo.NAME, menuFontLarge, 200);
                         var deviceitem = new ToolStripMenuItem(displaytext, new System.Drawing.Bitmap(40, 20))
                         {
                         };
@@ -287,21 +287,21 @@ namespace garvafen.ViewModel
                         }
                         deviceitem.Tag = deviceidAndUrl;
 
-                        deviceitem.Font = segoeuiRegularFontLarge;
+                        deviceitem.Font = menuFontLarge;
                         var deviceitemimage = GetIconImageSource(deviceinfo.STATE, deviceinfo.MUTED);
                         var imageStream = Application.GetResourceStream(new Uri(deviceitemimage)).Stream;
 
-                        var torrentNameLabel = new ToolStripLabel
+                        var deviceNameLabel = new ToolStripLabel
                         {
                             Size = new System.Drawing.Size(200, 32),
                             AutoSize = false,
                         };
                         Tuple<int?, string, string> devicenameidAndUrl = new Tuple<int?, string, string>(0, "", "");
-                        torrentNameLabel.Tag = devicenameidAndUrl;
-                        torrentNameLabel.Text = deviceinfo.NAME;
-                        torrentNameLabel.Font = segoeuiRegularFontLarge;
-                        torrentNameLabel.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
-                        deviceitem.DropDownItems.Add(torrentNameLabel);
+                        deviceNameLabel.Tag = devicenameidAndUrl;
+                        deviceNameLabel.Text = deviceinfo.NAME;
+                        deviceNameLabel.Font = menuFontLarge;
+                        deviceNameLabel.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
+                        deviceitem.DropDownItems.Add(deviceNameLabel);
 
                         if (deviceinfo.LOCKED)
                         {
@@ -313,7 +313,7 @@ namespace garvafen.ViewModel
                             Tuple<int?, string, string> deviceidAndTitle = new Tuple<int?, string, string>(lastmenuheight, "MODERATION", "");
                             devicestateAndModerator.Tag = deviceidAndTitle;
 
-                            devicestateAndModerator.Font = segoeuiRegularFontSmall;
+                            devicestateAndModerator.Font = menuFontSmall;
                             devicestateAndModerator.Size = new System.Drawing.Size(180, 50);
                             devicestateAndModerator.ImageScaling = ToolStripItemImageScaling.None;
                             devicestateAndModerator.ImageAlign = System.Drawing.ContentAlignment.MiddleLeft;
@@ -331,7 +331,7 @@ namespace garvafen.ViewModel
 
                             };
                             Tuple<int?, string, string> deviceidAndTitle = new Tuple<int?, string, string>(null, "", "");
-                            devicestateAndNext.Font = segoeuiRegularFontSmall;
+                            devicestateAndNext.Font = menuFontSmall;
                             devicestateAndNext.Size = new System.Drawing.Size(180, 52);
                             devicestateAndNext.ImageScaling = ToolStripItemImageScaling.None;
                             devicestateAndNext.ImageAlign = System.Drawing.ContentAlignment.MiddleLeft;
@@ -360,7 +360,7 @@ namespace garvafen.ViewModel
                                 {
 
                                 };
-                                deviceStop.Font = segoeuiRegularFontSmall;
+                                deviceStop.Font = menuFontSmall;
                                 Tuple<int?, string, string> deviceidAndStop = new Tuple<int?, string, string>(lastmenuheight, stopIconSource, deviceinfo.IP);
                                 deviceStop.Tag = deviceidAndStop;
                                 deviceStop.ImageScaling = ToolStripItemImageScaling.None;
@@ -378,7 +378,7 @@ namespace garvafen.ViewModel
                             };
 
                             Tuple<int?, string, string> deviceMute = Tuple.Create<int?, string, string>(null, "", "");
-                            deviceuserMute.Font = segoeuiRegularFontSmall;
+                            deviceuserMute.Font = menuFontSmall;
                             deviceuserMute.ImageScaling = ToolStripItemImageScaling.None;
                             deviceuserMute.ImageAlign = System.Drawing.ContentAlignment.MiddleLeft;
                             if (deviceinfo.MUTED)
@@ -408,9 +408,9 @@ namespace garvafen.ViewModel
 
                                     };
                                     Tuple<int?, string, string> deviceFScreen = Tuple.Create<int?, string, string>(null, "", "");
-                                    deviceFullScreen.Font = segoeuiRegularFontSmall;
+                                    deviceFullScreen.Font = menuFontSmall;
                                     deviceFullScreen.ImageScaling = ToolStripItemImageScaling.None;
-                                    if (deviceinfo.STREAM_LAYOUT_POSITION == 2)
+                                    if (deviceinfo.STREAM_LAYOUT_POSITION == (int)ManagedStreamLayoutPosition.BEAMOP_POSITION_FULL)
                                     {
                                         deviceFullScreen.Text = (string)Application.Current.FindResource("TRAY_MENU_SPLITSCREEN");
                                         var streamUnFScreenIcon = Application.GetResourceStream(new Uri(ufscreenIconSource)).Stream;
@@ -440,7 +440,7 @@ namespace garvafen.ViewModel
                         var labelipaddr = new ToolStripLabel(labelipaddrvalue);
                         Tuple<int?, string, string> ipaddridAndUrl = new Tuple<int?, string, string>(0, "", "");
 
-                        labelipaddr.Font = segoeuiRegularFontSmall;
+                        labelipaddr.Font = menuFontSmall;
                         labelipaddr.Tag = ipaddridAndUrl;
                         labelipaddr.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
                         labelipaddr.Size = new System.Drawing.Size(180, 30);
@@ -453,7 +453,7 @@ namespace garvafen.ViewModel
                             AutoSize = false,
                         };
                         Tuple<int?, string, string> ipaddridAndUrlvalue = new Tuple<int?, string, string>(0, "", "");
-                        ipaddrtext.Font = segoeuiRegularFontSmall;
+                        ipaddrtext.Font = menuFontSmall;
                         ipaddrtext.Tag = ipaddridAndUrlvalue;
                         ipaddrtext.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
                         deviceitem.DropDownItems.Add(ipaddrtext);
@@ -477,7 +477,7 @@ namespace garvafen.ViewModel
             var open = new ToolStripMenuItem(openAppText);
             Tuple<int?, string, string> deviceidAndexpandurl = Tuple.Create<int?, string, string>(lastmenuheight, "", "");
             open.Tag = deviceidAndexpandurl;
-            open.Font = segoeuiRegularFontLarge;
+            open.Font = menuFontLarge;
             var streamOpenAppIcon = Application.GetResourceStream(new Uri(expandIconSource)).Stream;
             open.Image = System.Drawing.Image.FromStream(streamOpenAppIcon);
             open.ImageScaling = ToolStripItemImageScaling.None;
@@ -489,7 +489,7 @@ namespace garvafen.ViewModel
             var quit = new ToolStripMenuItem(quitAppText);
             Tuple<int?, string, string> deviceidAndquitApp = Tuple.Create<int?, string, string>(lastmenuheight, "", "");
             quit.Tag = deviceidAndquitApp;
-            quit.Font = segoeuiRegularFontLarge;
+            quit.Font = menuFontLarge;
             var streamQuitAppIcon = Application.GetResourceStream(new Uri(quitIconSource)).Stream;
             quit.Image = System.Drawing.Image.FromStream(streamQuitAppIcon);
             quit.ImageScaling = ToolStripItemImageScaling.None;
@@ -621,7 +621,7 @@ namespace garvafen.ViewModel
 
                 if (connectedDevice != null)
                 {
-                    if (connectedDevice.LOCKED == false)
+                    if (!connectedDevice.LOCKED)
                     {
                         if (deviceinfo.Item2 == muteIconSource)
                         {
@@ -664,9 +664,9 @@ namespace garvafen.ViewModel
 
                 if (connectedDevice != null)
                 {
-                    if (connectedDevice.LOCKED == false)
+                    if (!connectedDevice.LOCKED)
                     {
-                        if (connectedDevice.STREAM_LAYOUT_POSITION != 2)
+                        if (connectedDevice.STREAM_LAYOUT_POSITION != (int)ManagedStreamLayoutPosition.BEAMOP_POSITION_FULL)
                         {
                             GCHandleProvider gCHandle = new GCHandleProvider(connectedDevice.UID);
                             var message = new NotificationMessage
@@ -734,7 +734,6 @@ namespace garvafen.ViewModel
         private void HandleMessage(NotificationMessage msgobj)
         {
             GCHandle ptr = (GCHandle)msgobj.MsgContent;
-            string msgname = msgobj.MsgName;
         }
     }
 }

@@ -11,13 +11,7 @@ using System.Threading;
 using System.Net;
 using System.Linq.Expressions;
 using System.IO;
-using System.Linq;
-using System.Text.RegularExpressions;
-using System.Threading;
 using System.Threading.Tasks;
-using System.Windows;
-using System.Windows.Input;
-using System.Windows.Media;
 using System.Windows.Threading;
 
 using Messenger = GalaSoft.MvvmLight.Messaging.Messenger;
@@ -27,7 +21,6 @@ using garvafen.Properties;
 using System.Diagnostics;
 using SysIO = System.IO;
 using System.IO.Compression;
-using System.Threading.Tasks;
 
 namespace garvafen.ViewModel
 {
@@ -607,7 +600,7 @@ namespace garvafen.ViewModel
 
         void OnSettingViewModelPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            object obj = sender.GetType().GetProperty(e.PropertyName).GetValue(sender);
+            object propertyValue = sender.GetType().GetProperty(e.PropertyName).GetValue(sender);
             switch (e.PropertyName)
             {
                 case "SettingDispName":
@@ -637,7 +630,7 @@ namespace garvafen.ViewModel
                     Settings.Default.Save();
                     break;
                 case "SelectedIndex":
-                    SettingTabColor = (SettingTabColor)obj;
+                    SettingTabColor = (SettingTabColor)propertyValue;
                     _dialogResult = null;
                     break;
                 case "MutePCAudio":
@@ -799,7 +792,7 @@ namespace garvafen.ViewModel
             }
             else
             {
-                bool otaAvailable = OTAManager.IsOTAAvailable();
+                OTAManager.IsOTAAvailable();
 
                 if (OTAManager.OTAResult != OTAManager.OtaResult.eOK)
                 {
@@ -1020,7 +1013,7 @@ namespace garvafen.ViewModel
 
         private void OnClosing(System.ComponentModel.CancelEventArgs args)
         {
-            if (ChkUpdateEnabled == false)
+            if (!ChkUpdateEnabled)
             {
                 var str = (string)Application.Current.FindResource("INTERRUPT_UPGRADE");
                 _dialogResult = ShowWarningWithCancelWindow(WarningMsgWinType.Warning, str);
@@ -1095,8 +1088,7 @@ namespace garvafen.ViewModel
                 {
                     var settingWindow = Application.Current.Windows.Cast<Window>().FirstOrDefault(window => window is garvafen.Views.SettingWindow);
                     garvafen.Views.WarningMsgWithCancel warningWnd = new garvafen.Views.WarningMsgWithCancel(type, strMsg, settingWindow);
-                    var result = warningWnd.ShowDialog();
-                    dlgResult = result;
+                    dlgResult = warningWnd.ShowDialog();
                 }));
             return dlgResult;
         }
@@ -1183,34 +1175,32 @@ namespace garvafen.ViewModel
 
         private void OTADownloadProgressChanged(object sender, DownloadProgressChangedEventArgs e)
         {
-            double ProgressVal = e.ProgressPercentage;
-            string ProgressNow = Math.Truncate(ProgressVal).ToString();
-            DownloadProgressValue = int.Parse(ProgressNow);
+            DownloadProgressValue = e.ProgressPercentage;
         }
 
         private void CheckOTADownload(byte[] data)
         {
             byte[] downloadData = _downloadData = data;
-            IntPtr unmanagedPointer = Marshal.AllocHGlobal(downloadData.Length);
-            Marshal.Copy(downloadData, 0, unmanagedPointer, downloadData.Length);
+            IntPtr dataPointer = Marshal.AllocHGlobal(downloadData.Length);
+            Marshal.Copy(downloadData, 0, dataPointer, downloadData.Length);
 
             string sign = garvafen.Model.OTAManager.OTASign;
-            byte[] raw_array = Convert.FromBase64String(sign);
-            IntPtr unmanagedPointer1 = Marshal.AllocHGlobal(raw_array.Length);
-            Marshal.Copy(raw_array, 0, unmanagedPointer1, raw_array.Length);
+            byte[] signatureBytes = Convert.FromBase64String(sign);
+            IntPtr signaturePointer = Marshal.AllocHGlobal(signatureBytes.Length);
+            Marshal.Copy(signatureBytes, 0, signaturePointer, signatureBytes.Length);
 
             MyBeamOpClient myBeamOpClient = MyBeamOpClient.Instance;
 
-            bool isBeamOpVerifySignOK = myBeamOpClient.ManagedVerifySignature(unmanagedPointer, downloadData.Length,
-                unmanagedPointer1, raw_array.Length);
+            bool isBeamOpVerifySignOK = myBeamOpClient.ManagedVerifySignature(dataPointer, downloadData.Length,
+                signaturePointer, signatureBytes.Length);
 #if DEBUG_ENABLE
             if (AppTraceSources.IsOtaTestLocalFileExist())
             {
                 isBeamOpVerifySignOK = true;
             }
 #endif
-            Marshal.FreeHGlobal(unmanagedPointer);
-            Marshal.FreeHGlobal(unmanagedPointer1);
+            Marshal.FreeHGlobal(dataPointer);
+            Marshal.FreeHGlobal(signaturePointer);
 
             if (isBeamOpVerifySignOK
                 && !CheckWarningWithCancelWindowOpen()
@@ -1225,9 +1215,9 @@ namespace garvafen.ViewModel
                     string downloadDir = GetDownloadFolderPath();
                     string downloadFile = downloadDir + "\\" + garvafen.Model.OTAManager.OTADownloadFileName;
 
-                    using (FileStream SourceStream = new FileStream(downloadFile, FileMode.Create))
+                    using (FileStream fileStream = new FileStream(downloadFile, FileMode.Create))
                     {
-                        SourceStream.Write(downloadData, 0, downloadData.Length);
+                        fileStream.Write(downloadData, 0, downloadData.Length);
                     }
 
                     using (ZipArchive archive = System.IO.Compression.ZipFile.OpenRead(downloadFile))

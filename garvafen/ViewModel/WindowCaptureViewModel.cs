@@ -323,8 +323,8 @@ namespace garvafen.ViewModel
 
             Messenger.Default.Register<NotificationMessage>(this, HandleMessage);
             Image image = CaptureScreen();
-            int numOfMonitors = GetActiveMonitors();
-            System.Windows.Media.ImageSource thumb = (System.Windows.Media.ImageSource)ImageConverter.Convert(image);
+            GetActiveMonitors();
+            System.Windows.Media.ImageSource thumb = ImageConverter.Convert(image);
             image.Dispose();
             string name = "Screen 1";
             ScreenList scrlst = new ScreenList
@@ -364,7 +364,7 @@ namespace garvafen.ViewModel
                 {
                     availability = (ushort)mo["Availability"];
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
                     continue;
                 }
@@ -439,7 +439,7 @@ namespace garvafen.ViewModel
         /// <param name="ExecutionTime"></param>
         public void ScheduleExecute(Action action, int ExecutionTime)
         {
-            Task task = Task.Delay(TimeSpan.FromMilliseconds(ExecutionTime))
+            Task.Delay(TimeSpan.FromMilliseconds(ExecutionTime))
                 .ContinueWith(t => action());
         }
 
@@ -457,9 +457,9 @@ namespace garvafen.ViewModel
 
                 case "TabFullScreenSelected":
                     {
-                        if ((bool)change_value == true)
+                        if ((bool)change_value)
                         {
-                            if ((bool)change_value == true)
+                            if ((bool)change_value)
                             {
                                 if (ConnectStatus == "Connected")
                                 {
@@ -487,9 +487,9 @@ namespace garvafen.ViewModel
 
                 case "TabAppWinSelected":
                     {
-                        if ((bool)change_value == true)
+                        if ((bool)change_value)
                         {
-                            if ((bool)change_value == true)
+                            if ((bool)change_value)
                             {
                             }
                             else
@@ -625,7 +625,7 @@ namespace garvafen.ViewModel
                     break;
 
                 case "IsUpdating":             
-                    if (IsUpdating == true
+                    if (IsUpdating
                         && this.ConnectStatus == "Connected")
                     {
                         IsSelected = true;
@@ -795,7 +795,7 @@ namespace garvafen.ViewModel
                             foreach (IntPtr hWnd in _windowlist)
                             {
                                 Image image = CaptureWindow(hWnd);
-                                System.Windows.Media.ImageSource thumb = (System.Windows.Media.ImageSource)ImageConverter.Convert(image);
+                                System.Windows.Media.ImageSource thumb = ImageConverter.Convert(image);
                                 image.Dispose();
                                 string name = GetWindowTitle(hWnd);
                                 WindowCaptureProperty captureProperty = new WindowCaptureProperty()
@@ -803,7 +803,7 @@ namespace garvafen.ViewModel
                                     hwnd = hWnd
                                 };
 
-                                WindowCaptureProperty threadProperty = new WindowCaptureProperty()
+                                WindowCaptureProperty posProperty = new WindowCaptureProperty()
                                 {
                                     hwnd = hWnd
                                 };
@@ -815,8 +815,8 @@ namespace garvafen.ViewModel
                                     !name.Contains("Remote View")
                                     )
                                 {
-                                    if (mybeamopclient. ManagedGetCaptureWindowProperty(hWnd, 
-                                        captureProperty, threadProperty) == false)
+                                    if (!mybeamopclient. ManagedGetCaptureWindowProperty(hWnd, 
+                                        captureProperty, posProperty))
                                     {
                                         thumb = CaptureWindowIcon(hWnd);
                                     }
@@ -832,8 +832,8 @@ namespace garvafen.ViewModel
                     
                                     if (_defaultHandle.ToInt64() == hWnd.ToInt64())
                                     {
-                                        var TypeIndex = _tmp_windowlist.IndexOf(wndlst);
-                                        _tmp_windowlist.Move(TypeIndex, 0);
+                                        var index = _tmp_windowlist.IndexOf(wndlst);
+                                        _tmp_windowlist.Move(index, 0);
 
                                         SelectedWindowList = wndlst;
                                         find = true;
@@ -889,20 +889,20 @@ namespace garvafen.ViewModel
                     foreach (IntPtr hWnd in _windowlist)
                     {
                         Image image = CaptureWindow(hWnd);
-                        System.Windows.Media.ImageSource thumb = (System.Windows.Media.ImageSource)ImageConverter.Convert(image);
+                        System.Windows.Media.ImageSource thumb = ImageConverter.Convert(image);
                         image.Dispose();
                         string name = GetWindowTitle(hWnd);
                         WindowCaptureProperty captureProperty = new WindowCaptureProperty()
                         {
                             hwnd = hWnd
                         };
-                        WindowCaptureProperty threadProperty = new WindowCaptureProperty()
+                        WindowCaptureProperty posProperty = new WindowCaptureProperty()
                         {
                             hwnd = hWnd
                         };
-                        bool b = mybeamopclient.ManagedGetCaptureWindowProperty(hWnd, captureProperty, threadProperty);
+                        bool b = mybeamopclient.ManagedGetCaptureWindowProperty(hWnd, captureProperty, posProperty);
                         
-                        if (b == false)
+                        if (!b)
                         {
                             thumb = CaptureWindowIcon(hWnd);
                         }
@@ -1131,14 +1131,14 @@ namespace garvafen.ViewModel
             // Modern UI App(v8.1) has Child Window
             // The Parent Window's PID is different from the one of Child Window.
             List<IntPtr> childWindow = User32.GetChildWindows(hwnd);
-            foreach (var _hwnd in childWindow)
+            foreach (var childHwnd in childWindow)
             {
-                uint pid2 = 0;
-                User32.GetWindowThreadProcessId(_hwnd, out pid2);
+                uint childPid = 0;
+                User32.GetWindowThreadProcessId(childHwnd, out childPid);
                 // Find a pid which is a child process
-                if (pid != pid2)
+                if (pid != childPid)
                 {
-                    Process p = Process.GetProcessById((int)pid2);
+                    Process p = Process.GetProcessById((int)childPid);
 
                     return p.MainModule.FileName;
                 }
