@@ -269,14 +269,14 @@ namespace garvafen.ViewModel
                     {
                         if ( ps.Data == 0 )
                         {
-                            if ( _isOffScreen == false )
+                            if ( !_isOffScreen )
                             {
                                 _isOffScreen = true;
                             }
                         }
                         else
                         {
-                            if ( _isOffScreen == true )
+                            if ( _isOffScreen )
                             {
                                 _isOffScreen = false;
 

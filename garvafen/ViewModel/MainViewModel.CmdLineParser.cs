@@ -122,27 +122,27 @@ namespace garvafen.ViewModel
                 else
                 {
                     //toggle project
-                    foreach (DeviceInfo dd in cdo.ConnectedList)
+                    foreach (DeviceInfo device in cdo.ConnectedList)
                     {
-                        if (!dd.LOCKED) //if device not locked
+                        if (!device.LOCKED) //if device not locked
                         {
-                            if (dd.STATE == (int)ConnectionState.ConnectedPause)
+                            if (device.STATE == (int)ConnectionState.ConnectedPause)
                             {
-                                SendNotificationMessage(new Tuple<string, int, bool>(dd.UID, dd.STREAM_LAYOUT_POSITION, true), "CmdLineResumeStream", NotificationMessage.eMsgType.eTuple);
+                                SendNotificationMessage(new Tuple<string, int, bool>(device.UID, device.STREAM_LAYOUT_POSITION, true), "CmdLineResumeStream", NotificationMessage.eMsgType.eTuple);
                                 Thread.Sleep(500);//wait to send command next device
                             }
-                            else if (dd.STATE == (int)ConnectionState.ConnectStop)
+                            else if (device.STATE == (int)ConnectionState.ConnectStop)
                             {
-                                SendNotificationMessage(new Tuple<string, int>(dd.UID, nLayout), "CmdLineStartStream", NotificationMessage.eMsgType.eTuple);
+                                SendNotificationMessage(new Tuple<string, int>(device.UID, nLayout), "CmdLineStartStream", NotificationMessage.eMsgType.eTuple);
                                 Thread.Sleep(1000);//wait to send command next device
                             }
-                            else if (dd.STATE == (int)ConnectionState.Streaming)
+                            else if (device.STATE == (int)ConnectionState.Streaming)
                             {
                             }
                         }
                         else //device is locked
                         {
-                            WriteCmdLineErrLog(dd.IP, dd.NAME, -1, -3, true);
+                            WriteCmdLineErrLog(device.IP, device.NAME, -1, Convert.ToInt32(ParameterErrorCode.Locked), true);
                         }
                     }
                     WriteAllFinishOrErroLog(true);
@@ -168,96 +168,96 @@ namespace garvafen.ViewModel
                         {
                             if (di.STATE == (int)ConnectionState.ConnectedPause)
                             {
-                                //mute flag
-                                string MuteKey = para.Where(i => i.ToUpper(System.Globalization.CultureInfo.InvariantCulture) == "-Q").FirstOrDefault();
-                                int mutestatus = 0;
-                                bool bMuteEx = false;
-                                if (MuteKey != null)
+                                //layout flag
+                                string layoutKey = para.Where(i => i.ToUpper(System.Globalization.CultureInfo.InvariantCulture) == "-Q").FirstOrDefault();
+                                int requestedLayout = 0;
+                                bool keepCurrentLayout = false;
+                                if (layoutKey != null)
                                 {
-                                    int muteindex = Array.FindIndex(para, t => string.Equals(t, "-Q", StringComparison.InvariantCultureIgnoreCase));
-                                    if (muteindex != (para.Count()) - 1)
+                                    int layoutKeyIndex = Array.FindIndex(para, t => string.Equals(t, "-Q", StringComparison.InvariantCultureIgnoreCase));
+                                    if (layoutKeyIndex != (para.Count()) - 1)
                                     {
-                                        int.TryParse(para[muteindex + 1], out mutestatus);
+                                        int.TryParse(para[layoutKeyIndex + 1], out requestedLayout);
                                     }
                                 }
                                 else
                                 {
-                                    bMuteEx = true;
+                                    keepCurrentLayout = true;
                                 }
 
-                                if (mutestatus > 1)
-                                    mutestatus = 0;
+                                if (requestedLayout > 1)
+                                    requestedLayout = 0;
 
-                                //if no mute flag from para
-                                if (bMuteEx)
+                                //if no layout flag from para
+                                if (keepCurrentLayout)
                                 {
-                                    mutestatus = di.STREAM_LAYOUT_POSITION;
+                                    requestedLayout = di.STREAM_LAYOUT_POSITION;
                                 }
 
-                                SendNotificationMessage(new Tuple<string, int, bool>(di.UID, mutestatus, bMuteEx), "CmdLineResumeStream", NotificationMessage.eMsgType.eTuple);
+                                SendNotificationMessage(new Tuple<string, int, bool>(di.UID, requestedLayout, keepCurrentLayout), "CmdLineResumeStream", NotificationMessage.eMsgType.eTuple);
                             }
                             else if (di.STATE == (int)ConnectionState.ConnectStop)
                             {
-                                string MuteKey = para.Where(i => i.ToUpper(System.Globalization.CultureInfo.InvariantCulture) == "-Q").FirstOrDefault();
-                                int mutestatus = 0;
-                                if (MuteKey != null)
+                                string layoutKey = para.Where(i => i.ToUpper(System.Globalization.CultureInfo.InvariantCulture) == "-Q").FirstOrDefault();
+                                int requestedLayout = 0;
+                                if (layoutKey != null)
                                 {
-                                    int muteindex = Array.FindIndex(para, t => string.Equals(t, "-Q", StringComparison.InvariantCultureIgnoreCase));
-                                    if (muteindex != (para.Count()) - 1)
+                                    int layoutKeyIndex = Array.FindIndex(para, t => string.Equals(t, "-Q", StringComparison.InvariantCultureIgnoreCase));
+                                    if (layoutKeyIndex != (para.Count()) - 1)
                                     {
-                                        int.TryParse(para[muteindex + 1], out mutestatus);
+                                        int.TryParse(para[layoutKeyIndex + 1], out requestedLayout);
                                     }
 
-                                    if (mutestatus > 1)
-                                        mutestatus = 0;
+                                    if (requestedLayout > 1)
+                                        requestedLayout = 0;
                                 }
 
-                                SendNotificationMessage(new Tuple<string, int>(di.UID, mutestatus), "CmdLineStartStream", NotificationMessage.eMsgType.eTuple);
+                                SendNotificationMessage(new Tuple<string, int>(di.UID, requestedLayout), "CmdLineStartStream", NotificationMessage.eMsgType.eTuple);
                             }
                             else if (di.STATE == (int)ConnectionState.Streaming)
                             {
-                                string MuteKey = para.Where(i => i.ToUpper(System.Globalization.CultureInfo.InvariantCulture) == "-Q").FirstOrDefault();
-                                int mutestatus = 0;
-                                if (MuteKey != null)
+                                string layoutKey = para.Where(i => i.ToUpper(System.Globalization.CultureInfo.InvariantCulture) == "-Q").FirstOrDefault();
+                                int requestedLayout = 0;
+                                if (layoutKey != null)
                                 {
-                                    int muteindex = Array.FindIndex(para, t => string.Equals(t, "-Q", StringComparison.InvariantCultureIgnoreCase));
-                                    if (muteindex != (para.Count()) - 1)
+                                    int layoutKeyIndex = Array.FindIndex(para, t => string.Equals(t, "-Q", StringComparison.InvariantCultureIgnoreCase));
+                                    if (layoutKeyIndex != (para.Count()) - 1)
                                     {
-                                        int.TryParse(para[muteindex + 1], out mutestatus);
+                                        int.TryParse(para[layoutKeyIndex + 1], out requestedLayout);
                                     }
 
-                                    if (mutestatus > 1)
-                                        mutestatus = 0;
+                                    if (requestedLayout > 1)
+                                        requestedLayout = 0;
                                 }
 
                                 //toggle project
-                                SendNotificationMessage(new Tuple<string, int>(di.UID, mutestatus), "CmdLineSetStreamLayout", NotificationMessage.eMsgType.eTuple);
+                                SendNotificationMessage(new Tuple<string, int>(di.UID, requestedLayout), "CmdLineSetStreamLayout", NotificationMessage.eMsgType.eTuple);
                             }
                         }
                         else //device is locked
                         {
-                            WriteCmdLineErrLog(di.IP, di.NAME, -1, -3, true);
+                            WriteCmdLineErrLog(di.IP, di.NAME, -1, Convert.ToInt32(ParameterErrorCode.Locked), true);
                         }
 
                         return true;
                     }
 
                     //case 2: reach the maximum number of connected devices
-                    if (cdo.ConnectedList.Count() == 8)
+                    if (cdo.ConnectedList.Count() == Convert.ToByte(MaxClient.OneToMany))
                     {
                         System.Console.WriteLine(TryParseResource("ONE2MANY_MAXIMUM_ERROR", "ProcessPresentation") ?? "");
 
                         if (sdo != null)
                         {
-                            DeviceInfo di2 = sdo.StandbyList.Where(i => i.IP == connectip).FirstOrDefault();
-                            if (di2 != null)
+                            DeviceInfo standbyDevice = sdo.StandbyList.Where(i => i.IP == connectip).FirstOrDefault();
+                            if (standbyDevice != null)
                             {
-                                WriteCmdLineErrLog(connectip, di2.NAME, -1, -4, true);
+                                WriteCmdLineErrLog(connectip, standbyDevice.NAME, -1, Convert.ToInt32(ParameterErrorCode.CurrentlyConnectedToMaximumDevices), true);
                                 return true;
                             }
                         }
 
-                        WriteCmdLineErrLog(connectip, string.Empty, -1, -4, true);
+                        WriteCmdLineErrLog(connectip, string.Empty, -1, Convert.ToInt32(ParameterErrorCode.CurrentlyConnectedToMaximumDevices), true);
 
                         return true;
                     }
@@ -271,12 +271,12 @@ namespace garvafen.ViewModel
                 string loginname = para.Where(i => i.ToUpper(System.Globalization.CultureInfo.InvariantCulture) == "-N").FirstOrDefault();
                 if (loginname != null)
                 {
-                    int Ipindex = Array.FindIndex(para, t => string.Equals(t, "-N", StringComparison.InvariantCultureIgnoreCase));
-                    if (Ipindex == (para.Count()) - 1)
+                    int nameIndex = Array.FindIndex(para, t => string.Equals(t, "-N", StringComparison.InvariantCultureIgnoreCase));
+                    if (nameIndex == (para.Count()) - 1)
                     {
                         return false;
                     }
-                    username = para[Ipindex + 1];
+                    username = para[nameIndex + 1];
                     if (!string.IsNullOrEmpty(username))
                     {
                         if (username.Length > 20)
@@ -292,12 +292,12 @@ namespace garvafen.ViewModel
                 string logincodetext = para.Where(i => i.ToUpper(System.Globalization.CultureInfo.InvariantCulture) == "-C").FirstOrDefault();
                 if (logincodetext != null)
                 {
-                    int Ipindex = Array.FindIndex(para, t => string.Equals(t, "-C", StringComparison.InvariantCultureIgnoreCase));
-                    if (Ipindex == (para.Count()) - 1)
+                    int codeIndex = Array.FindIndex(para, t => string.Equals(t, "-C", StringComparison.InvariantCultureIgnoreCase));
+                    if (codeIndex == (para.Count()) - 1)
                     {
                         return false;
                     }
-                    logincode = para[Ipindex + 1];
+                    logincode = para[codeIndex + 1];
                     if (!string.IsNullOrEmpty(logincode))
                     {
                         garvafen.Properties.Settings.Default.cmdlineuserlogincode = logincode;
@@ -309,10 +309,10 @@ namespace garvafen.ViewModel
                 string layouttext = para.Where(i => i.ToUpper(System.Globalization.CultureInfo.InvariantCulture) == "-Q").FirstOrDefault();
                 if (layouttext != null)
                 {
-                    int Ipindex = Array.FindIndex(para, t => string.Equals(t, "-Q", StringComparison.InvariantCultureIgnoreCase));
-                    if (Ipindex != (para.Count()) - 1)
+                    int layoutIndex = Array.FindIndex(para, t => string.Equals(t, "-Q", StringComparison.InvariantCultureIgnoreCase));
+                    if (layoutIndex != (para.Count()) - 1)
                     {
-                        int.TryParse(para[Ipindex + 1], out layout);
+                        int.TryParse(para[layoutIndex + 1], out layout);
                         garvafen.Properties.Settings.Default.cmdlinelayout = layout;
                         garvafen.Properties.Settings.Default.Save();
                     }
@@ -358,15 +358,15 @@ namespace garvafen.ViewModel
         }
         private bool ParseCommandLine(string[] para, bool bPreview = false)
         {
-            string helpkey = para.Where(i => i.ToUpper(System.Globalization.CultureInfo.InvariantCulture) == "-H").FirstOrDefault();
-            if (helpkey != null)//hide window
+            string hidekey = para.Where(i => i.ToUpper(System.Globalization.CultureInfo.InvariantCulture) == "-H").FirstOrDefault();
+            if (hidekey != null)//hide window
             {
                 if (para.Count() != 2)
                     return false;
 
                 IsMainUIVisible = false;
 
-                HidenTaskBar(false);
+                SetShowInTaskbar(false);
 
                 Thread thread = new Thread(new ThreadStart(ThreadWriteFinishFile));
                 thread.Start();
@@ -383,7 +383,7 @@ namespace garvafen.ViewModel
 
                 RestoreMainWindow();
 
-                HidenTaskBar(true);
+                SetShowInTaskbar(true);
 
                 Thread thread = new Thread(new ThreadStart(ThreadWriteFinishFile));
                 thread.Start();
@@ -419,7 +419,7 @@ namespace garvafen.ViewModel
                     return false;
 
                 MinimizaMainWindow();
-                HidenTaskBar(true);
+                SetShowInTaskbar(true);
                 Thread thread = new Thread(new ThreadStart(ThreadWriteFinishFile));
                 thread.Start();
                 return true;
@@ -428,9 +428,6 @@ namespace garvafen.ViewModel
             string helpcommand = para.Where(i => i.ToUpper(System.Globalization.CultureInfo.InvariantCulture) == "-?").FirstOrDefault();
             if (helpcommand != null)//help is only alone
             {
-                if (para.Count() != 2)
-                    return false;
-
                 return false;
             }
 
@@ -506,8 +503,8 @@ namespace garvafen.ViewModel
 
         private bool ParseCommandLineEx(string[] para)
         {
-            string helpkey = para.Where(i => i.ToUpper(System.Globalization.CultureInfo.InvariantCulture) == "-H").FirstOrDefault();
-            if (helpkey != null)
+            string hidekey = para.Where(i => i.ToUpper(System.Globalization.CultureInfo.InvariantCulture) == "-H").FirstOrDefault();
+            if (hidekey != null)
             {
                 if (para.Count() != 2)
                     return false;
@@ -549,9 +546,6 @@ namespace garvafen.ViewModel
             string helpcommand = para.Where(i => i.ToUpper(System.Globalization.CultureInfo.InvariantCulture) == "-?").FirstOrDefault();
             if (helpcommand != null)//help is only alone
             {
-                if (para.Count() != 2)
-                    return false;
-
                 return false;
             }
 
@@ -634,7 +628,6 @@ namespace garvafen.ViewModel
         {
             //Process AQJ from command args
             string[] args = Environment.GetCommandLineArgs();
-            string args1 = String.Join(",", args);
             if (args.GetLength(0) >= 2)
             {
                 if (args[1].ToUpper(System.Globalization.CultureInfo.InvariantCulture).EndsWith(".WQJ"))
@@ -646,7 +639,7 @@ namespace garvafen.ViewModel
                         if (String.IsNullOrEmpty(iptodevice) || AQJManager.AQJResult == AQJManager.AqjResult.eFormatError)
                         {
                             IsMainUIVisible = true;
-                            var result = ShowWarningWindow(WarningMsgWinType.Error, TryParseResource("AQJ_FORMAT_ERROR", "AppStartupMainAQJ"));
+                            ShowWarningWindow(WarningMsgWinType.Error, TryParseResource("AQJ_FORMAT_ERROR", "AppStartupMainAQJ"));
                         }
                         else
                         {
@@ -672,7 +665,7 @@ namespace garvafen.ViewModel
         {
             if (_sponge != null)
             {
-                _hMonitorOn = User32.RegisterPowerSettingNotification(_sponge.Handle, ref Kernel32.GUID_CONSOLE_DISPLAY_STATE, (int)0);
+                _hMonitorOn = User32.RegisterPowerSettingNotification(_sponge.Handle, ref Kernel32.GUID_CONSOLE_DISPLAY_STATE, 0);
             }
         }
         private void CheckOTA()
@@ -725,17 +718,16 @@ namespace garvafen.ViewModel
         #region Private function
         private async Task ForceDisableBusyAnimation()
         {
-            Exception exception = null;
             await Application.Current.Dispatcher.BeginInvoke(new Action(() =>
             {
                 try
                 {
                     lock (_lock)
                     {
-                        ClientControl[] Discovery = DiscoveryUserControl.ToArray();
-                        ClientControl[] Connected = ConnectedDeviceUserControl.ToArray();
+                        ClientControl[] discoveryControls = DiscoveryUserControl.ToArray();
+                        ClientControl[] connectedControls = ConnectedDeviceUserControl.ToArray();
 
-                        foreach (ClientControl ds in Discovery)
+                        foreach (ClientControl ds in discoveryControls)
                         {
                             string state = ds.ClientStatus;
                             if (state == "Connecting")
@@ -744,7 +736,7 @@ namespace garvafen.ViewModel
                             }
                         }
 
-                        foreach (ClientControl ds in Connected)
+                        foreach (ClientControl ds in connectedControls)
                         {
                             string state = ds.ClientStatus;
                             if (state == "Disconnecting")
@@ -756,7 +748,6 @@ namespace garvafen.ViewModel
                 }
                 catch (Exception ex)
                 {
-                    exception = ex;
                     logInfo("[ForceDisableBusyAnimation] Exception Err:" + ex.Message);
                 }
                 finally

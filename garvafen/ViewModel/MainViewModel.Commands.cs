@@ -285,7 +285,7 @@ namespace garvafen.ViewModel
                                 break;
                             }
                         }
-                        if (found == true)
+                        if (found)
                             break;
                         else
                         {
@@ -323,7 +323,7 @@ namespace garvafen.ViewModel
                 newdevice.SetValue(ClientControl.IsFavoriteProperty, deviceItem.IsFavorite);
                 newdevice.SetValue(ClientControl.DeviceNameProperty, deviceItem.DeviceName);
                 newdevice.SetValue(ClientControl.DeviceNameIgnoreCaseProperty, deviceItem.DeviceName.ToLower());
-                newdevice.SetValue(ClientControl.IsDeviceVisibleProperty, (deviceItem.IsManualCreated == true) ? false : true);
+                newdevice.SetValue(ClientControl.IsDeviceVisibleProperty, !deviceItem.IsManualCreated);
                 newdevice.SetValue(ClientControl.ManualCreatedProperty, deviceItem.IsManualCreated);
                 newdevice.SetValue(ClientControl.IsMuteProperty, false);
                 newdevice.SetValue(ClientControl.ClientControlUIDProperty, uid);
@@ -661,7 +661,7 @@ namespace garvafen.ViewModel
 
         public void OnClosingCommand(CancelEventArgs e)
         {
-            if (Properties.Settings.Default.closetotray == true)
+            if (Properties.Settings.Default.closetotray)
             {
                 e.Cancel = true;
                 IsMainUIVisible = false;

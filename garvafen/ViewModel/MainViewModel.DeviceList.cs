@@ -98,7 +98,7 @@ namespace garvafen.ViewModel
                     Application.Current.Dispatcher.BeginInvoke(new Action(OnUpdateDeviceListView));
                     break;
                 case "BlurEffect":
-                    if (IsCommandlineMode == true && IsMainUIVisible == false)
+                    if (IsCommandlineMode && !IsMainUIVisible)
                         break;
                     Application.Current.Dispatcher.BeginInvoke(new Action(() => BkgBlurEffectValue = prop.PropertyValue));
                     break;

@@ -34,7 +34,7 @@ namespace garvafen.ViewModel
 			List<string> connectlist = Model.AppSettings.Instance.ConnectList;
 			Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Background, new ThreadStart(() => {
 				CommandlineListener.OutputMessage("System.Windows.Application.Current.Dispatcher.BeginInvoke");
-				if (BkgBlurEffectValue == false)
+				if (!BkgBlurEffectValue)
 					BkgBlurEffectValue = true;
 
 				string validatedIP = string.Empty;
@@ -54,15 +54,15 @@ namespace garvafen.ViewModel
 						var connectListCheck = connectedList_array.Where(i => string.Equals(i.Devicename.Text.ToLower(), filter.ToLower())).FirstOrDefault();
 						if (connectListCheck != null)
 						{
-							bool? result = ShowWarningWindow(Model.WarningMsgWinType.Warning, TryParseResource("ALREADY_CONNECTED_ERROR", "CheckSearchBoxthenConnect"));
+							ShowWarningWindow(Model.WarningMsgWinType.Warning, TryParseResource("ALREADY_CONNECTED_ERROR", "CheckSearchBoxthenConnect"));
 							CommandlineListener.OutputMessage("ALREADY_CONNECTED_ERROR");
 							return;
 						}
 					}
 
-					var found_name_contains = DiscoveryList_array.Where((System.Func<ClientControl, bool>)((i) => { return i.DeviceName.ToLower().Contains(filter.ToLower()); }));
+					var found_name_contains = DiscoveryList_array.Where(i => i.DeviceName.ToLower().Contains(filter.ToLower()));
 
-					var found_ip = DiscoveryList_array.Where((System.Func<ClientControl, bool>)((i) => { return i.IpAddrv4.Contains(filter); }));
+					var found_ip = DiscoveryList_array.Where(i => i.IpAddrv4.Contains(filter));
 					var match_ip = found_ip.ToList();
 					if (match_ip.Count() >= 1)
 					{
@@ -71,7 +71,7 @@ namespace garvafen.ViewModel
 						{
 							if (connectlist.Exists(x => x == cc.MacAddr))
 							{
-								bool? result = ShowWarningWindow(Model.WarningMsgWinType.Warning, TryParseResource("ALREADY_CONNECTED_ERROR", "CheckSearchBoxthenConnect"));
+								ShowWarningWindow(Model.WarningMsgWinType.Warning, TryParseResource("ALREADY_CONNECTED_ERROR", "CheckSearchBoxthenConnect"));
 								CommandlineListener.OutputMessage("ALREADY_CONNECTED_ERROR");
 								return;
 							}
@@ -89,22 +89,22 @@ namespace garvafen.ViewModel
 								NoFoundDevice = false;
 								if (connectlist.Exists(x => x == cc.MacAddr))
 								{
-									bool? result = ShowWarningWindow(Model.WarningMsgWinType.Warning, TryParseResource("ALREADY_CONNECTED_ERROR", "CheckSearchBoxthenConnect"));
+									ShowWarningWindow(Model.WarningMsgWinType.Warning, TryParseResource("ALREADY_CONNECTED_ERROR", "CheckSearchBoxthenConnect"));
 									CommandlineListener.OutputMessage("ALREADY_CONNECTED_ERROR");
 									return;
 								}
 
-								if (BkgBlurEffectValue == false)
+								if (!BkgBlurEffectValue)
 									BkgBlurEffectValue = true;
 
-								var AbstractClients = DiscoveryList_array.FirstOrDefault(x => string.Equals(x.DeviceName, cc.DeviceName, StringComparison.OrdinalIgnoreCase));
-								if (AbstractClients != null)
+								var discoveredDevice = DiscoveryList_array.FirstOrDefault(x => string.Equals(x.DeviceName, cc.DeviceName, StringComparison.OrdinalIgnoreCase));
+								if (discoveredDevice != null)
 								{
-									if (connectedList_array.Count() == 8)
+									if (connectedList_array.Count() == Convert.ToByte(Model.MaxClient.OneToMany))
 									{
-										bool? result = ShowWarningWindow(Model.WarningMsgWinType.Warning, TryParseResource("ONE2MANY_MAXIMUM_ERROR", "CheckSearchBoxthenConnect"));
+										ShowWarningWindow(Model.WarningMsgWinType.Warning, TryParseResource("ONE2MANY_MAXIMUM_ERROR", "CheckSearchBoxthenConnect"));
 										CommandlineListener.OutputMessage("ONE2MANY_MAXIMUM_ERROR");
-										if (BkgBlurEffectValue == true)
+										if (BkgBlurEffectValue)
 											BkgBlurEffectValue = false;
 										return;
 									}
@@ -118,9 +118,9 @@ namespace garvafen.ViewModel
 
 									mybeamopclient.ManagedLogOp(3);
 									CommandlineListener.OutputMessage("ManagedLogOp");
-									mybeamopclient.ManagedConnect(AbstractClients.IpAddrv4, Model.DiscoveryServiceModel.defaultPort, nickName, AbstractClients.ClientControlUID);
+									mybeamopclient.ManagedConnect(discoveredDevice.IpAddrv4, Model.DiscoveryServiceModel.defaultPort, nickName, discoveredDevice.ClientControlUID);
 									CommandlineListener.OutputMessage("ManagedConnect");
-									SendNotificationMessage(AbstractClients.ClientControlUID, "UpdateManualDeviceConnecting", Model.NotificationMessage.eMsgType.eString);
+									SendNotificationMessage(discoveredDevice.ClientControlUID, "UpdateManualDeviceConnecting", Model.NotificationMessage.eMsgType.eString);
 									CommandlineListener.OutputMessage("NotificationMessage");
 									CommandlineListener.OutputMessage("Dispose");
 									return;
@@ -145,16 +145,16 @@ namespace garvafen.ViewModel
 					if (Model.MyBeamOpClient.RepeatedDevice != null && 
 						Model.MyBeamOpClient.RepeatedDevice.TryGetValue(validatedIP, out repeated_uid))
 					{
-						var AbstractClients_connectedRepeated = connectedList_array.Where(i => i.ClientControlUID == repeated_uid).FirstOrDefault();
-						if (AbstractClients_connectedRepeated != null)
+						var connectedRepeatedDevice = connectedList_array.Where(i => i.ClientControlUID == repeated_uid).FirstOrDefault();
+						if (connectedRepeatedDevice != null)
 						{
-							bool? result = ShowWarningWindow(Model.WarningMsgWinType.Warning, TryParseResource("ALREADY_CONNECTED_ERROR", "CheckSearchBoxthenConnect"));
+							ShowWarningWindow(Model.WarningMsgWinType.Warning, TryParseResource("ALREADY_CONNECTED_ERROR", "CheckSearchBoxthenConnect"));
 							mybeamopclient.ManagedRemoveDevice(validatedIP, validatedIP, "", validatedIP);
 							return;
 						}
 
-						var AbstractClients_Repeated = DiscoveryList_array.Where(i => i.ClientControlUID == repeated_uid).FirstOrDefault();
-						if (AbstractClients_Repeated != null)
+						var repeatedDevice = DiscoveryList_array.Where(i => i.ClientControlUID == repeated_uid).FirstOrDefault();
+						if (repeatedDevice != null)
 						{
 							string nickName = Properties.Settings.Default.displayedname;
 							if (string.IsNullOrEmpty(nickName))
@@ -163,41 +163,41 @@ namespace garvafen.ViewModel
 							}
 
 							mybeamopclient.ManagedLogOp(3);
-							mybeamopclient.ManagedConnect(AbstractClients_Repeated.IpAddrv4, Model.DiscoveryServiceModel.defaultPort, nickName, AbstractClients_Repeated.ClientControlUID);
+							mybeamopclient.ManagedConnect(repeatedDevice.IpAddrv4, Model.DiscoveryServiceModel.defaultPort, nickName, repeatedDevice.ClientControlUID);
 							CommandlineListener.OutputMessage("UpdateManualDeviceConnecting");
-							SendNotificationMessage(AbstractClients_Repeated.ClientControlUID, "UpdateManualDeviceConnecting", Model.NotificationMessage.eMsgType.eString);
+							SendNotificationMessage(repeatedDevice.ClientControlUID, "UpdateManualDeviceConnecting", Model.NotificationMessage.eMsgType.eString);
 							return;
 						}
 					}
 
-					var found_ip = DiscoveryList_array.Where((System.Func<ClientControl, bool>)((i) => { return i.IpAddrv4 == validatedIP; }));
+					var found_ip = DiscoveryList_array.Where(i => i.IpAddrv4 == validatedIP);
 					var found_List = found_ip.ToList();
 					if (found_List.Count() == 1)
 					{
 						if (isMatchv4 && ip.GetAddressBytes().Length == 4 && found_List[0].IpAddrv4.Contains(validatedIP))
 						{
 							NoFoundDevice = false;
-							var AbstractClients_connected = connectedList_array.FirstOrDefault(x => x.IpAddrv4 == found_List[0].IpAddrv4);
-							if (AbstractClients_connected != null && (AbstractClients_connected.ClientStatus != "Standby" && AbstractClients_connected.ClientStatus != "Offline"))
+							var connectedDevice = connectedList_array.FirstOrDefault(x => x.IpAddrv4 == found_List[0].IpAddrv4);
+							if (connectedDevice != null && (connectedDevice.ClientStatus != "Standby" && connectedDevice.ClientStatus != "Offline"))
 							{
-								bool? result = ShowWarningWindow(Model.WarningMsgWinType.Warning, TryParseResource("ALREADY_CONNECTED_ERROR", "CheckSearchBoxthenConnect"));
+								ShowWarningWindow(Model.WarningMsgWinType.Warning, TryParseResource("ALREADY_CONNECTED_ERROR", "CheckSearchBoxthenConnect"));
 								CommandlineListener.OutputMessage("Already Connected");
 								return;
 							}
 							else
 							{
-								if (BkgBlurEffectValue == false)
+								if (!BkgBlurEffectValue)
 									BkgBlurEffectValue = true;
 
-								var AbstractClients = DiscoveryList_array.FirstOrDefault(x => x.IpAddrv4 == validatedIP);
-								if (AbstractClients != null)
+								var discoveredDevice = DiscoveryList_array.FirstOrDefault(x => x.IpAddrv4 == validatedIP);
+								if (discoveredDevice != null)
 								{
 									ClientControl[] array_Connected = ConnectedDeviceUserControl.ToArray();
-									if (array_Connected.Count() == 8)
+									if (array_Connected.Count() == Convert.ToByte(Model.MaxClient.OneToMany))
 									{
-										bool? result = ShowWarningWindow(Model.WarningMsgWinType.Warning, TryParseResource("ONE2MANY_MAXIMUM_ERROR", "CheckSearchBoxthenConnect"));
+										ShowWarningWindow(Model.WarningMsgWinType.Warning, TryParseResource("ONE2MANY_MAXIMUM_ERROR", "CheckSearchBoxthenConnect"));
 										CommandlineListener.OutputMessage("Reach to Maximum Connected Device");
-										if (BkgBlurEffectValue == true)
+										if (BkgBlurEffectValue)
 											BkgBlurEffectValue = false;
 										return;
 									}
@@ -211,19 +211,19 @@ namespace garvafen.ViewModel
 									CommandlineListener.OutputMessage("ManagedLogOp");
 									mybeamopclient.ManagedLogOp(3);
 									CommandlineListener.OutputMessage("ManagedConnect");
-									mybeamopclient.ManagedConnect(AbstractClients.IpAddrv4, Model.DiscoveryServiceModel.defaultPort, nickName, AbstractClients.ClientControlUID);
-									SendNotificationMessage(AbstractClients.ClientControlUID, "UpdateManualDeviceConnecting", Model.NotificationMessage.eMsgType.eString);
+									mybeamopclient.ManagedConnect(discoveredDevice.IpAddrv4, Model.DiscoveryServiceModel.defaultPort, nickName, discoveredDevice.ClientControlUID);
+									SendNotificationMessage(discoveredDevice.ClientControlUID, "UpdateManualDeviceConnecting", Model.NotificationMessage.eMsgType.eString);
 									CommandlineListener.OutputMessage("NotificationMessage");
 									CommandlineListener.OutputMessage("Dispose");
 									return;
 								}
 								else
 								{
-									if (connectedList_array.Count() == 8)
+									if (connectedList_array.Count() == Convert.ToByte(Model.MaxClient.OneToMany))
 									{
-										bool? result = ShowWarningWindow(Model.WarningMsgWinType.Warning, TryParseResource("ONE2MANY_MAXIMUM_ERROR", "CheckSearchBoxthenConnect"));
+										ShowWarningWindow(Model.WarningMsgWinType.Warning, TryParseResource("ONE2MANY_MAXIMUM_ERROR", "CheckSearchBoxthenConnect"));
 										CommandlineListener.OutputMessage("One to Many to Maximum");
-										if (BkgBlurEffectValue == true)
+										if (BkgBlurEffectValue)
 											BkgBlurEffectValue = false;
 										return;
 									}
@@ -302,10 +302,10 @@ namespace garvafen.ViewModel
 		private void ChangeStateSettingWindow()
 		{
 			Application.Current.Dispatcher.Invoke(DispatcherPriority.Background, new ThreadStart(() => {
-				Window p_OBJ = Application.Current.Windows.Cast<Window>().FirstOrDefault(window => window.Name.Equals("SettingWinView"));
-				if (p_OBJ != null)
+				Window settingWindow = Application.Current.Windows.Cast<Window>().FirstOrDefault(window => window.Name.Equals("SettingWinView"));
+				if (settingWindow != null)
 				{
-					((SettingWindow)p_OBJ).TriggerUpgradeState();
+					((SettingWindow)settingWindow).TriggerUpgradeState();
 				}
 			}));
 		}
@@ -313,41 +313,41 @@ namespace garvafen.ViewModel
 		private void BringMainWindowBacktoFront()
 		{
 			Application.Current.Dispatcher.Invoke(DispatcherPriority.Background, new ThreadStart(() => {
-				if (IsCommandlineMode == true)
+				if (IsCommandlineMode)
 					return;
-				MainWindow p_OBJ = Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
-				if (!p_OBJ.IsVisible)
+				MainWindow mainWindow = Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
+				if (!mainWindow.IsVisible)
 				{
-					p_OBJ.Show();
+					mainWindow.Show();
 				}
 
-				if (p_OBJ.WindowState == WindowState.Minimized)
+				if (mainWindow.WindowState == WindowState.Minimized)
 				{
-					p_OBJ.WindowState = WindowState.Normal;
+					mainWindow.WindowState = WindowState.Normal;
 				}
 
-				p_OBJ.Activate();
-				p_OBJ.Topmost = true;  // important
-				p_OBJ.Topmost = false; // important
-				p_OBJ.Focus();         // important
+				mainWindow.Activate();
+				mainWindow.Topmost = true;  // important
+				mainWindow.Topmost = false; // important
+				mainWindow.Focus();         // important
 			}));
 		}
 
-		private void HidenTaskBar(bool isHide)
+		private void SetShowInTaskbar(bool showInTaskbar)
 		{
 			Application.Current.Dispatcher.Invoke(DispatcherPriority.Background, new ThreadStart(() => {
-				MainWindow p_OBJ = Application.Current.Windows.Cast<Window>().FirstOrDefault(window => window is MainWindow) as MainWindow;
-				p_OBJ.ShowInTaskbar = isHide;
+				MainWindow mainWindow = Application.Current.Windows.Cast<Window>().FirstOrDefault(window => window is MainWindow) as MainWindow;
+				mainWindow.ShowInTaskbar = showInTaskbar;
 			}));
 		}
 
 		private void CloseWindowCaptureWindow()
 		{
 			Application.Current.Dispatcher.Invoke(DispatcherPriority.Background, new ThreadStart(() => {
-				Window p_OBJ = Application.Current.Windows.Cast<Window>().FirstOrDefault(window => window is WindowCaptureView);
-				if (p_OBJ != null)
+				Window captureWindow = Application.Current.Windows.Cast<Window>().FirstOrDefault(window => window is WindowCaptureView);
+				if (captureWindow != null)
 				{
-					p_OBJ.Close();
+					captureWindow.Close();
 				}
 			}));
 		}
@@ -356,12 +356,12 @@ namespace garvafen.ViewModel
 		{
 			bool bRet = false;
 			Application.Current.Dispatcher.Invoke(DispatcherPriority.Background, new ThreadStart(() => {
-				Window p_OBJ = Application.Current.Windows.Cast<Window>().FirstOrDefault(window => window is LoginCodeDialog);
-				if (p_OBJ == null || p_OBJ.IsVisible == false)
+				Window loginCodeDialog = Application.Current.Windows.Cast<Window>().FirstOrDefault(window => window is LoginCodeDialog);
+				if (loginCodeDialog == null || !loginCodeDialog.IsVisible)
 				{
 					bRet = false;
 				}
-				else if (p_OBJ.IsVisible == true)
+				else if (loginCodeDialog.IsVisible)
 				{
 					bRet = true;
 				}
@@ -373,38 +373,38 @@ namespace garvafen.ViewModel
 		{
 			Application.Current.Dispatcher.Invoke(DispatcherPriority.Background, new ThreadStart(() =>
 			{
-				MainWindow p_OBJ = Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
+				MainWindow mainWindow = Application.Current.Windows.OfType<MainWindow>().FirstOrDefault();
 
-				if (p_OBJ != null)
+				if (mainWindow != null)
 				{
-					PresentationSource p_win_new = PresentationSource.FromVisual(p_OBJ);
-					if (p_win_new != null)
+					PresentationSource presentationSource = PresentationSource.FromVisual(mainWindow);
+					if (presentationSource != null)
 					{
-						double dpiWidthFactor = p_win_new.CompositionTarget.TransformToDevice.M11;
-						double dpiHeightFactor = p_win_new.CompositionTarget.TransformToDevice.M22;
-						var pt = p_OBJ.PointToScreen(new Point(0, 0));
+						double dpiWidthFactor = presentationSource.CompositionTarget.TransformToDevice.M11;
+						double dpiHeightFactor = presentationSource.CompositionTarget.TransformToDevice.M22;
+						var pt = mainWindow.PointToScreen(new Point(0, 0));
 						var rect = new Rect(new Point(pt.X * dpiWidthFactor, pt.Y * dpiHeightFactor),
-											new Size(p_OBJ.Width * dpiWidthFactor, p_OBJ.Height * dpiHeightFactor));
+											new Size(mainWindow.Width * dpiWidthFactor, mainWindow.Height * dpiHeightFactor));
 
 						Model.User32.RECT forDesktop = default(Model.User32.RECT);
 						Model.User32.GetWindowRect(Model.User32.GetDesktopWindow(), ref forDesktop);
 
-						if (p_OBJ.Left < 0 ||
-							p_OBJ.Left > (forDesktop.right / dpiWidthFactor) - p_OBJ.Width)
+						if (mainWindow.Left < 0 ||
+							mainWindow.Left > (forDesktop.right / dpiWidthFactor) - mainWindow.Width)
 						{
 							// trim window inside desktop
-							p_OBJ.Left = Math.Max(0, Math.Min(
-									(forDesktop.right / dpiWidthFactor) - p_OBJ.Width,
+							mainWindow.Left = Math.Max(0, Math.Min(
+									(forDesktop.right / dpiWidthFactor) - mainWindow.Width,
 									(rect.Left / dpiWidthFactor)
 								));
 						}
 
-						if (p_OBJ.Top < 0 ||
-							p_OBJ.Top > (forDesktop.bottom / dpiHeightFactor) - p_OBJ.Height)
+						if (mainWindow.Top < 0 ||
+							mainWindow.Top > (forDesktop.bottom / dpiHeightFactor) - mainWindow.Height)
 						{
 							// trim window inside desktop
-							p_OBJ.Top = Math.Max(0, Math.Min(
-									(forDesktop.bottom / dpiHeightFactor) - p_OBJ.Height,
+							mainWindow.Top = Math.Max(0, Math.Min(
+									(forDesktop.bottom / dpiHeightFactor) - mainWindow.Height,
 									(rect.Top / dpiHeightFactor)
 								));
 						}
@@ -419,7 +419,7 @@ namespace garvafen.ViewModel
 			switch (msgobj.MsgName)
 			{
 				case "WarningBehavior":
-					if (IsCommandlineMode == true && IsMainUIVisible == false)
+					if (IsCommandlineMode && !IsMainUIVisible)
 						break;
 
 					Tuple<Model.WarningMsgWinType, string> pTuple = (Tuple<Model.WarningMsgWinType, string>)pGCHandle.Target;
@@ -446,7 +446,7 @@ namespace garvafen.ViewModel
 					Thread thd = new Thread(new ThreadStart(() => {
 						if (findClientControlView(deviceinfo) == null)
 						{
-							if (IsMainUIVisible == true)
+							if (IsMainUIVisible)
 							{
 								addClientControlView(deviceinfo);
 							}
@@ -460,7 +460,7 @@ namespace garvafen.ViewModel
 					thd.Start();
 					break;
 				case "BlurEffect":
-					if (IsCommandlineMode == true && IsMainUIVisible == false)
+					if (IsCommandlineMode && !IsMainUIVisible)
 						break;
 
 					bool bEnable = (bool)pGCHandle.Target;
@@ -498,11 +498,11 @@ namespace garvafen.ViewModel
 							if (IsMainUIVisible)
 							{
 								Application.Current.Dispatcher.Invoke(DispatcherPriority.Background, new ThreadStart(() => {
-									var GetClientControlView = ConnectedDeviceUserControl.Where(i => i.MacAddr == macaddr).FirstOrDefault();
-									if (GetClientControlView != null)
+									var control = ConnectedDeviceUserControl.Where(i => i.MacAddr == macaddr).FirstOrDefault();
+									if (control != null)
 									{
-										addClientControlView(GetClientControlView.DiscoveryServiceInfo);
-										removeClientControlView(GetClientControlView);
+										addClientControlView(control.DiscoveryServiceInfo);
+										removeClientControlView(control);
 									}
 								}));
 							}
@@ -518,10 +518,10 @@ namespace garvafen.ViewModel
 					string uid = (string)pGCHandle.Target;
 					Thread thd4 = new Thread(new ThreadStart(() => {
 						Application.Current.Dispatcher.Invoke(DispatcherPriority.Background, new ThreadStart(() => {
-							var GetClientControlView = DiscoveryUserControl.Where(i => i.ClientControlUID == uid).FirstOrDefault();
-							if (GetClientControlView != null)
+							var control = DiscoveryUserControl.Where(i => i.ClientControlUID == uid).FirstOrDefault();
+							if (control != null)
 							{
-								removeClientControlView(GetClientControlView);
+								removeClientControlView(control);
 							}
 						}));
 					}));
@@ -555,7 +555,7 @@ namespace garvafen.ViewModel
 			{
 				if (target == null)
 				{
-					mybeamopclient.ManagedLog(7, string.Format("SendNotificationMessage [" + msgName + "] failed: target is null."));
+					mybeamopclient.ManagedLog((int)LOG_LEVEL.LOG_INFO, string.Format("SendNotificationMessage [" + msgName + "] failed: target is null."));
 					return;
 				}
 				using (Model.GCHandleProvider provider = new Model.GCHandleProvider(target))
@@ -572,15 +572,15 @@ namespace garvafen.ViewModel
 			}
 			catch (InvalidOperationException e)
 			{
-				mybeamopclient.ManagedLog(7, string.Format("SendNotificationMessage [" + msgName + "] InvalidOperationException:" + e.Message + "\r\n" + e.StackTrace));
+				mybeamopclient.ManagedLog((int)LOG_LEVEL.LOG_INFO, string.Format("SendNotificationMessage [" + msgName + "] InvalidOperationException:" + e.Message + "\r\n" + e.StackTrace));
 			}
 			catch (ArgumentException e)
 			{
-				mybeamopclient.ManagedLog(7, string.Format("SendNotificationMessage [" + msgName + "] ArgumentException:" + e.Message + "\r\n" + e.StackTrace));
+				mybeamopclient.ManagedLog((int)LOG_LEVEL.LOG_INFO, string.Format("SendNotificationMessage [" + msgName + "] ArgumentException:" + e.Message + "\r\n" + e.StackTrace));
 			}
 			catch (Exception e)
 			{
-				mybeamopclient.ManagedLog(7, string.Format("SendNotificationMessage [" + msgName + "] exception:" + e.Message + "\r\n" + e.StackTrace));
+				mybeamopclient.ManagedLog((int)LOG_LEVEL.LOG_INFO, string.Format("SendNotificationMessage [" + msgName + "] exception:" + e.Message + "\r\n" + e.StackTrace));
 			}
 		}
 

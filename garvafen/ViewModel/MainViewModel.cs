@@ -376,7 +376,7 @@ namespace garvafen.ViewModel
 
                 while (RetryCount > 0)
                 {
-                    if (IPCServer.StartServer() == true)
+                    if (IPCServer.StartServer())
                     {
                         IsIPCServerOn = true;
                         break;
@@ -408,7 +408,7 @@ namespace garvafen.ViewModel
 
                 while (RetryCount > 0)
                 {
-                    if (IPCClient.InitClient() == true)
+                    if (IPCClient.InitClient())
                     {
                         IsIPCClientOn = true;
                         break;
@@ -447,7 +447,7 @@ namespace garvafen.ViewModel
 
             string logmsg = String.Empty;
 
-            if (IsIPCServerOn == true)
+            if (IsIPCServerOn)
             {
                 logmsg = string.Format("IPC Server is Running Successfully");
             }
@@ -488,10 +488,10 @@ namespace garvafen.ViewModel
 
             bool controlpanelvisible = false;
 
-            bool multicastmode = (multicastmodelist.Length == 0) ? false : true;
-            bool broadcastmode = (broadcastmodelist.Length == 0) ? false : true; ;
+            bool multicastmode = multicastmodelist.Length != 0;
+            bool broadcastmode = broadcastmodelist.Length != 0;
 
-            bool discoverdump = (discoverdumpmodelist.Length == 0) ? false : true;
+            bool discoverdump = discoverdumpmodelist.Length != 0;
 
             
 
@@ -595,13 +595,13 @@ namespace garvafen.ViewModel
 
             s_event = new EventWaitHandle(false, EventResetMode.ManualReset, "GarvafenClient#startup", out bool createNew);
 
-            if ((createNew == false) && (AppTraceSources.IsMultiInstanceFileExist() == false))
+            if ((!createNew) && (!AppTraceSources.IsMultiInstanceFileExist()))
             {
                 // Already another instance
                 Application.Current.Shutdown();
             }
             else
-            if ((createNew == true) || (AppTraceSources.IsMultiInstanceFileExist() == true))
+            if ((createNew) || (AppTraceSources.IsMultiInstanceFileExist()))
             {
                 // No other instance
 
@@ -618,7 +618,7 @@ namespace garvafen.ViewModel
                 FileInfo fi_ocf = new FileInfo(appSettingDir + @"\" + strOldSysCfgName);
                 FileInfo fi_ncf = new FileInfo(appSettingDir + @"\" + strNewSysCfgName);
 
-                if (fi_ocf.Exists == true && fi_ncf.Exists == false)
+                if (fi_ocf.Exists && !fi_ncf.Exists)
                 {
                     File.Copy(fi_ocf.FullName, fi_ncf.FullName);
                 }
@@ -697,7 +697,7 @@ namespace garvafen.ViewModel
                         int retvalue = mybeamopclient.ManagedOpenSource();
                         if (retvalue != 0) { mybeamopclient.ManagedLog((int)LOG_LEVEL.LOG_ERROR, string.Format("OpenSource failed {0}", retvalue)); }
 
-                        if (Properties.Settings.Default.muteaudio == true)
+                        if (Properties.Settings.Default.muteaudio)
                         {
                             mybeamopclient.ManagedMutePCVolume();
                         }
