@@ -89,7 +89,7 @@ namespace garvafen.ViewModel
 
                     if (_standbyList == null)
                     {
-                        strData = string.Format(strFormat1, strIP, 6);
+                        strData = string.Format(strFormat1, strIP, (byte)BeamOp.ManagedDeviceState.eFAIL);
                         WriteCmdLineErrLog(strIP, string.Empty, -1, Convert.ToInt32(ParameterErrorCode.NOERROR), false);
                     }
                     else
@@ -105,7 +105,7 @@ namespace garvafen.ViewModel
                         }
                         else
                         {
-                            strData = string.Format(strFormat1, strIP, 6);
+                            strData = string.Format(strFormat1, strIP, (byte)BeamOp.ManagedDeviceState.eFAIL);
                             WriteCmdLineErrLog(strIP, string.Empty, -1, Convert.ToInt32(ParameterErrorCode.NOERROR), false);
                         }
                     }
@@ -151,7 +151,6 @@ namespace garvafen.ViewModel
 
         private bool ProcessPause(string[] para)
         {
-            Exception exp = null;
             var bResult = false;
             try
             {
@@ -251,7 +250,6 @@ namespace garvafen.ViewModel
             {
                 var strException = string.Format("ProcessPause Exception: {0}", ex.Message);
                 CommandlineListener.OutputMessage(strException);
-                exp = ex;
             }
             return bResult;
         }
@@ -435,15 +433,15 @@ namespace garvafen.ViewModel
         {
             #region Check Parameters                
             //quit directly if paramter (scriptName) is unaccetable
-            var settings = 0;
-            var loginIP = 0;
-            var customer = 0;
+            var loginKeyCount = 0;
+            var nameKeyCount = 0;
+            var codeKeyCount = 0;
             //it contains -l,-n
-            settings = para.Count(i => i.ToUpper(CultureInfo.InvariantCulture) == "-L");
-            loginIP = para.Count(i => i.ToUpper(CultureInfo.InvariantCulture) == "-N");
-            customer = para.Count(i => i.ToUpper(CultureInfo.InvariantCulture) == "-C");
-            if (settings > 1 || loginIP > 1 || customer > 1) return false;
-            var total = settings + loginIP + customer;
+            loginKeyCount = para.Count(i => i.ToUpper(CultureInfo.InvariantCulture) == "-L");
+            nameKeyCount = para.Count(i => i.ToUpper(CultureInfo.InvariantCulture) == "-N");
+            codeKeyCount = para.Count(i => i.ToUpper(CultureInfo.InvariantCulture) == "-C");
+            if (loginKeyCount > 1 || nameKeyCount > 1 || codeKeyCount > 1) return false;
+            var total = loginKeyCount + nameKeyCount + codeKeyCount;
             if (total * 2 + 1 != para.Count()) return false;
             #endregion
             //set default setting first [GY-435]
@@ -458,7 +456,7 @@ namespace garvafen.ViewModel
             var ip = getLoginIP(strHost);
 
             var username = string.Empty;
-            var customerName = string.Empty;
+            var loginCode = string.Empty;
             if (!string.IsNullOrEmpty(ip))
             {
                 var connected = MyBeamOpClient.Connected;
@@ -492,8 +490,8 @@ namespace garvafen.ViewModel
                     }
                 }
 
-                var statr = para.Where(i => i.ToUpper(CultureInfo.InvariantCulture) == "-N").FirstOrDefault();
-                if (statr != null)
+                var nameKey = para.Where(i => i.ToUpper(CultureInfo.InvariantCulture) == "-N").FirstOrDefault();
+                if (nameKey != null)
                 {
                     nIndex = Array.FindIndex(para, t => string.Equals(t, "-N", StringComparison.InvariantCultureIgnoreCase));
                     if (nIndex == para.Count() - 1)
@@ -514,18 +512,18 @@ namespace garvafen.ViewModel
                     }
                 }
 
-                var cs = para.Where(i => i.ToUpper(CultureInfo.InvariantCulture) == "-C").FirstOrDefault();
-                if (cs != null)
+                var codeKey = para.Where(i => i.ToUpper(CultureInfo.InvariantCulture) == "-C").FirstOrDefault();
+                if (codeKey != null)
                 {
-                    var nIndex1 = Array.FindIndex(para, t => string.Equals(t, "-C", StringComparison.InvariantCultureIgnoreCase));
-                    if (nIndex1 == para.Count() - 1)
+                    var codeIndex = Array.FindIndex(para, t => string.Equals(t, "-C", StringComparison.InvariantCultureIgnoreCase));
+                    if (codeIndex == para.Count() - 1)
                         return false;
-                    customerName = para[nIndex1 + 1];
+                    loginCode = para[codeIndex + 1];
 
-                    if (!string.IsNullOrEmpty(customerName))
+                    if (!string.IsNullOrEmpty(loginCode))
                     {
                         //GY-435 - OS should accept any random license code format - For this, treat OS like accepting random text - remove any additional constraints
-                        Properties.Settings.Default.cmdlineuserlogincode = customerName;
+                        Properties.Settings.Default.cmdlineuserlogincode = loginCode;
                         Properties.Settings.Default.Save();
                     }
                 }

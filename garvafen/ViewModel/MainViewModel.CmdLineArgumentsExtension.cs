@@ -10,6 +10,7 @@ using System.Threading;
 using System.Windows;
 using garvafen.Model;
 using BeamOp;
+using BeamOpWrapper;
 
 
 namespace garvafen.ViewModel
@@ -25,20 +26,20 @@ namespace garvafen.ViewModel
             if ( para[1].ToUpper( CultureInfo.InvariantCulture ).EndsWith( ".WQJ" ) )
                 return false;
 
-            string pParam = para.Where( i => i.ToUpper( CultureInfo.InvariantCulture ) == "-H" ).FirstOrDefault();
-            if ( pParam != null )
+            string hideParam = para.Where( i => i.ToUpper( CultureInfo.InvariantCulture ) == "-H" ).FirstOrDefault();
+            if ( hideParam != null )
             {
                 return true;
             }
 
-            string xParam = para.Where( i => i.ToUpper( CultureInfo.InvariantCulture ) == "-G" ).FirstOrDefault();
-            if ( xParam != null )
+            string guiParam = para.Where( i => i.ToUpper( CultureInfo.InvariantCulture ) == "-G" ).FirstOrDefault();
+            if ( guiParam != null )
             {
                 return true;
             }
 
-            string yParam = para.Where( i => i.ToUpper( CultureInfo.InvariantCulture ) == "-K" ).FirstOrDefault();
-            if ( yParam != null )
+            string killParam = para.Where( i => i.ToUpper( CultureInfo.InvariantCulture ) == "-K" ).FirstOrDefault();
+            if ( killParam != null )
             {
                 return true;
             }
@@ -55,8 +56,8 @@ namespace garvafen.ViewModel
                 return true;
             }
 
-            string sParam = para.Where( i => i.ToUpper( CultureInfo.InvariantCulture ) == "-P" ).FirstOrDefault();
-            if ( sParam != null )
+            string presentationParam = para.Where( i => i.ToUpper( CultureInfo.InvariantCulture ) == "-P" ).FirstOrDefault();
+            if ( presentationParam != null )
             {
                 return true;
             }
@@ -126,7 +127,7 @@ namespace garvafen.ViewModel
                 return false;
             }
 
-            if ( System.Linq.Enumerable.Count( arguments ) > 2 || !( System.Linq.Enumerable.Count( arguments ) == 2 ) )
+            if ( System.Linq.Enumerable.Count( arguments ) != 2 )
                 return false;
             else
                 return true;
@@ -148,22 +149,22 @@ namespace garvafen.ViewModel
             if ( mybeamopclient != null )
             {
                 string strMsg = string.Format( ">>>>>>>>>> {0} v{1} <<<<<<<<<<", strProcName, strVersion );
-                mybeamopclient.ManagedLog( 7, strMsg );
+                mybeamopclient.ManagedLog( (int)LOG_LEVEL.LOG_INFO, strMsg );
             }
         }
         private void logInfo( string strMsg )
         {
-            mybeamopclient.ManagedLog( 7, strMsg );
+            mybeamopclient.ManagedLog( (int)LOG_LEVEL.LOG_INFO, strMsg );
         }
         private bool ParseCommandLineEx( string[] para, bool bPreview = false )
         {
             CommandlineListener.OutputMessage( "Start Process..." );
-            string pParam = para.Where( i => i.ToUpper( CultureInfo.InvariantCulture ) == "-M" ).FirstOrDefault();
-            string yParam = para.Where( i => i.ToUpper( CultureInfo.InvariantCulture ) == "-K" ).FirstOrDefault();
+            string minimizeKey = para.Where( i => i.ToUpper( CultureInfo.InvariantCulture ) == "-M" ).FirstOrDefault();
+            string exitKey = para.Where( i => i.ToUpper( CultureInfo.InvariantCulture ) == "-K" ).FirstOrDefault();
 
-            string xParam = para.Where( i => i.ToUpper( CultureInfo.InvariantCulture ) == "-G" ).FirstOrDefault();
-            string sParam = para.Where( i => i.ToUpper( CultureInfo.InvariantCulture ) == "-H" ).FirstOrDefault();
-            if ( pParam != null || yParam != null || xParam != null || sParam != null )
+            string guiKey = para.Where( i => i.ToUpper( CultureInfo.InvariantCulture ) == "-G" ).FirstOrDefault();
+            string hideKey = para.Where( i => i.ToUpper( CultureInfo.InvariantCulture ) == "-H" ).FirstOrDefault();
+            if ( minimizeKey != null || exitKey != null || guiKey != null || hideKey != null )
             {
                 bool bRet = ParseCommandLine( para, false );
                 if ( !bRet )
@@ -292,13 +293,13 @@ namespace garvafen.ViewModel
         }
         private void ResetDeviceNameForegroundColor()
         {
-            Thread model = new Thread( async () =>
+            Thread thread = new Thread( async () =>
             {
                 await ResetClientControlForegroundColor();
 
             } );
-            model.IsBackground = true;
-            model.Start();
+            thread.IsBackground = true;
+            thread.Start();
         }
         private void MasterStopSourceEngine()
         {
@@ -309,7 +310,7 @@ namespace garvafen.ViewModel
                     int sts = mybeamopclient.ManagedCloseSource();
                     if ( sts != 0 )
                     {
-                        mybeamopclient.ManagedLog( 3, string.Format( "Close Source Failed {0}", sts ) );
+                        mybeamopclient.ManagedLog( (int)LOG_LEVEL.LOG_ERROR, string.Format( "Close Source Failed {0}", sts ) );
                     }
                 }
             }
@@ -324,7 +325,6 @@ namespace garvafen.ViewModel
 
         private bool ProcessMute( string[] para )
         {
-            Exception retEx = null;
             bool bValid = false;
 
 
@@ -419,7 +419,7 @@ namespace garvafen.ViewModel
                                     else
                                     {
 
-                                        WriteCmdLineErrLog( item.IP, item.NAME, ConvertLayoutPosition( item.STREAM_LAYOUT_POSITION ), -3, true );
+                                        WriteCmdLineErrLog( item.IP, item.NAME, ConvertLayoutPosition( item.STREAM_LAYOUT_POSITION ), Convert.ToInt32( ParameterErrorCode.Locked ), true );
                                         break;
 
                                     }
@@ -432,18 +432,13 @@ namespace garvafen.ViewModel
             }
             catch ( Exception ex )
             {
-                retEx = ex;
                 bValid = false;
-            }
-            finally
-            {
             }
 
             return bValid;
         }
         private bool ProcessStop( string[] para )
         {
-            Exception retEx = null;
             bool bValid = false;
 
             try
@@ -452,8 +447,8 @@ namespace garvafen.ViewModel
                 {
                     if ( Enumerable.Count( para ) > 3 ) return false;
 
-                    int AIndex = Array.FindIndex( para, ( t => string.Equals( t, "-X", StringComparison.InvariantCultureIgnoreCase ) ) );
-                    if ( AIndex == Enumerable.Count( para ) - 1 )
+                    int stopIndex = Array.FindIndex( para, ( t => string.Equals( t, "-X", StringComparison.InvariantCultureIgnoreCase ) ) );
+                    if ( stopIndex == Enumerable.Count( para ) - 1 )
                     {
                         bValid = true;
 
@@ -471,7 +466,7 @@ namespace garvafen.ViewModel
                                     }
                                     else
                                     {
-                                        WriteCmdLineErrLog( item.IP, item.NAME, ConvertLayoutPosition( item.STREAM_LAYOUT_POSITION ), -3, true );
+                                        WriteCmdLineErrLog( item.IP, item.NAME, ConvertLayoutPosition( item.STREAM_LAYOUT_POSITION ), Convert.ToInt32( ParameterErrorCode.Locked ), true );
                                     }
                                 }
                             }
@@ -484,7 +479,7 @@ namespace garvafen.ViewModel
                     }
                     else
                     {
-                        string ipAddr = para[AIndex + 1];
+                        string ipAddr = para[stopIndex + 1];
                         bValid = true;
                         string sOutGetIp = getLoginIP( ipAddr );
                         if ( !string.IsNullOrEmpty( sOutGetIp ) )
@@ -495,7 +490,7 @@ namespace garvafen.ViewModel
                                 int cnt = cObj.ConnectedList.Count;
                                 if ( cnt == 0 )
                                 {
-                                    WriteCmdLineErrLog( sOutGetIp, string.Empty, -1, -6, true );
+                                    WriteCmdLineErrLog( sOutGetIp, string.Empty, -1, Convert.ToInt32( ParameterErrorCode.NotConnectedToSpecifiedDevice ), true );
                                 }
                                 else
                                 {
@@ -512,7 +507,7 @@ namespace garvafen.ViewModel
                                             else
                                             {
 
-                                                WriteCmdLineErrLog( item.IP, item.NAME, ConvertLayoutPosition( item.STREAM_LAYOUT_POSITION ), -3 );
+                                                WriteCmdLineErrLog( item.IP, item.NAME, ConvertLayoutPosition( item.STREAM_LAYOUT_POSITION ), Convert.ToInt32( ParameterErrorCode.Locked ) );
 
                                             }
                                             break;
@@ -522,7 +517,7 @@ namespace garvafen.ViewModel
                             }
                             else
                             {
-                                WriteCmdLineErrLog( sOutGetIp, string.Empty, -1, -6, true );
+                                WriteCmdLineErrLog( sOutGetIp, string.Empty, -1, Convert.ToInt32( ParameterErrorCode.NotConnectedToSpecifiedDevice ), true );
                             }
                         }
                     }
@@ -530,11 +525,7 @@ namespace garvafen.ViewModel
             }
             catch ( Exception ex )
             {
-                retEx = ex;
                 bValid = false;
-            }
-            finally
-            {
             }
 
             return bValid;
@@ -699,7 +690,6 @@ namespace garvafen.ViewModel
         }
         private bool ProcessMuteEx( string[] para )
         {
-            Exception retEx = null;
             bool bValid = false;
 
             try
@@ -777,29 +767,24 @@ namespace garvafen.ViewModel
             }
             catch ( Exception ex )
             {
-                retEx = ex;
-            }
-            finally
-            {
             }
 
             return bValid;
         }
         private bool ProcessQueryState( string[] para )
         {
-            Exception retEx = null;
             bool bValid = true;
             try
             {
                 #region para count  is 3 , can find Ip 
                 if ( Enumerable.Count( para ) == 3 )
                 {
-                    int AIndex = Array.FindIndex( para, ( t => string.Equals( t, "-S", StringComparison.InvariantCultureIgnoreCase ) ) );
-                    if ( AIndex == Enumerable.Count( para ) - 1 )
+                    int queryIndex = Array.FindIndex( para, ( t => string.Equals( t, "-S", StringComparison.InvariantCultureIgnoreCase ) ) );
+                    if ( queryIndex == Enumerable.Count( para ) - 1 )
                     {
                         return false;
                     }
-                    string ipAddr = para[AIndex + 1];
+                    string ipAddr = para[queryIndex + 1];
 
                     string sOutGetIp = getLoginIP( ipAddr );
                     if ( !string.IsNullOrEmpty( sOutGetIp ) )
@@ -846,11 +831,7 @@ namespace garvafen.ViewModel
             {
                 string stMessage = string.Format("[ProcessQueryState] Exception:{0}", ex.Message);
                 CommandlineListener.OutputMessage(stMessage);
-                retEx = ex;
                 WriteAllFinishOrErroLog( false );
-            }
-            finally
-            {
             }
 
             return bValid;

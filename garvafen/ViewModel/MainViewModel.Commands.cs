@@ -19,6 +19,7 @@ using System.Windows.Interop;
 using System.Windows.Media;
 using System.Windows.Threading;
 using Messenger = GalaSoft.MvvmLight.Messaging.Messenger;
+using BeamOpWrapper;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -72,12 +73,12 @@ namespace garvafen.ViewModel
             if (ipAdressBytes.Length != subnetMaskBytes.Length)
                 throw new ArgumentException("Lengths of IP address and subnet mask do not match.");
 
-            byte[] broadcastAddress = new byte[ipAdressBytes.Length];
-            for (int i = 0; i < broadcastAddress.Length; i++)
+            byte[] networkAddress = new byte[ipAdressBytes.Length];
+            for (int i = 0; i < networkAddress.Length; i++)
             {
-                broadcastAddress[i] = (byte)(ipAdressBytes[i] & (subnetMaskBytes[i]));
+                networkAddress[i] = (byte)(ipAdressBytes[i] & (subnetMaskBytes[i]));
             }
-            return new IPAddress(broadcastAddress);
+            return new IPAddress(networkAddress);
         }
 
         public bool CheckTheSameSubnet(string ip)
@@ -93,14 +94,13 @@ namespace garvafen.ViewModel
                         continue;
 
                     IPAddress ipAddress = ipinfor.Address;
-                    int address = BitConverter.ToInt32(ipAddress.GetAddressBytes(), 0);
                     IPAddress subnetMask = GetSubnetMask(ipAddress);
                     if (subnetMask == IPAddress.None)
                     {
                         continue;
                     }
-                    IPAddress tmp = IPAddress.Parse(ip);
-                    IPAddress targetNetAddress = GetNetworkAddress(tmp, subnetMask);
+                    IPAddress targetAddress = IPAddress.Parse(ip);
+                    IPAddress targetNetAddress = GetNetworkAddress(targetAddress, subnetMask);
                     IPAddress selfNetAddress = GetNetworkAddress(ipAddress, subnetMask);
                     if (targetNetAddress.Equals(selfNetAddress))
                     {
@@ -136,10 +136,10 @@ namespace garvafen.ViewModel
                     {
                         continue;
                     }
-                    int snetwork = BitConverter.ToInt32(subnetMask.GetAddressBytes(), 0);
-                    int anetwork = address | ~snetwork;
+                    int intSubnetMask = BitConverter.ToInt32(subnetMask.GetAddressBytes(), 0);
+                    int intBroadcast = address | ~intSubnetMask;
                     
-                    IPAddress bc = new IPAddress(BitConverter.GetBytes(anetwork));
+                    IPAddress broadcastAddress = new IPAddress(BitConverter.GetBytes(intBroadcast));
                     string mac = String.Join(":",
                             from z in net.GetPhysicalAddress().GetAddressBytes() select z.ToString("X2"));
                     
@@ -148,7 +148,7 @@ namespace garvafen.ViewModel
                     item.NAME = net.Name;
                     item.IP = ipAddress.ToString();
                     item.NETMASK = subnetMask.ToString();
-                    item.BROADCAST = bc.ToString();
+                    item.BROADCAST = broadcastAddress.ToString();
                     itemList.Add(item);
                     item = null;
                 }
@@ -156,12 +156,12 @@ namespace garvafen.ViewModel
 
             if (itemList.Count() > 0)
             {
-                mybeamopclient.ManagedLog(7, $" ManagedSetNetworkAvailable on");
+                mybeamopclient.ManagedLog((int)LOG_LEVEL.LOG_INFO, $" ManagedSetNetworkAvailable on");
                 mybeamopclient.ManagedSetNetworkAvailable(true);
             }
             else
             {
-                mybeamopclient.ManagedLog(7, $" ManagedSetNetworkAvailable off");
+                mybeamopclient.ManagedLog((int)LOG_LEVEL.LOG_INFO, $" ManagedSetNetworkAvailable off");
                 mybeamopclient.ManagedSetNetworkAvailable(false);
             }
         }
@@ -215,7 +215,7 @@ namespace garvafen.ViewModel
         {
             Task.Factory.StartNew(async () =>
             {
-                bool bHasChanged = await Task.Run(() =>
+                await Task.Run(() =>
                 {
                     bool found = false;
                     while (true)
@@ -334,8 +334,6 @@ namespace garvafen.ViewModel
                 newdevice.Devicename.Text = deviceItem.DeviceName;
                 newdevice.Status.Text = TryParseResource(deviceItem.Status.ToUpper(CultureInfo.InvariantCulture), "OnDeviceAdd");
 
-                StackFrame sf = new StackFrame(1, true);
-
                 newdevice.Devicename.Foreground = new SolidColorBrush(Color.FromArgb(255, 185, 184, 184));
 
                 if (IsShowFavotireOnly)
@@ -360,7 +358,7 @@ namespace garvafen.ViewModel
                 {
                     newdevice.ClientStatus = deviceItem.Status;
                     newdevice.Status.Text = TryParseResource(newdevice.ClientStatus.ToUpper(CultureInfo.InvariantCulture), "OnDeviceAdd");
-                    newdevice.Devicename.Foreground = new SolidColorBrush(Color.FromArgb(255, 185, 184, 184));
+                    newdevice.Devicename.Foreground = new SolidColorBrush(OfflineNameColor);
                 }
 
                 SendNotificationMessage(deviceItem.DeviceIPv4, "TriggerConnect", NotificationMessage.eMsgType.eString);
@@ -380,7 +378,7 @@ namespace garvafen.ViewModel
                         var control = ConnectedArray.Where((i) => i.ClientControlUID == uid).FirstOrDefault();
                         if (control != null)
                         {
-                            bool? answer = ShowWarningWindow(WarningMsgWinType.Warning, TryParseResource("ALREADY_CONNECTED_ERROR", "CreateManualDevice"));
+                            ShowWarningWindow(WarningMsgWinType.Warning, TryParseResource("ALREADY_CONNECTED_ERROR", "CreateManualDevice"));
                             return;
                         }
 
@@ -397,7 +395,7 @@ namespace garvafen.ViewModel
                             var connectResult = mybeamopclient.ManagedConnect(control.IpAddrv4, DiscoveryServiceModel.defaultPort, username, control.ClientControlUID);
                             if (connectResult == -1)
                             {
-                                bool? answer = ShowWarningWindow(WarningMsgWinType.Warning, TryParseResource("ALREADY_CONNECTED_ERROR", "CreateManualDevice"));
+                                ShowWarningWindow(WarningMsgWinType.Warning, TryParseResource("ALREADY_CONNECTED_ERROR", "CreateManualDevice"));
                                 return;
                             }
                             SendNotificationMessage(control.ClientControlUID, "UpdateManualDeviceConnecting", NotificationMessage.eMsgType.eString);
@@ -439,8 +437,7 @@ namespace garvafen.ViewModel
                 BringMainWindowBacktoFront();
                 Window mainwin = Application.Current.Windows.Cast<Window>().FirstOrDefault(window => window is Views.MainWindow);
                 WarningMsg warnWin = new WarningMsg(type, strMsg, mainwin);
-                var res = warnWin.ShowDialog();
-                result = res;
+                result = warnWin.ShowDialog();
             }));
 
             if (BkgBlurEffectValue)
@@ -721,7 +718,7 @@ namespace garvafen.ViewModel
                 int retSouce = mybeamopclient.ManagedCloseSource();
                 if (retSouce != 0)
                 {
-                    mybeamopclient.ManagedLog(3, $"Close Source Failed {retSouce}");
+                    mybeamopclient.ManagedLog((int)LOG_LEVEL.LOG_ERROR, $"Close Source Failed {retSouce}");
                 }
             }
            

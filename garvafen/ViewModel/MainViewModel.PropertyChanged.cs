@@ -148,9 +148,7 @@ namespace garvafen.ViewModel
                                 {Notification = "GDI Object was about " + gdiobj +
                                 "." , Level=1 });
                             }
-                            Stopwatch sw = Stopwatch.StartNew();
                             CleanMemory();
-                            sw.Stop();
                             gdiobj = GetGuiResources(System.Diagnostics.Process.GetCurrentProcess().Handle, GR_GDIOBJECTS);
                             App.Logger.Invoke(null, new SharedLogger.NotificationEventArgs()
                             {Notification = "After GDI Object is about " + gdiobj + "." });
@@ -255,7 +253,7 @@ namespace garvafen.ViewModel
                             var repeatedipDevice = System.Linq.Enumerable.Where(connectedList_array, i => i.ClientControlUID == repeated_uid).FirstOrDefault();
                             if (repeatedipDevice != null)
                             {
-                                bool? result = ShowWarningWindow(WarningMsgWinType.Warning, TryParseResource("ALREADY_CONNECTED_ERROR", "FindHostNameAndConnect"));
+                                ShowWarningWindow(WarningMsgWinType.Warning, TryParseResource("ALREADY_CONNECTED_ERROR", "FindHostNameAndConnect"));
                                 mybeamopclient.ManagedRemoveDevice(ipaddress, ipaddress, "", ipaddress);
                                 return;
                             }
@@ -274,7 +272,7 @@ namespace garvafen.ViewModel
                     if (connecteddevice
                         != null && (connecteddevice.ClientStatus != "Standby" && connecteddevice.ClientStatus != "Offline"))
                     {
-                        bool? result = ShowWarningWindow(WarningMsgWinType.Warning, TryParseResource("ALREADY_CONNECTED_ERROR", "FindHostNameAndConnect"));
+                        ShowWarningWindow(WarningMsgWinType.Warning, TryParseResource("ALREADY_CONNECTED_ERROR", "FindHostNameAndConnect"));
 
                     }
                     else
@@ -284,7 +282,7 @@ namespace garvafen.ViewModel
                         if (discoverydevice != null)
                         {
 
-                            if (connectedList_array.Count() == 8)
+                            if (connectedList_array.Count() == Convert.ToByte(MaxClient.OneToMany))
                             {
                                 ShowWarningWindow(WarningMsgWinType.Warning, TryParseResource("ONE2MANY_MAXIMUM_ERROR", "FindHostNameAndConnect"));
                                 if (BkgBlurEffectValue) BkgBlurEffectValue = false;
@@ -304,7 +302,7 @@ namespace garvafen.ViewModel
                         }
                         else
                         {
-                            if (connectedList_array.Count() == 8)
+                            if (connectedList_array.Count() == Convert.ToByte(MaxClient.OneToMany))
                             {
                                 ShowWarningWindow(WarningMsgWinType.Warning, TryParseResource("ONE2MANY_MAXIMUM_ERROR", "FindHostNameAndConnect"));
                                 if (BkgBlurEffectValue) BkgBlurEffectValue = false;
@@ -327,7 +325,7 @@ namespace garvafen.ViewModel
                         if (connecteddevice != null && 
                             (connecteddevice.ClientStatus != "Standby" && connecteddevice.ClientStatus != "Offline"))
                         {
-                            bool? result = ShowWarningWindow(WarningMsgWinType.Warning, TryParseResource("ALREADY_CONNECTED_ERROR", "FindHostNameAndConnect"));
+                            ShowWarningWindow(WarningMsgWinType.Warning, TryParseResource("ALREADY_CONNECTED_ERROR", "FindHostNameAndConnect"));
                         }
                         else
                         {
@@ -335,7 +333,7 @@ namespace garvafen.ViewModel
                             ClientControl discoverydevice = DiscoveryList_array.FirstOrDefault(x => string.Equals(x.DeviceName, filter, StringComparison.OrdinalIgnoreCase));
                             if (discoverydevice != null) //Connect case
                             {
-                                if (connectedList_array.Count() == 8)
+                                if (connectedList_array.Count() == Convert.ToByte(MaxClient.OneToMany))
                                 {
                                     ShowWarningWindow(WarningMsgWinType.Warning, TryParseResource("ONE2MANY_MAXIMUM_ERROR", "FindHostNameAndConnect"));
                                     if (BkgBlurEffectValue) BkgBlurEffectValue = false;
@@ -353,7 +351,7 @@ namespace garvafen.ViewModel
                             }
                             else //Add device case
                             {
-                                if (connectedList_array.Count() == 8)
+                                if (connectedList_array.Count() == Convert.ToByte(MaxClient.OneToMany))
                                 {
                                     ShowWarningWindow(WarningMsgWinType.Warning, TryParseResource("ONE2MANY_MAXIMUM_ERROR", "FindHostNameAndConnect"));
                                     if (BkgBlurEffectValue) BkgBlurEffectValue = false;

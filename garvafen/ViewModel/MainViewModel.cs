@@ -312,7 +312,6 @@ namespace garvafen.ViewModel
             set
             {
                 string tempStr = _textFilter;
-                MainWindow mv = Application.Current.Windows.Cast<Window>().FirstOrDefault(window => window is MainWindow) as MainWindow;
                 _textFilter = value;
 
                 DeviceControlView.Refresh();
@@ -443,17 +442,15 @@ namespace garvafen.ViewModel
                 return;
             }
 
-            bool IsInitial = true;
-
             string logmsg = String.Empty;
 
             if (IsIPCServerOn)
             {
-                logmsg = string.Format("IPC Server is Running Successfully");
+                logmsg = "IPC Server is Running Successfully";
             }
             else
             {
-                logmsg = string.Format("IPC Server didn't Running");
+                logmsg = "IPC Server didn't Running";
             }
 
 
@@ -474,8 +471,6 @@ namespace garvafen.ViewModel
             string mainmoduleFolder = System.IO.Path.GetDirectoryName(mainmodulepath);
 
             DirectoryInfo di_garvafen_exe_folder = new DirectoryInfo(mainmoduleFolder);
-
-            FileInfo[] debugfilelist = di_garvafen_exe_folder.GetFiles("astros.debug");
 
             FileInfo[] multicastmodelist = di_garvafen_exe_folder.GetFiles("multicast.only");
 
@@ -510,7 +505,7 @@ namespace garvafen.ViewModel
 
             if (!Directory.Exists(appDataFolder))
             {
-                DirectoryInfo di = System.IO.Directory.CreateDirectory(appDataFolder);
+                System.IO.Directory.CreateDirectory(appDataFolder);
             }
             
             if (mybeamopclient != null)
@@ -534,10 +529,10 @@ namespace garvafen.ViewModel
                     
                     
                     OperatingSystem os = Environment.OSVersion;
-                    String logmessage2 = String.Format("{0}", os.ToString());
+                    String osVersionMessage = String.Format("{0}", os.ToString());
 
                     mybeamopclient.ManagedLog((int)LOG_LEVEL.LOG_INFO, logmessage);
-                    mybeamopclient.ManagedLog((int)LOG_LEVEL.LOG_INFO, logmessage2);
+                    mybeamopclient.ManagedLog((int)LOG_LEVEL.LOG_INFO, osVersionMessage);
                 }
                     }
 
@@ -545,9 +540,9 @@ namespace garvafen.ViewModel
 
                 string Screen_height = System.Windows.Forms.Screen.PrimaryScreen.Bounds.Height.ToString();
 
-                string logmessage3 = String.Format("{0}x{1}", Screen_width, Screen_height);
+                string screenSizeMessage = String.Format("{0}x{1}", Screen_width, Screen_height);
 
-                mybeamopclient.ManagedLog((int)LOG_LEVEL.LOG_INFO, logmessage3);
+                mybeamopclient.ManagedLog((int)LOG_LEVEL.LOG_INFO, screenSizeMessage);
 
 
 
@@ -566,8 +561,8 @@ namespace garvafen.ViewModel
                         {
                             if (property.Name == "Description")
                             {
-                                string logmessage5 = String.Format("{0}", mo.Properties[property.Name].Value.ToString());
-                                mybeamopclient.ManagedLog((int)LOG_LEVEL.LOG_INFO, logmessage5);
+                                string videoControllerMessage = String.Format("{0}", mo.Properties[property.Name].Value.ToString());
+                                mybeamopclient.ManagedLog((int)LOG_LEVEL.LOG_INFO, videoControllerMessage);
                             }
                         }
                         catch
@@ -612,7 +607,7 @@ namespace garvafen.ViewModel
 
                 if (!Directory.Exists(appSettingDir))
                 {
-                    DirectoryInfo di = System.IO.Directory.CreateDirectory(appSettingDir);
+                    System.IO.Directory.CreateDirectory(appSettingDir);
                 }
 
                 FileInfo fi_ocf = new FileInfo(appSettingDir + @"\" + strOldSysCfgName);
@@ -728,7 +723,7 @@ namespace garvafen.ViewModel
                 _OTAChkTimer.Start();
 
 
-                mybeamopclient.ManagedLog((int)LOG_LEVEL.LOG_INFO, string.Format("Set Timer for Check OTA Server"));
+                mybeamopclient.ManagedLog((int)LOG_LEVEL.LOG_INFO, "Set Timer for Check OTA Server");
 
                 NetworkInterface[] interfaces = NetworkInterface.GetAllNetworkInterfaces();
 
@@ -782,12 +777,12 @@ namespace garvafen.ViewModel
                 if (_NetworkInterfaceItems.Count() > 0)
                 {
                     mybeamopclient.ManagedSetNetworkAvailable(true);
-                    mybeamopclient.ManagedLog((int)LOG_LEVEL.LOG_INFO, String.Format(" ManagedSetNetworkAvailable on"));
+                    mybeamopclient.ManagedLog((int)LOG_LEVEL.LOG_INFO, " ManagedSetNetworkAvailable on");
                 }
                 else
                 {
                     mybeamopclient.ManagedSetNetworkAvailable(false);
-                    mybeamopclient.ManagedLog((int)LOG_LEVEL.LOG_INFO, String.Format(" ManagedSetNetworkAvailable off"));
+                    mybeamopclient.ManagedLog((int)LOG_LEVEL.LOG_INFO, " ManagedSetNetworkAvailable off");
 
                 }
 
@@ -815,7 +810,7 @@ namespace garvafen.ViewModel
             }
 
             ShowVersion();
-            mybeamopclient.ManagedLog((int)LOG_LEVEL.LOG_INFO, string.Format("MainViewModel Constructor Over"));
+            mybeamopclient.ManagedLog((int)LOG_LEVEL.LOG_INFO, "MainViewModel Constructor Over");
 
             return;
         }
