@@ -17,6 +17,7 @@ using System.Windows.Threading;
 using garvafen.Model;
 using garvafen.Views;
 using BeamOp;
+using BeamOpWrapper;
 using GalaSoft.MvvmLight.Messaging;
 using NotificationMessage = garvafen.Model.NotificationMessage;
 
@@ -910,8 +911,7 @@ namespace garvafen.ViewModel
 
         public bool CheckWarningWWindowOpen()
         {
-            object result = null;
-            result = Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, new MyDelegate(delegate
+            object result = Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, new MyDelegate(delegate
             {
                 Task.Delay(250);
                 Window win = Application.Current.Windows.Cast<System.Windows.Window>()
@@ -985,9 +985,6 @@ namespace garvafen.ViewModel
             bool result = false;
 
 
-            object tabcolor_idx = TabColorConverter.Convert(TabColor);
-
-
             Application.Current.Dispatcher.Invoke(DispatcherPriority.Background, new ThreadStart(() =>
             {
                 Window mwindow = Application.Current.Windows.Cast<Window>().FirstOrDefault(window => window is MainWindow);
@@ -998,7 +995,7 @@ namespace garvafen.ViewModel
                 WindowCaptureView dlg = new WindowCaptureView(mwindow, ClientID, ClientStatus);
                 dlg.SetValue(WindowCaptureView.PageProperty, idx);
 
-                SendNotificationMessage((object)TabColor, "BkgBrush", NotificationMessage.eMsgType.eInt);
+                SendNotificationMessage(TabColor, "BkgBrush", NotificationMessage.eMsgType.eInt);
 
                 var arg = new Tuple<uint, IntPtr>(ClientID, WinHandle);
                 SendNotificationMessage(arg, "UpdateCaptureHwnd", NotificationMessage.eMsgType.eTuple);
@@ -1181,7 +1178,7 @@ namespace garvafen.ViewModel
                         hostname = GetAccountFullName.GetUserNameFromWTS();
                     }
 
-                    FailReason = 0;
+                    FailReason = ManagedResults.BEAMOP_SUCCESS;
 
                     _is_fail_reason_updated = false;
 
@@ -1210,7 +1207,7 @@ namespace garvafen.ViewModel
                         ClientStatus = "Disconnecting";
                         StatusUpdate = TryParseResource(ClientStatus.ToUpper(CultureInfo.InvariantCulture), "ConnectManualDevice");
 
-                        FailReason = 0;
+                        FailReason = ManagedResults.BEAMOP_SUCCESS;
                         if (AppSettings.Instance.RemoteViewContentID.cid == ClientID)
                         {
                             CloseRemoteViewStream(AppSettings.Instance.RemoteViewContentID);
@@ -1406,7 +1403,7 @@ namespace garvafen.ViewModel
                     hostname = GetAccountFullName.GetUserNameFromWTS();
                 }
 
-                FailReason = 0;
+                FailReason = ManagedResults.BEAMOP_SUCCESS;
 
                 _is_fail_reason_updated = false;
 
@@ -1449,7 +1446,7 @@ namespace garvafen.ViewModel
                     ClientStatus = "Disconnecting";
                     StatusUpdate = TryParseResource(ClientStatus.ToUpper(CultureInfo.InvariantCulture), "Connect_Execute");
 
-                    FailReason = 0;
+                    FailReason = ManagedResults.BEAMOP_SUCCESS;
                     if (AppSettings.Instance.RemoteViewContentID.cid == ClientID)
                     {
                         CloseRemoteViewStream(AppSettings.Instance.RemoteViewContentID);
@@ -1527,7 +1524,7 @@ namespace garvafen.ViewModel
                 {
                     await Task.Factory.StartNew(() =>
                     {
-                        if (((IntPtr)(WinHandle)).ToInt64() == ((IntPtr)User32.GetDesktopWindow()).ToInt64())
+                        if (WinHandle.ToInt64() == User32.GetDesktopWindow().ToInt64())
                         {
                             int ret = WaitGetMetadata(WinHandle);
 
@@ -1550,7 +1547,7 @@ namespace garvafen.ViewModel
                 if (!IsStarted && IsCreated)
                 {
 
-                    if ((IntPtr)WinHandle != User32.GetDesktopWindow() && User32.IsIconic(WinHandle))
+                    if (WinHandle != User32.GetDesktopWindow() && User32.IsIconic(WinHandle))
                     {
                         BringWindowToFront(WinHandle);
                     }
@@ -1627,7 +1624,7 @@ namespace garvafen.ViewModel
                 {
                     if (StartButtonActiveImageSource == PauseButtonActiveSource)
                     {
-                        if (((IntPtr)(WinHandle)).ToInt64() == ((IntPtr)User32.GetDesktopWindow()).ToInt64())
+                        if (WinHandle.ToInt64() == User32.GetDesktopWindow().ToInt64())
                         {
                             IsWaitingMinimized = true;
                             SendNotificationMessage(1, "OnPauseButtonPressed", NotificationMessage.eMsgType.eInt);
@@ -1654,7 +1651,7 @@ namespace garvafen.ViewModel
                                 await Task.FromResult(mybeamopclient.ManagedResumeStream(CID));
                             }
                         }
-                        else if ((IntPtr)WinHandle != User32.GetDesktopWindow() && IsSourceChanged)
+                        else if (WinHandle != User32.GetDesktopWindow() && IsSourceChanged)
                         {
                             int iRet = mybeamopclient.ManagedPlaySource(CID.sid);
 
@@ -1719,7 +1716,7 @@ namespace garvafen.ViewModel
                     }
 
 
-                    if ((IntPtr)WinHandle != User32.GetDesktopWindow())
+                    if (WinHandle != User32.GetDesktopWindow())
                     {
                         if (_WindowHwndTimer.IsEnabled)
                         {
@@ -1808,9 +1805,9 @@ namespace garvafen.ViewModel
             if (index != -1)
             {
                 IsFavorite = false;
-                Bookmark tmp = mybeamopclient.Bookmark;
-                tmp.BookmarkList.RemoveAt(index);
-                MyBeamOpClient.Instance.Bookmark = tmp;
+                Bookmark bookmark = mybeamopclient.Bookmark;
+                bookmark.BookmarkList.RemoveAt(index);
+                MyBeamOpClient.Instance.Bookmark = bookmark;
 
                 await Task.Run(() =>
                 {
@@ -1842,9 +1839,9 @@ namespace garvafen.ViewModel
                 info.IP = IpAddrv4;
                 info.NAME = DeviceName;
 
-                Bookmark tmp = mybeamopclient.Bookmark;
-                tmp.BookmarkList.Add(info);
-                MyBeamOpClient.Instance.Bookmark = tmp;
+                Bookmark bookmark = mybeamopclient.Bookmark;
+                bookmark.BookmarkList.Add(info);
+                MyBeamOpClient.Instance.Bookmark = bookmark;
 
                 await Task.Run(async () =>
                 {
@@ -1875,7 +1872,7 @@ namespace garvafen.ViewModel
                 {
                     await Task.Run(async () =>
                     {
-                        if (((IntPtr)(WinHandle)).ToInt64() == ((IntPtr)User32.GetDesktopWindow()).ToInt64())
+                        if (WinHandle.ToInt64() == User32.GetDesktopWindow().ToInt64())
                         {
                             int ret = WaitGetMetadata(WinHandle);
 
@@ -2086,7 +2083,7 @@ namespace garvafen.ViewModel
 
                 IsStartButtonVisible = false;
 
-                FailReason = 0;
+                FailReason = ManagedResults.BEAMOP_SUCCESS;
 
                 if (mybeamopclient != null)
                 {
@@ -2110,15 +2107,15 @@ namespace garvafen.ViewModel
                 if (mybeamopclient != null)
                 {
                     string hostname = Properties.Settings.Default.displayedname;
-                    string hostname2 = Properties.Settings.Default.cmdlineusername;
+                    string cmdLineUserName = Properties.Settings.Default.cmdlineusername;
 
-                    if (hostname != hostname2 && hostname2 != string.Empty)
+                    if (hostname != cmdLineUserName && cmdLineUserName != string.Empty)
                     {
 
                         Properties.Settings.Default.cmdlineusername = hostname;
 
 
-                        hostname = hostname2;
+                        hostname = cmdLineUserName;
                     }
 
                     if (string.IsNullOrEmpty(hostname))
@@ -2219,7 +2216,7 @@ namespace garvafen.ViewModel
             if (IsClosing)
                 return;
 
-            object obj = sender.GetType().GetProperty(e.PropertyName).GetValue(sender);
+            object propertyValue = sender.GetType().GetProperty(e.PropertyName).GetValue(sender);
 
             switch (e.PropertyName)
             {
@@ -2228,7 +2225,7 @@ namespace garvafen.ViewModel
 
                 case "ClientStatus":
 
-                    if (String.IsNullOrEmpty((string)obj))
+                    if (String.IsNullOrEmpty((string)propertyValue))
                     {
                         return;
                     }
@@ -2236,7 +2233,7 @@ namespace garvafen.ViewModel
 
                     Application.Current.Dispatcher.Invoke(new Action(() =>
                     {
-                        this.SetValue(ClientControl.ClientStatusProperty, (string)obj);
+                        this.SetValue(ClientControl.ClientStatusProperty, (string)propertyValue);
                     }));
 
 
@@ -2246,7 +2243,7 @@ namespace garvafen.ViewModel
 
                     Application.Current.Dispatcher.Invoke(new Action(() =>
                     {
-                        this.SetValue(ClientControl.IsFavoriteProperty, (bool)obj);
+                        this.SetValue(ClientControl.IsFavoriteProperty, (bool)propertyValue);
                     }));
 
                     break;
@@ -2254,7 +2251,7 @@ namespace garvafen.ViewModel
 
                 case "IsMuted":
 
-                    if ((bool)obj == true) // true --> muted
+                    if ((bool)propertyValue) // true --> muted
                     {
                         if (IsLocked)
                         {
@@ -2284,20 +2281,20 @@ namespace garvafen.ViewModel
 
                     Application.Current.Dispatcher.Invoke(new Action(() =>
                     {
-                        this.SetValue(ClientControl.IsMuteProperty, (bool)obj);
+                        this.SetValue(ClientControl.IsMuteProperty, (bool)propertyValue);
                     }));
 
                     break;
 
                 case "DeviceName":
-                    if (String.IsNullOrEmpty((string)obj))
+                    if (String.IsNullOrEmpty((string)propertyValue))
                     {
                         return;
                     }
 
-                    Bookmark tmp = mybeamopclient.Bookmark;
+                    Bookmark bookmark = mybeamopclient.Bookmark;
 
-                    DeviceInfo info = tmp.BookmarkList.Find(device => device.MAC == MacAddr);
+                    DeviceInfo info = bookmark.BookmarkList.Find(device => device.MAC == MacAddr);
 
                     if (info != null)
                     {
@@ -2308,7 +2305,7 @@ namespace garvafen.ViewModel
 
                 case "IsLoginCode":
 
-                    if (!(bool)obj)
+                    if (!(bool)propertyValue)
                     {
                         return;
                     }
@@ -2318,14 +2315,14 @@ namespace garvafen.ViewModel
                     break;
 
                 case "IsLoginCodeWindowEnable":
-                    if ((bool)obj)
+                    if ((bool)propertyValue)
                         break;
 
                     CloseLoginCodeWindow();
                     break;
                 case "IsCreated":
 
-                    if ((bool)obj)
+                    if ((bool)propertyValue)
                     {
                         ClientStatus = "Connected";
                         StatusUpdate = TryParseResource(ClientStatus.ToUpper(CultureInfo.InvariantCulture), "OnClientControlViewModelPropertyChanged");
@@ -2335,28 +2332,28 @@ namespace garvafen.ViewModel
 
                         SetButtonsImageResource(IsLocked);
 
-                        bool NoStart = Properties.Settings.Default.autoproject;
+                        bool autoStart = Properties.Settings.Default.autoproject;
 
                         if (IpAddrv4 == Properties.Settings.Default.cmdlineip)
                         {
-                            NoStart = Properties.Settings.Default.cmdlineautoproject;
-                            if (!NoStart)
+                            autoStart = Properties.Settings.Default.cmdlineautoproject;
+                            if (!autoStart)
                             {
                                 Properties.Settings.Default.cmdlineip = string.Empty;
                                 IsFromCommandLine = false;
 
-                                WriteCmdLineErrLog(IpAddrv4, DeviceName, -1, 0);
+                                WriteCmdLineErrLog(IpAddrv4, DeviceName, -1, Convert.ToInt32(ParameterErrorCode.NOERROR));
 
                             }
                             Properties.Settings.Default.cmdlineautoproject = false;
                             Properties.Settings.Default.Save();
                         }
 
-                        if (IsLocked & NoStart)
+                        if (IsLocked & autoStart)
                         {
                             if (IsFromCommandLine)
                             {
-                                WriteCmdLineErrLog(IpAddrv4, DeviceName, -1, -3);
+                                WriteCmdLineErrLog(IpAddrv4, DeviceName, -1, Convert.ToInt32(ParameterErrorCode.Locked));
                                 IsFromCommandLine = false;
 
                             }
@@ -2367,7 +2364,7 @@ namespace garvafen.ViewModel
                             return;
                         }
 
-                        if (NoStart && !IsLocked)
+                        if (autoStart && !IsLocked)
                         {
                             await Start_Execute();
                         }
@@ -2409,7 +2406,7 @@ namespace garvafen.ViewModel
                         }
                     }
 
-                    if ((BlurStatus && Properties.Settings.Default.autoproject == false || IsLocked) && !IsConnecting)
+                    if ((BlurStatus && !Properties.Settings.Default.autoproject || IsLocked) && !IsConnecting)
                     {
                         SendBlurMsg(false);
                     }
@@ -2418,7 +2415,7 @@ namespace garvafen.ViewModel
  
                 case "IsAbnormalDisconnect":
 
-                    if ((bool)obj)
+                    if ((bool)propertyValue)
                     {
 
                         WinHandle = User32.GetDesktopWindow();
@@ -2431,7 +2428,7 @@ namespace garvafen.ViewModel
                     break;
 
                 case "IsConnected":
-                    if ((bool)obj)
+                    if ((bool)propertyValue)
                     {
                         ClientStatus = "Connected";
                         StatusUpdate = TryParseResource(ClientStatus.ToUpper(CultureInfo.InvariantCulture), "OnClientControlViewModelPropertyChanged");
@@ -2454,7 +2451,7 @@ namespace garvafen.ViewModel
                     break;
 
                 case "IsStarted":
-                    if ((bool)obj)
+                    if ((bool)propertyValue)
                     {
                         IsPaused = false;
 
@@ -2570,7 +2567,7 @@ namespace garvafen.ViewModel
 
                     if (evtargs.NewValue != null)
                     {
-                        if ((BeamOp.ManagedResults)evtargs.NewValue != 0)
+                        if ((BeamOp.ManagedResults)evtargs.NewValue != ManagedResults.BEAMOP_SUCCESS)
                         {
                             ClientStatus = "Standby";
                             StatusUpdate = TryParseResource(ClientStatus.ToUpper(CultureInfo.InvariantCulture), "OnClientControlViewModelPropertyChanged");
@@ -2583,7 +2580,7 @@ namespace garvafen.ViewModel
 
                 case "IsLocked":
 
-                    if ((bool)obj)
+                    if ((bool)propertyValue)
                     {
 
                         IsStartButtonLocked = true;
@@ -2614,7 +2611,7 @@ namespace garvafen.ViewModel
                     break;
 
                 case "IsPaused":
-                    if ((bool)obj)
+                    if ((bool)propertyValue)
                     {
                         StartButtonActiveImageSource = PlayButtonActiveSource;
                         StartButtonClickImageSource = PlayButtonClickSource;
@@ -2642,7 +2639,7 @@ namespace garvafen.ViewModel
 
                 case "Position":
 
-                    BeamOp.ManagedPresentationPositon pos = (BeamOp.ManagedPresentationPositon)obj;
+                    BeamOp.ManagedPresentationPositon pos = (BeamOp.ManagedPresentationPositon)propertyValue;
 
                     if (pos == BeamOp.ManagedPresentationPositon.BEAMOP_POSITION_FULL)
                     {
@@ -2662,7 +2659,7 @@ namespace garvafen.ViewModel
 
                 case "IsStartButtonLocked":
 
-                    if ((bool)(InvertableBool)obj)
+                    if ((bool)(InvertableBool)propertyValue)
                     {
                         SetButtonsImageResource(true);
                     }
@@ -2673,7 +2670,7 @@ namespace garvafen.ViewModel
                     break;
 
                 case "IsSourceChanged":
-                    if (!(bool)obj)
+                    if (!(bool)propertyValue)
                     {
                         IsStarting = false;
                     }
@@ -2695,7 +2692,7 @@ namespace garvafen.ViewModel
                 Process[] procforegroundapp = Process.GetProcessesByName(currentproc.ProcessName);
                 foreach (Process proc in procforegroundapp)
                 {
-                    IntPtr Hwnd = (IntPtr)proc.MainWindowHandle;
+                    IntPtr Hwnd = proc.MainWindowHandle;
                     BringWindowToFront(Hwnd);
                     break;
                 }
@@ -2786,10 +2783,8 @@ namespace garvafen.ViewModel
 
         private int CreateWindowSharingStream(string name, WindowCaptureProperty prop, bool IsScreen)
         {
-            int rtn = mybeamopclient.ManagedCreateStream(ClientID, name, BeamOp.ManagedStreamDirection.BEAMOP_STREAM_DIRECTION_SEND,
+            return mybeamopclient.ManagedCreateStream(ClientID, name, BeamOp.ManagedStreamDirection.BEAMOP_STREAM_DIRECTION_SEND,
                     WinHandle, prop.widthInPixels, prop.heightInPixels);
-
-            return rtn;
         }
 
         private int CreateStream(string name, bool IsScreen)
@@ -2800,15 +2795,13 @@ namespace garvafen.ViewModel
                 type = BeamOp.ManagedStreamDirection.BEAMOP_STREAM_DIRECTION_SEND;
             }
 
-            int rtn = mybeamopclient.ManagedCreateStream(ClientID, name, type, WinHandle);
-
-            return rtn;
+            return mybeamopclient.ManagedCreateStream(ClientID, name, type, WinHandle);
         }
 
         private int ManagedCreateRemoteStream(string name)
         {
 
-            IntPtr hwnd = new IntPtr(0);
+            IntPtr hwnd = IntPtr.Zero;
 
             return mybeamopclient.ManagedCreateStream(ClientID, name, BeamOp.ManagedStreamDirection.BEAMOP_STREAM_DIRECTION_RECV,
                     hwnd, 1920, 1080);
@@ -2826,7 +2819,7 @@ namespace garvafen.ViewModel
             managed_t.video_profile.cipher_type = ManagedCipherEnum.BEAMOP_CIPHER_DEFAULT;
             managed_t.audio_profile.format = BeamOp.ManagedAudioCodec.BEAMOP_AUDIO_NONE;
 
-            IntPtr hwnd = new IntPtr(0);
+            IntPtr hwnd = IntPtr.Zero;
 
             int rtn = await Task.FromResult(mybeamopclient.ManagedCreateStream(ClientID, name, BeamOp.ManagedStreamDirection.BEAMOP_STREAM_DIRECTION_RECV, hwnd));
 
@@ -2892,7 +2885,7 @@ namespace garvafen.ViewModel
             bool succeeded = false;
             while (!succeeded)
             {
-                if (!(!IsLoginCodeWindowEnable && !IsConnected) || FailReason != (ManagedResults)0)
+                if (!(!IsLoginCodeWindowEnable && !IsConnected) || FailReason != ManagedResults.BEAMOP_SUCCESS)
                     succeeded = true;
                 else
                     await Task.Delay(20);
@@ -2919,7 +2912,7 @@ namespace garvafen.ViewModel
 
         void MonitorWindowHandle()
         {
-            if (((IntPtr)(WinHandle)).ToInt64() == User32.GetDesktopWindow().ToInt64())
+            if (WinHandle.ToInt64() == User32.GetDesktopWindow().ToInt64())
             {
                 _WindowHwndTimer.Stop();
                 return;
@@ -2957,7 +2950,7 @@ namespace garvafen.ViewModel
                     }
 
 
-                    gfullScrnHandle = (IntPtr)fullscreenhandle;
+                    gfullScrnHandle = fullscreenhandle;
                 }
             }
             else
@@ -3010,7 +3003,7 @@ namespace garvafen.ViewModel
             if (!User32.IsWindow(WinHandle))
             {
                 WinHandle = User32.GetDesktopWindow();
-                int cc = mybeamopclient.ManagedStopSource(CID.sid);
+                mybeamopclient.ManagedStopSource(CID.sid);
                 mybeamopclient.ManagedChangeTargetWindow(WinHandle, CID.sid);
 
                 if (IsStarted)
@@ -3252,15 +3245,15 @@ namespace garvafen.ViewModel
 
             if (e.PropertyName == "NotifyBeamOpPropertyChange")
             {
-                BeamOpProperty tmp = property as BeamOpProperty;
+                BeamOpProperty beamOpProperty = property as BeamOpProperty;
 
-                BeamOp.ManagedResults result = tmp.ReturnResult;
-                string name = tmp.PropertyName;
+                BeamOp.ManagedResults result = beamOpProperty.ReturnResult;
+                string name = beamOpProperty.PropertyName;
 
                 switch (name)
                 {
                     case "OnDeviceRepeated":
-                        if (tmp.ClientUID != ClientControlUID)
+                        if (beamOpProperty.ClientUID != ClientControlUID)
                         {
                             break;
                         }
@@ -3279,12 +3272,12 @@ namespace garvafen.ViewModel
                         _loginCodeWinStatus = String.Empty;
                         _is_fail_reason_updated = false;
                         _is_repeated = true;
-                        _repeated_uid = tmp.ReplaceString;
+                        _repeated_uid = beamOpProperty.ReplaceString;
 
                         break;
 
                     case "OnWillConnectTo":
-                        if (tmp.IpAddress != IpAddrv4)
+                        if (beamOpProperty.IpAddress != IpAddrv4)
                         {
                             break;
                         }
@@ -3297,14 +3290,14 @@ namespace garvafen.ViewModel
                             IsFromCommandLine = true;
                         }
 
-                        ClientID = tmp.ClientID;
+                        ClientID = beamOpProperty.ClientID;
                         SetClientID(ClientID);
                         break;
 
 
                     case "OnConnectionFailed":
 
-                        if (tmp.ClientUID != ClientControlUID)
+                        if (beamOpProperty.ClientUID != ClientControlUID)
                         {
                             break;
                         }
@@ -3345,7 +3338,7 @@ namespace garvafen.ViewModel
                         break;
 
                     case "OnConnected":
-                        if (tmp.ClientUID != ClientControlUID)
+                        if (beamOpProperty.ClientUID != ClientControlUID)
                         {
                             break;
                         }
@@ -3371,7 +3364,7 @@ namespace garvafen.ViewModel
 
                     case "OnWillDisconnect":
 
-                        if (tmp.ClientUID != ClientControlUID)
+                        if (beamOpProperty.ClientUID != ClientControlUID)
                         {
                             break;
                         }
@@ -3390,9 +3383,9 @@ namespace garvafen.ViewModel
 
                     case "OnDisconnected":
 
-                        if (tmp.ClientUID != ClientControlUID)
+                        if (beamOpProperty.ClientUID != ClientControlUID)
                         {
-                            if (tmp.ClientID != ClientID)
+                            if (beamOpProperty.ClientID != ClientID)
                             {
                                 break;
                             }
@@ -3492,7 +3485,7 @@ namespace garvafen.ViewModel
                             break;
                         }
 
-                        if (tmp.ClientID != ClientID)
+                        if (beamOpProperty.ClientID != ClientID)
                         {
                             break;
                         }
@@ -3508,19 +3501,19 @@ namespace garvafen.ViewModel
                         }
 
 
-                        if (tmp.PinCodeConfig.pinCodeType == BeamOp.ManagedPinCodeType.BEAMOP_PINCODE_TYPE_STREAMING)
+                        if (beamOpProperty.PinCodeConfig.pinCodeType == BeamOp.ManagedPinCodeType.BEAMOP_PINCODE_TYPE_STREAMING)
                         {
                             string hostname = Properties.Settings.Default.displayedname;
-                            string hostname2 = Properties.Settings.Default.cmdlineusername;
+                            string cmdLineUserName = Properties.Settings.Default.cmdlineusername;
 
                             Properties.Settings.Default.cmdlineuserlogincode = string.Empty;
 
-                            if (hostname != hostname2 && hostname2 != string.Empty)// Commandline_Scenario
+                            if (hostname != cmdLineUserName && cmdLineUserName != string.Empty)// Commandline_Scenario
                             {
                                 // Save_Accountname
                                 Properties.Settings.Default.cmdlineusername = hostname;
                                 // From_Commandline_Scenario
-                                hostname = hostname2;
+                                hostname = cmdLineUserName;
                             }
 
                             if (string.IsNullOrEmpty(hostname))
@@ -3537,14 +3530,14 @@ namespace garvafen.ViewModel
                             if (!string.IsNullOrEmpty(hostcode) && IsFromCommandLine)
                             {
                                 string hostname = Properties.Settings.Default.displayedname;
-                                string hostname2 = Properties.Settings.Default.cmdlineusername;
+                                string cmdLineUserName = Properties.Settings.Default.cmdlineusername;
 
                                 Properties.Settings.Default.cmdlineuserlogincode = string.Empty;
 
-                                if (hostname != hostname2 && hostname2 != string.Empty)
+                                if (hostname != cmdLineUserName && cmdLineUserName != string.Empty)
                                 {
                                     Properties.Settings.Default.cmdlineusername = hostname;
-                                    hostname = hostname2;
+                                    hostname = cmdLineUserName;
                                 }
 
                                 if (string.IsNullOrEmpty(hostname))
@@ -3566,7 +3559,7 @@ namespace garvafen.ViewModel
                                 SendBlurMsg(true);
                                 Task.Factory.StartNew(() =>
                                 {
-                                    dialogResult = ShowLoginCodeWindow(_loginCodeWinStatus, DeviceName, tmp.PropertyValueUint);
+                                    dialogResult = ShowLoginCodeWindow(_loginCodeWinStatus, DeviceName, beamOpProperty.PropertyValueUint);
                                     IsLoginCodeWindowEnable = false;
 
                                     //Just Close Login Code Window
@@ -3578,9 +3571,9 @@ namespace garvafen.ViewModel
                         break;
 
                     case "OnLoginFailed":
-                        if (tmp.ClientID == ClientID) // non-self projector
+                        if (beamOpProperty.ClientID == ClientID) // non-self projector
                         {
-                            if (tmp.ErrorCode == -991)  //wrong pass 3
+                            if (beamOpProperty.ErrorCode == -991)  //wrong pass 3
                             {
 
                                 if (BlurStatus)
@@ -3601,11 +3594,11 @@ namespace garvafen.ViewModel
 
                                 ShowWarningWindow(WarningMsgWinType.Error, TryParseResource("CONNECT_TO_DEVICE_FAILED", "OnBeamOpModelPropertyChanged"));
                             }
-                            else if (tmp.ErrorCode == -998) // enter wrong login code
+                            else if (beamOpProperty.ErrorCode == -998) // enter wrong login code
                             {
                                 _loginCodeWinStatus = TryParseResource("WRONG_LOGIN_CODE", "OnBeamOpModelPropertyChanged");
                             }
-                            else if (tmp.ErrorCode == -992)  //login timeout.
+                            else if (beamOpProperty.ErrorCode == -992)  //login timeout.
                             {
                                 if (IsConnecting)
                                 {
@@ -3630,7 +3623,7 @@ namespace garvafen.ViewModel
                                     ShowWarningWindow(WarningMsgWinType.Error, TryParseResource("LOGIN_TIMEOUT", "OnBeamOpModelPropertyChanged"));
                                 }
                             }
-                            else if (tmp.ErrorCode == -986)  //A user is already connected to this device error
+                            else if (beamOpProperty.ErrorCode == -986)  //A user is already connected to this device error
                             {
                                 if (BlurStatus)
                                 {
@@ -3659,7 +3652,7 @@ namespace garvafen.ViewModel
                         break;
 
                     case "OnLoggedIn":
-                        if (tmp.ClientID != ClientID)
+                        if (beamOpProperty.ClientID != ClientID)
                         {
                             break;
                         }
@@ -3674,52 +3667,52 @@ namespace garvafen.ViewModel
 
                     case "OnDeviceNameChanged":
 
-                        if (tmp.ClientUID == ClientControlUID)
+                        if (beamOpProperty.ClientUID == ClientControlUID)
                         {
-                            DeviceName = tmp.ReplaceString;
+                            DeviceName = beamOpProperty.ReplaceString;
                         }
 
                         break;
 
                     case "OnDeviceUIDChanged":
-                        if (ClientControlUID != tmp.ClientUID)
+                        if (ClientControlUID != beamOpProperty.ClientUID)
                         {
                             break;
                         }
 
-                        Bookmark tmpbkm = mybeamopclient.Bookmark;
+                        Bookmark bookmark = mybeamopclient.Bookmark;
 
                         //uidchange need update this device info contain MacAddr
-                        DeviceInfo di = tmpbkm.BookmarkList.Find(device => device.MAC == ClientControlUID);
+                        DeviceInfo di = bookmark.BookmarkList.Find(device => device.MAC == ClientControlUID);
                         if (di != null)
                         {
-                            di.MAC = tmp.ReplaceString;
-                            MyBeamOpClient.Instance.Bookmark = tmpbkm;
+                            di.MAC = beamOpProperty.ReplaceString;
+                            MyBeamOpClient.Instance.Bookmark = bookmark;
                         }
 
-                        ClientControlUID = tmp.ReplaceString;
-                        MacAddr = tmp.ReplaceString;
+                        ClientControlUID = beamOpProperty.ReplaceString;
+                        MacAddr = beamOpProperty.ReplaceString;
 
                         break;
 
                     case "OnLocked":
                     case "OnUnlocked":
-                        if (tmp.ClientID != ClientID)
+                        if (beamOpProperty.ClientID != ClientID)
                         {
                             break;
                         }
 
-                        IsLocked = tmp.PropertyValue;
+                        IsLocked = beamOpProperty.PropertyValue;
 
                         break;
 
                     case "OnKickOut":
-                        if (tmp.ClientID != ClientID)
+                        if (beamOpProperty.ClientID != ClientID)
                         {
                             break;
                         }
 
-                        if (tmp.Reason == 2)
+                        if (beamOpProperty.Reason == 2)
                         {
                             if (BlurStatus)
                             {
@@ -3742,7 +3735,7 @@ namespace garvafen.ViewModel
 
                             if (IsFromCommandLine || _command_line_presentation)
                             {
-                                WriteCmdLineErrLog(IpAddrv4, DeviceName, -1, -4);
+                                WriteCmdLineErrLog(IpAddrv4, DeviceName, -1, Convert.ToInt32(ParameterErrorCode.CurrentlyConnectedToMaximumDevices));
                                 IsFromCommandLine = false;
                                 _command_line_presentation = false;
                                 break;
@@ -3767,7 +3760,7 @@ namespace garvafen.ViewModel
 
                     #region REMOTE_VIEW
                     case "OnRemoteViewEnabled":
-                        if (tmp.ClientID != ClientID)
+                        if (beamOpProperty.ClientID != ClientID)
                         {
                             break;
                         }
@@ -3775,7 +3768,7 @@ namespace garvafen.ViewModel
                         if (RVID.cid == AppSettings.Instance.RemoteViewContentID.cid
                             && RVID.sid == AppSettings.Instance.RemoteViewContentID.sid)
                         {
-                            if (!tmp.PropertyValue)
+                            if (!beamOpProperty.PropertyValue)
                             {
                                 SendNotificationMessage(true, "StopRVStreambyServer", NotificationMessage.eMsgType.eBoolean);
 
@@ -3789,14 +3782,14 @@ namespace garvafen.ViewModel
 
                         Task.Factory.StartNew(() =>
                         {
-                            IsRemoteViewEnabled = IsRemoteViewVisible = tmp.PropertyValue;
+                            IsRemoteViewEnabled = IsRemoteViewVisible = beamOpProperty.PropertyValue;
                         });
 
                         break;
 
                     case "OnDeviceRemoteViewChanged":
 
-                        if (tmp.ClientUID != ClientControlUID)
+                        if (beamOpProperty.ClientUID != ClientControlUID)
                         {
                             break;
                         }
@@ -3804,7 +3797,7 @@ namespace garvafen.ViewModel
                         if (RVID.cid == AppSettings.Instance.RemoteViewContentID.cid
                             && RVID.sid == AppSettings.Instance.RemoteViewContentID.sid)
                         {
-                            if (!tmp.PropertyValue)
+                            if (!beamOpProperty.PropertyValue)
                             {
                                 SendNotificationMessage(true, "StopRVStreambyServer", NotificationMessage.eMsgType.eBoolean);
 
@@ -3817,7 +3810,7 @@ namespace garvafen.ViewModel
 
                         Task.Factory.StartNew(() =>
                         {
-                            IsRemoteViewEnabled = IsRemoteViewVisible = tmp.PropertyValue;
+                            IsRemoteViewEnabled = IsRemoteViewVisible = beamOpProperty.PropertyValue;
                         });
 
                         break;
@@ -3825,24 +3818,24 @@ namespace garvafen.ViewModel
                     #endregion REMOTE_VIEW
                     case "OnStreamOpened":
 
-                        if (tmp.ClientID != ClientID)
+                        if (beamOpProperty.ClientID != ClientID)
                         {
                             break;
                         }
 
 
-                        if (tmp.streamDir == BeamOp.ManagedStreamDirection.BEAMOP_STREAM_DIRECTION_SEND) //SEND
+                        if (beamOpProperty.streamDir == BeamOp.ManagedStreamDirection.BEAMOP_STREAM_DIRECTION_SEND) //SEND
                         {
                             if (ClientStatus != "Connected")
                             {
                                 break;
                             }
-                            CID = tmp.ContentID;
+                            CID = beamOpProperty.ContentID;
                             IsCreated = true;
                         }
-                        else if (tmp.streamDir == BeamOp.ManagedStreamDirection.BEAMOP_STREAM_DIRECTION_RECV)
+                        else if (beamOpProperty.streamDir == BeamOp.ManagedStreamDirection.BEAMOP_STREAM_DIRECTION_RECV)
                         {
-                            RVID = tmp.ContentID;
+                            RVID = beamOpProperty.ContentID;
 
                             AppSettings.Instance.RemoteViewContentID = RVID;
                             RVDeviceName = DeviceName;
@@ -3851,26 +3844,26 @@ namespace garvafen.ViewModel
 
                         if (StreamMap != null)
                         {
-                            if (StreamMap.ContainsKey(tmp.ContentID.sid))
+                            if (StreamMap.ContainsKey(beamOpProperty.ContentID.sid))
                             {
-                                StreamMap[tmp.ContentID.sid] = tmp.streamDir;
+                                StreamMap[beamOpProperty.ContentID.sid] = beamOpProperty.streamDir;
                             }
                             else
                             {
-                                StreamMap.Add(tmp.ContentID.sid, tmp.streamDir);
+                                StreamMap.Add(beamOpProperty.ContentID.sid, beamOpProperty.streamDir);
                             }
                         }
                         else
                         {
                             StreamMap = new Dictionary<uint, BeamOp.ManagedStreamDirection>();
-                            StreamMap.Add(tmp.ContentID.sid, tmp.streamDir);
+                            StreamMap.Add(beamOpProperty.ContentID.sid, beamOpProperty.streamDir);
                         }
 
                         break;
 
                     case "OnStreamStarted":
 
-                        if (ClientID != tmp.ContentID.cid)
+                        if (ClientID != beamOpProperty.ContentID.cid)
                         {
                             break;
                         }
@@ -3886,14 +3879,14 @@ namespace garvafen.ViewModel
 
                         if (StreamMap != null)
                         {
-                            if (StreamMap.ContainsKey(tmp.ContentID.sid))
+                            if (StreamMap.ContainsKey(beamOpProperty.ContentID.sid))
                             {
-                                BeamOp.ManagedStreamDirection sendrecvtype = StreamMap[tmp.ContentID.sid];
+                                BeamOp.ManagedStreamDirection sendrecvtype = StreamMap[beamOpProperty.ContentID.sid];
 
                                 if (sendrecvtype == BeamOp.ManagedStreamDirection.BEAMOP_STREAM_DIRECTION_RECV)
                                 {
-                                    AppSettings.Instance.RemoteViewContentID = tmp.ContentID;
-                                    RVID = tmp.ContentID;
+                                    AppSettings.Instance.RemoteViewContentID = beamOpProperty.ContentID;
+                                    RVID = beamOpProperty.ContentID;
                                 }
                                 else if (sendrecvtype == BeamOp.ManagedStreamDirection.BEAMOP_STREAM_DIRECTION_SEND)
                                 {
@@ -3920,23 +3913,23 @@ namespace garvafen.ViewModel
 
                     case "OnStreamStopped":
 
-                        if (ClientID != tmp.ContentID.cid)
+                        if (ClientID != beamOpProperty.ContentID.cid)
                         {
                             break;
                         }
 
                         if (StreamMap != null)
                         {
-                            if (StreamMap.ContainsKey(tmp.ContentID.sid))
+                            if (StreamMap.ContainsKey(beamOpProperty.ContentID.sid))
                             {
-                                BeamOp.ManagedStreamDirection sendrecvtype = StreamMap[tmp.ContentID.sid];
+                                BeamOp.ManagedStreamDirection sendrecvtype = StreamMap[beamOpProperty.ContentID.sid];
 
                                 if (sendrecvtype == BeamOp.ManagedStreamDirection.BEAMOP_STREAM_DIRECTION_RECV)
                                 {
 
                                     if (mybeamopclient != null && !FindRemoteViewWindow())
                                     {
-                                        mybeamopclient.ManagedCloseStream(tmp.ContentID);
+                                        mybeamopclient.ManagedCloseStream(beamOpProperty.ContentID);
 
                                         ManagedContentID cid = new ManagedContentID { cid = 0, sid = 0 };
                                         AppSettings.Instance.RemoteViewContentID = cid;
@@ -3956,30 +3949,30 @@ namespace garvafen.ViewModel
 
                     case "OnStreamClosed":
 
-                        if (ClientID != tmp.ContentID.cid)
+                        if (ClientID != beamOpProperty.ContentID.cid)
                         {
                             break;
                         }
 
                         if (StreamMap != null)
                         {
-                            if (StreamMap.ContainsKey(tmp.ContentID.sid))
+                            if (StreamMap.ContainsKey(beamOpProperty.ContentID.sid))
                             {
-                                BeamOp.ManagedStreamDirection closedtype = StreamMap[tmp.ContentID.sid];
+                                BeamOp.ManagedStreamDirection closedtype = StreamMap[beamOpProperty.ContentID.sid];
 
                                 if (closedtype == BeamOp.ManagedStreamDirection.BEAMOP_STREAM_DIRECTION_SEND)
                                 {
                                     IsStarted = false;
                                 }
 
-                                StreamMap.Remove(tmp.ContentID.sid);
+                                StreamMap.Remove(beamOpProperty.ContentID.sid);
                             }
                         }
 
                         break;
 
                     case "OnStreamPaused":
-                        if (ClientID != tmp.ContentID.cid)
+                        if (ClientID != beamOpProperty.ContentID.cid)
                         {
                             break;
                         }
@@ -3990,7 +3983,7 @@ namespace garvafen.ViewModel
                         break;
 
                     case "OnStreamResumed":
-                        if (ClientID != tmp.ContentID.cid)
+                        if (ClientID != beamOpProperty.ContentID.cid)
                         {
                             break;
                         }
@@ -4012,7 +4005,7 @@ namespace garvafen.ViewModel
                         break;
                     case "OnStreamMuted":
 
-                        if (ClientID != tmp.ContentID.cid)
+                        if (ClientID != beamOpProperty.ContentID.cid)
                         {
                             break;
                         }
@@ -4021,7 +4014,7 @@ namespace garvafen.ViewModel
 
                         break;
                     case "OnStreamUnmuted":
-                        if (ClientID != tmp.ContentID.cid)
+                        if (ClientID != beamOpProperty.ContentID.cid)
                         {
                             break;
                         }
@@ -4032,18 +4025,18 @@ namespace garvafen.ViewModel
 
 
                     case "OnStreamLayoutChanged":
-                        if (ClientID != tmp.ContentID.cid)
+                        if (ClientID != beamOpProperty.ContentID.cid)
                         {
                             break;
                         }
 
-                        if (CID.sid != tmp.ContentID.sid)
+                        if (CID.sid != beamOpProperty.ContentID.sid)
                         {
                             break;
                         }
 
-                        uint numofview = tmp.ReturnNumofView;
-                        BeamOp.ManagedPresentationPositon position = tmp.ReturnPosition;
+                        uint numofview = beamOpProperty.ReturnNumofView;
+                        BeamOp.ManagedPresentationPositon position = beamOpProperty.ReturnPosition;
 
                         if (numofview == 1 && position != ManagedPresentationPositon.BEAMOP_POSITION_MINIMIZED)
                         {
@@ -4051,11 +4044,11 @@ namespace garvafen.ViewModel
                         }
                         else
                         {
-                            Position = tmp.ReturnPosition;
+                            Position = beamOpProperty.ReturnPosition;
                         }
 
-                        NumofView = tmp.ReturnNumofView;
-                        LayoutRect = tmp.layoutRect;
+                        NumofView = beamOpProperty.ReturnNumofView;
+                        LayoutRect = beamOpProperty.layoutRect;
 
 
                         if (IsStartButtonLocked && IsStarted)
@@ -4090,39 +4083,39 @@ namespace garvafen.ViewModel
                             IsHide = false;
                         }
 
-                        SendNotificationMessage(tmp.ReturnNumofView, "SetNumofView", NotificationMessage.eMsgType.eInt);
+                        SendNotificationMessage(beamOpProperty.ReturnNumofView, "SetNumofView", NotificationMessage.eMsgType.eInt);
 
                         if (IsFromCommandLine)
                         {
-                            WriteCmdLineErrLog(IpAddrv4, DeviceName, -1, 0);
+                            WriteCmdLineErrLog(IpAddrv4, DeviceName, -1, Convert.ToInt32(ParameterErrorCode.NOERROR));
                             IsFromCommandLine = false;
                         }
 
                         if (_command_line_presentation)
                         {
-                            WriteCmdLineErrLog(IpAddrv4, DeviceName, -1, 0);
+                            WriteCmdLineErrLog(IpAddrv4, DeviceName, -1, Convert.ToInt32(ParameterErrorCode.NOERROR));
                             _command_line_presentation = false;
                         }
 
                         break;
 
                     case "OnUpdateServerInformations":
-                        if (ClientID != tmp.ClientID)
+                        if (ClientID != beamOpProperty.ClientID)
                         {
                             break;
                         }
 
-                        IsModel201 = !tmp.ModelName.Contains("AS-101");
+                        IsModel201 = !beamOpProperty.ModelName.Contains("AS-101");
 
                         if (Disconnecting && _disconnecting_fail)
                         {
-                            mybeamopclient.ManagedDisconnect(tmp.MacAddress, ClientID);
+                            mybeamopclient.ManagedDisconnect(beamOpProperty.MacAddress, ClientID);
                             _disconnecting_fail = false;
                         }
 
                         break;
                     case "OnClientError":
-                        if (tmp.ClientID != ClientID)
+                        if (beamOpProperty.ClientID != ClientID)
                         {
                             break;
                         }
@@ -4140,90 +4133,90 @@ namespace garvafen.ViewModel
 
                     case "OnSourceError":
 
-                        if (tmp.ClientID != ClientID)
+                        if (beamOpProperty.ClientID != ClientID)
                         {
                             break;
                         }
 
                         Task.Factory.StartNew(() =>
                         {
-                            ShowWarningWindow(WarningMsgWinType.Warning, String.Format("Source Error {0}", tmp.ErrorCode));
+                            ShowWarningWindow(WarningMsgWinType.Warning, String.Format("Source Error {0}", beamOpProperty.ErrorCode));
                         });
 
                         break;
                     case "OnSourcePlayError":
-                        if (tmp.ClientID != ClientID)
+                        if (beamOpProperty.ClientID != ClientID)
                         {
                             break;
                         }
 
                         Task.Factory.StartNew(() =>
                         {
-                            ShowWarningWindow(WarningMsgWinType.Warning, String.Format("Source Play Error {0}", tmp.ErrorCode));
+                            ShowWarningWindow(WarningMsgWinType.Warning, String.Format("Source Play Error {0}", beamOpProperty.ErrorCode));
                         });
                         break;
                     case "OnSourceStopError":
-                        if (tmp.ClientID != ClientID)
+                        if (beamOpProperty.ClientID != ClientID)
                         {
                             break;
                         }
 
                         Task.Factory.StartNew(() =>
                         {
-                            ShowWarningWindow(WarningMsgWinType.Warning, String.Format("Source Stop Error {0}", tmp.ErrorCode));
+                            ShowWarningWindow(WarningMsgWinType.Warning, String.Format("Source Stop Error {0}", beamOpProperty.ErrorCode));
                         });
                         break;
 
                     case "OnStartStreamFailed":
 
-                        if (ClientID != tmp.ContentID.cid)
+                        if (ClientID != beamOpProperty.ContentID.cid)
                         {
                             break;
                         }
-                        if (CID.sid != tmp.ContentID.sid)
+                        if (CID.sid != beamOpProperty.ContentID.sid)
                         {
                             break;
                         }
-                        if (tmp.ErrorCode == -992)
+                        if (beamOpProperty.ErrorCode == -992)
                         {
                             return;
                         }
 
                         IsMaximumDeviceReached = true;
-                        int storager = 0;  //auto layout
+                        int cmdLineErrorCode = Convert.ToInt32(ParameterErrorCode.NOERROR);
                         String strError = String.Empty; //warning window message
 
-                        if (tmp.ErrorCode == -1093)
+                        if (beamOpProperty.ErrorCode == -1093)
                         {
 
                             strError = TryParseResource("START_STREAM_FAILED", "OnBeamOpModelPropertyChanged");
 
-                            strError = String.Format(strError, tmp.ErrorCode);
+                            strError = String.Format(strError, beamOpProperty.ErrorCode);
 
                             mybeamopclient.ManagedCloseStream(CID);
                             IsCreated = false;
                             WinHandle = User32.GetDesktopWindow();
                         }
 
-                        if (tmp.ErrorCode == -985)
+                        if (beamOpProperty.ErrorCode == -985)
                         {
                             strError = TryParseResource("START_STREAM_FAILED", "OnBeamOpModelPropertyChanged");
-                            strError = String.Format(strError, tmp.ErrorCode);
+                            strError = String.Format(strError, beamOpProperty.ErrorCode);
                         }
-                        else if (tmp.ErrorCode == -986)
+                        else if (beamOpProperty.ErrorCode == -986)
                         {
                             strError = TryParseResource("START_STREAM_FAILED", "OnBeamOpModelPropertyChanged");
                             strError = String.Format(strError, "").Split('(')[0];
                         }
-                        else if (tmp.ErrorCode == -978)
+                        else if (beamOpProperty.ErrorCode == -978)
                         {
                             strError = TryParseResource("AIRPLAY_IS_STREAMING", "OnBeamOpModelPropertyChanged");
-                            storager = -5;
+                            cmdLineErrorCode = -5;
                         }
-                        else if (tmp.ErrorCode == -974)
+                        else if (beamOpProperty.ErrorCode == -974)
                         {
                             strError = TryParseResource("MAXIMUM_PROJECTION_REACHED", "OnBeamOpModelPropertyChanged");
-                            storager = -4;
+                            cmdLineErrorCode = Convert.ToInt32(ParameterErrorCode.CurrentlyConnectedToMaximumDevices);
                         }
 
                         IsStarted = false;
@@ -4233,7 +4226,7 @@ namespace garvafen.ViewModel
 
                         if (IsFromCommandLine || _command_line_presentation)
                         {
-                            WriteCmdLineErrLog(IpAddrv4, DeviceName, -1, storager);
+                            WriteCmdLineErrLog(IpAddrv4, DeviceName, -1, cmdLineErrorCode);
                             IsFromCommandLine = false;
                             _command_line_presentation = false;
                         }
@@ -4247,7 +4240,7 @@ namespace garvafen.ViewModel
                             mybeamopclient.ManagedStopStream(CID);
                             ShowWarningWindow(WarningMsgWinType.Warning, strError);
 
-                            if (tmp.ErrorCode == -985)
+                            if (beamOpProperty.ErrorCode == -985)
                             {
                                 mybeamopclient.ManagedCloseStream(CID);
                                 IsCreated = false;
@@ -4361,10 +4354,10 @@ namespace garvafen.ViewModel
                                 int iRet = mybeamopclient.ManagedStopSource(CID.sid);
 
                                 iRet = mybeamopclient.ManagedChangeTargetWindow(HWND, CID.sid);
-                                mybeamopclient.ManagedLog(7, $"ManagedChangeTargetWindow ({HWND.ToInt64()}, {CID.sid}) : {iRet}");
+                                mybeamopclient.ManagedLog((int)LOG_LEVEL.LOG_INFO, $"ManagedChangeTargetWindow ({HWND.ToInt64()}, {CID.sid}) : {iRet}");
 
                                 iRet = mybeamopclient.ManagedPlaySource(CID.sid);
-                                mybeamopclient.ManagedLog(7, $"ManagedPlaySource ({CID.sid}) : {iRet}");
+                                mybeamopclient.ManagedLog((int)LOG_LEVEL.LOG_INFO, $"ManagedPlaySource ({CID.sid}) : {iRet}");
 
                                 if (iRet != (int)ManagedResults.BEAMOP_SUCCESS)
                                 {
@@ -4395,7 +4388,7 @@ namespace garvafen.ViewModel
                             {
                                 int iRet = mybeamopclient.ManagedStopSource(CID.sid);
                                 iRet = mybeamopclient.ManagedChangeTargetWindow(HWND, CID.sid);
-                                mybeamopclient.ManagedLog(7, $"ManagedChangeTargetWindow ({HWND.ToInt64()}, {CID.sid}) : {iRet}");
+                                mybeamopclient.ManagedLog((int)LOG_LEVEL.LOG_INFO, $"ManagedChangeTargetWindow ({HWND.ToInt64()}, {CID.sid}) : {iRet}");
 
 
                                 if (iRet != (int)ManagedResults.BEAMOP_SUCCESS)
@@ -4453,10 +4446,10 @@ namespace garvafen.ViewModel
                             int iRet = mybeamopclient.ManagedStopSource(CID.sid);
 
                             iRet = mybeamopclient.ManagedChangeTargetWindow(HWND, CID.sid);
-                            mybeamopclient.ManagedLog(7, $"ManagedChangeTargetWindow ({HWND.ToInt64()}, {CID.sid}) : {iRet}");
+                            mybeamopclient.ManagedLog((int)LOG_LEVEL.LOG_INFO, $"ManagedChangeTargetWindow ({HWND.ToInt64()}, {CID.sid}) : {iRet}");
 
                             iRet = mybeamopclient.ManagedPlaySource(CID.sid);
-                            mybeamopclient.ManagedLog(7, $"ManagedPlaySource ({CID.sid}) : {iRet}");
+                            mybeamopclient.ManagedLog((int)LOG_LEVEL.LOG_INFO, $"ManagedPlaySource ({CID.sid}) : {iRet}");
 
                             if (iRet != (int)ManagedResults.BEAMOP_SUCCESS)
                             {
@@ -4488,10 +4481,10 @@ namespace garvafen.ViewModel
                         {
                             int iRet = mybeamopclient.ManagedStopSource(CID.sid);
                             iRet = mybeamopclient.ManagedChangeTargetWindow(HWND, CID.sid);
-                            mybeamopclient.ManagedLog(7, $"ManagedChangeTargetWindow ({HWND.ToInt64()}, {CID.sid}) : {iRet}");
+                            mybeamopclient.ManagedLog((int)LOG_LEVEL.LOG_INFO, $"ManagedChangeTargetWindow ({HWND.ToInt64()}, {CID.sid}) : {iRet}");
 
                             iRet = mybeamopclient.ManagedPlaySource(CID.sid);
-                            mybeamopclient.ManagedLog(7, $"ManagedPlaySource ({CID.sid}) : {iRet}");
+                            mybeamopclient.ManagedLog((int)LOG_LEVEL.LOG_INFO, $"ManagedPlaySource ({CID.sid}) : {iRet}");
 
                             if (iRet != (int)ManagedResults.BEAMOP_SUCCESS)
                             {
@@ -4799,23 +4792,21 @@ namespace garvafen.ViewModel
                 case "UpdateMainUIVisible":
 
 
-                    bool bVisible = (bool)handle.Target;
-
-                    MainUIVisible = bVisible;
+                    MainUIVisible = (bool)handle.Target;
 
                     break;
 
                 case "CmdLineStartStream":
 
-                    Tuple<String, int> tmp = (Tuple<String, int>)handle.Target;
+                    Tuple<String, int> startArgs = (Tuple<String, int>)handle.Target;
 
-                    if (ClientControlUID == tmp.Item1)
+                    if (ClientControlUID == startArgs.Item1)
                     {
-                        CommandlineListener.OutputMessage("CmdLineStartStream start: " + tmp.Item1);
+                        CommandlineListener.OutputMessage("CmdLineStartStream start: " + startArgs.Item1);
 
                         if (IsCreated && !IsStarted && !IsLocked)
                         {
-                            byte startlayout = (byte)tmp.Item2;
+                            byte startlayout = (byte)startArgs.Item2;
 
                             _command_line_presentation = true;
 
@@ -4832,11 +4823,11 @@ namespace garvafen.ViewModel
                         }
                         else if (IsCreated && IsLocked)
                         {
-                            WriteCmdLineErrLog(IpAddrv4, DeviceName, -1, -3);
+                            WriteCmdLineErrLog(IpAddrv4, DeviceName, -1, Convert.ToInt32(ParameterErrorCode.Locked));
                             IsFromCommandLine = false;
                         }
 
-                        CommandlineListener.OutputMessage("CmdLineStartStream end: " + tmp.Item1);
+                        CommandlineListener.OutputMessage("CmdLineStartStream end: " + startArgs.Item1);
 
                     }
 
@@ -4845,14 +4836,14 @@ namespace garvafen.ViewModel
 
                 case "CmdLineResumeStream":
 
-                    Tuple<String, int, bool> tmp2 = (Tuple<String, int, bool>)handle.Target;
+                    Tuple<String, int, bool> resumeArgs = (Tuple<String, int, bool>)handle.Target;
 
-                    if (ClientControlUID == tmp2.Item1)
+                    if (ClientControlUID == resumeArgs.Item1)
                     {
                         if (!IsLocked)
                         {
-                            byte resumelayout = (byte)tmp2.Item2;
-                            bool restore = tmp2.Item3;
+                            byte resumelayout = (byte)resumeArgs.Item2;
+                            bool restore = resumeArgs.Item3;
 
                             if (restore)
                             {
@@ -4871,7 +4862,7 @@ namespace garvafen.ViewModel
                             }
 
                             mybeamopclient.ManagedResumeStream(CID, resumelayout);
-                            WriteCmdLineErrLog(IpAddrv4, DeviceName, -1, 0);
+                            WriteCmdLineErrLog(IpAddrv4, DeviceName, -1, Convert.ToInt32(ParameterErrorCode.NOERROR));
                         }
                     }
 
@@ -4889,13 +4880,13 @@ namespace garvafen.ViewModel
 
                 case "CmdLineSetStreamLayout":
 
-                    Tuple<String, int> tmp4 = (Tuple<String, int>)handle.Target;
+                    Tuple<String, int> layoutArgs = (Tuple<String, int>)handle.Target;
 
-                    if (ClientControlUID == tmp4.Item1)
+                    if (ClientControlUID == layoutArgs.Item1)
                     {
                         if (!IsLocked)
                         {
-                            byte setlayout = (byte)tmp4.Item2;
+                            byte setlayout = (byte)layoutArgs.Item2;
 
                             if (setlayout == 1)
                             {
@@ -4906,7 +4897,7 @@ namespace garvafen.ViewModel
                                 mybeamopclient.ManagedSetStreamAutoLayout(CID.cid, CID.sid);
                             }
 
-                            WriteCmdLineErrLog(IpAddrv4, DeviceName, -1, 0);
+                            WriteCmdLineErrLog(IpAddrv4, DeviceName, -1, Convert.ToInt32(ParameterErrorCode.NOERROR));
                         }
                     }
 
@@ -4925,11 +4916,11 @@ namespace garvafen.ViewModel
 
                 case "CmdLineMuteStream":
 
-                    Tuple<String, int> tmp5 = (Tuple<String, int>)handle.Target;
+                    Tuple<String, int> muteArgs = (Tuple<String, int>)handle.Target;
 
-                    if (ClientControlUID == tmp5.Item1)
+                    if (ClientControlUID == muteArgs.Item1)
                     {
-                        int toggle = tmp5.Item2;
+                        int toggle = muteArgs.Item2;
 
                         if (toggle == 0)
                         {
@@ -4940,7 +4931,7 @@ namespace garvafen.ViewModel
                             mybeamopclient.ManagedUnmuteStream(CID);
                         }
 
-                        WriteCmdLineErrLog(IpAddrv4, DeviceName, -1, 0);
+                        WriteCmdLineErrLog(IpAddrv4, DeviceName, -1, Convert.ToInt32(ParameterErrorCode.NOERROR));
 
                     }
 
@@ -5037,7 +5028,7 @@ namespace garvafen.ViewModel
 
                         if (iRet != (int)ManagedResults.BEAMOP_SUCCESS)
                         {
-                            mybeamopclient.ManagedLog(3, $"Remove Source Failed {iRet}");
+                            mybeamopclient.ManagedLog((int)LOG_LEVEL.LOG_ERROR, $"Remove Source Failed {iRet}");
                         }
                     }
 
@@ -5063,7 +5054,7 @@ namespace garvafen.ViewModel
 
                     if (mybeamopclient != null)
                     {
-                        IntPtr HWND = (IntPtr)pWinInfo.Item2;
+                        IntPtr HWND = pWinInfo.Item2;
                         await ChangeContentSource(HWND);
                     }
                     break;
@@ -5081,9 +5072,9 @@ namespace garvafen.ViewModel
 
                     if (AppSettings.Instance.RemoteViewContentID.cid == ClientID)
                     {
-                        uint cid10 = (uint)handle.Target;
+                        uint requestedClientId = (uint)handle.Target;
 
-                        await Task.Factory.StartNew(() => StartRemoteView(cid10));
+                        await Task.Factory.StartNew(() => StartRemoteView(requestedClientId));
                     }
 
                     break;
@@ -5139,19 +5130,19 @@ namespace garvafen.ViewModel
                     break;
 
                 case "ConnectManualDevice":
-                    String ip15 = (string)handle.Target; //IP Address
+                    String ip = (string)handle.Target; //IP Address
 
-                    if (!IsConnected && ip15 == IpAddrv4)
+                    if (!IsConnected && ip == IpAddrv4)
                     {
-                        ConnectManualDevice(ip15, DiscoveryServiceModel.defaultPort, ip15);
+                        ConnectManualDevice(ip, DiscoveryServiceModel.defaultPort, ip);
                     }
                     break;
 
                 case "OnWM_SIZE_CHANGE":
 
-                    int parm = (int)handle.Target;
+                    int sizeType = (int)handle.Target;
 
-                    switch (parm)
+                    switch (sizeType)
                     {
                         case 1: // SIZE_MINIMIZED
 
@@ -5192,11 +5183,11 @@ namespace garvafen.ViewModel
 
         private void SendBlurMsg(bool bEnable)
         {
-            BeamOpProperty hash = new BeamOpProperty();
-            hash.PropertyName = "BlurEffect";
-            hash.PropertyValue = bEnable;
+            BeamOpProperty blurProperty = new BeamOpProperty();
+            blurProperty.PropertyName = "BlurEffect";
+            blurProperty.PropertyValue = bEnable;
 
-            mybeamopclient.NotifyBeamOpPropertyChange = hash;
+            mybeamopclient.NotifyBeamOpPropertyChange = blurProperty;
         }
 
         private void StartSourceEngine(IntPtr hwnd, bool bEnable)
@@ -5222,7 +5213,7 @@ namespace garvafen.ViewModel
                     return;
                 }
 
-                var source = PresentationSource.FromVisual((Visual)mwindow);
+                var source = PresentationSource.FromVisual(mwindow);
 
 
 
@@ -5244,14 +5235,14 @@ namespace garvafen.ViewModel
                 User32.GetWindowRect(User32.GetDesktopWindow(), ref activeWorkspaceMonitorRect);
 
 
-                if (mwindow.Left < 0 || mwindow.Left > (double)(activeWorkspaceMonitorRect.right / m11) - mwindow.Width)
+                if (mwindow.Left < 0 || mwindow.Left > activeWorkspaceMonitorRect.right / m11 - mwindow.Width)
                 {
-                    mwindow.Left = Math.Max(0, Math.Min((double)(activeWorkspaceMonitorRect.right / m11) - mwindow.Width, rct.Left / m11));
+                    mwindow.Left = Math.Max(0, Math.Min(activeWorkspaceMonitorRect.right / m11 - mwindow.Width, rct.Left / m11));
                 }
 
-                if (mwindow.Top < 0 || mwindow.Top > (double)(activeWorkspaceMonitorRect.bottom / m22) - mwindow.Height)
+                if (mwindow.Top < 0 || mwindow.Top > activeWorkspaceMonitorRect.bottom / m22 - mwindow.Height)
                 {
-                    mwindow.Top = Math.Max(0, Math.Min((double)(activeWorkspaceMonitorRect.bottom / m22) - mwindow.Height, rct.Top / m22));
+                    mwindow.Top = Math.Max(0, Math.Min(activeWorkspaceMonitorRect.bottom / m22 - mwindow.Height, rct.Top / m22));
                 }
 
 
@@ -5265,13 +5256,13 @@ namespace garvafen.ViewModel
             {
                 using (var gch = new GCHandleProvider(target))
                 {
-                    var g = new NotificationMessage()
+                    var message = new NotificationMessage()
                     {
                         MsgName = msgName,
                         MsgType = msgType,
                         MsgContent = gch.Pointer
                     };
-                    Messenger.Default.Send(g);
+                    Messenger.Default.Send(message);
                 }
 
             }
