@@ -4,7 +4,7 @@
  * ManagedDeviceState and ManagedStreamLayoutPosition carry each of the names the program's files
  * give them, with values that keep the files' comparisons true:
  * standby 0 < connected 3 (eCONNECTED, Stopped, LOGIN) < projecting 4 (eSENDER, Playing) < paused 5;
- * layout: wide/left 0, tall/right 1, full screen 2 (the tray menu reads 2 as full screen).
+ * layout: wide/left 0, tall/right 1, full screen 2.
  */
 using System;
 
